@@ -1,0 +1,88 @@
+using System;
+using System.Windows;
+using System.Windows.Interop;
+using ObroRia.App.Pages.Client;
+using ObroRia.App.Services;
+
+namespace ObroRia.App.Windows
+{
+    /// <summary>
+    /// Interaction logic for ExportWindow.xaml
+    /// </summary>
+    public partial class ExportWindow : Window
+    {
+        public ExportWindow()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Also fires for size changes the window makes itself, such as snapping or a title-bar
+        /// double-click, so the maximise and restore buttons are resynced here. Reassigning the
+        /// current WindowState changes nothing, so this does not loop.
+        /// </summary>
+        private void Window_SizeChanged(object sender, SizeChangedEventArgs e)
+        {
+            switch (WindowState)
+            {
+                case WindowState.Normal:
+                    NormalState();
+                    break;
+                case WindowState.Minimized:
+                    Minimize();
+                    break;
+                case WindowState.Maximized:
+                    Maximize();
+                    break;
+            }
+        }
+
+        private void Minimize_Click(object sender, RoutedEventArgs e)
+        {
+            Minimize();
+        }
+
+        private void Maximize_Click(object sender, RoutedEventArgs e)
+        {
+            Maximize();
+        }
+
+        private void RestoreDown_Click(object sender, RoutedEventArgs e)
+        {
+            NormalState();
+        }
+
+        private void Close_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
+
+        private void NormalState()
+        {
+            WindowState = WindowState.Normal;
+            maximizeBtn.Visibility = Visibility.Visible;
+            restoreBtn.Visibility = Visibility.Collapsed;
+        }
+
+        /// <summary>
+        /// Button visibility is left as it was, so the right button still shows when the window is
+        /// restored from the taskbar.
+        /// </summary>
+        private void Minimize()
+        {
+            WindowState = WindowState.Minimized;
+        }
+
+        private void Maximize()
+        {
+            WindowState = WindowState.Maximized;
+            maximizeBtn.Visibility = Visibility.Collapsed;
+            restoreBtn.Visibility = Visibility.Visible;
+        }
+
+        private void Window_SourceInitialized(object sender, EventArgs e)
+        {
+            WindowSizing.WindowInitialized(this);
+        }
+    }
+}

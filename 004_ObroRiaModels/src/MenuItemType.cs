@@ -1,0 +1,27 @@
+namespace ObroRia.Models
+{
+    /// <summary>
+    /// Entries cover navigation, settings sections and bulk actions on items.
+    /// </summary>
+    public enum MenuItemType
+    {
+        AllItems,
+        Favorites,
+        Logins,
+        SecureNotes,
+        CreditCards,
+        Autofills,
+        Trash,
+        PasswordGenerator,
+        SecurityRating,
+        Lock,
+        Settings,
+        General,
+        Security,
+        Account,
+        Achievements,
+        SelectAll,
+        Restore,
+        DeletePermanently
+    }
+}

@@ -1,0 +1,76 @@
+using System.Collections.Generic;
+
+namespace ObroRia.Models.VaultItems.Comparers
+{
+    /// <summary>
+    /// Sorts by name with numbers first, then symbols or punctuation, then letters. Empty or null
+    /// names go last.
+    /// </summary>
+    public class AlphabeticalAscendingComparer : IComparer<VaultItem>
+    {
+        public int Compare(VaultItem x, VaultItem y)
+        {
+            if (string.IsNullOrEmpty(x?.Metadata.Name))
+            {
+                return 1;
+            }
+
+            if (string.IsNullOrEmpty(y?.Metadata.Name))
+            {
+                return -1;
+            }
+
+            // All strings are upper cased for comparison.
+            string xName = x.Metadata.Name.ToUpper();
+            string yName = y.Metadata.Name.ToUpper();
+
+            int sortValue = 0;
+
+            // Only the first character picks the group; within the same group the culture-aware
+            // comparison below decides.
+            if (char.IsNumber(xName, 0))
+            {
+                if (IsSymbol(yName) || char.IsLetter(yName, 0))
+                {
+                    sortValue = -1;
+                }
+            }
+            else if (IsSymbol(xName))
+            {
+                if (char.IsNumber(yName, 0))
+                {
+                    sortValue = 1;
+                }
+                else if (char.IsLetter(yName, 0))
+                {
+                    sortValue = -1;
+                }
+            }
+            else if (char.IsLetter(xName, 0))
+            {
+                if (char.IsNumber(yName, 0) || IsSymbol(yName))
+                {
+                    sortValue = 1;
+                }
+            }
+
+            if (sortValue == 0)
+            {
+                sortValue = string.Compare(xName, yName);
+            }
+
+            if (sortValue == 0)
+            {
+                // Equal names are ordered by KeyGenerator so that the order stays stable.
+                sortValue = string.CompareOrdinal(x.KeyGenerator, y.KeyGenerator);
+            }
+
+            return sortValue;
+        }
+
+        private bool IsSymbol(string name)
+        {
+            return char.IsSymbol(name, 0) || char.IsPunctuation(name, 0);
+        }
+    }
+}

@@ -1,0 +1,34 @@
+using System.Collections.Generic;
+using ObroRia.Models.Control;
+
+namespace ObroRia.Models.VaultItems.Comparers.DisplayDataItemRanked
+{
+    /// <summary>
+    /// Ranked wrappers sorted by update date, not creation date; the rank is ignored. Null entries
+    /// go first.
+    /// </summary>
+    public class DisplayDataRecentlyAddedRankedComparer<T> : IComparer<ObroRia.Models.Control.DisplayDataItem<T, RankedVaultItem>>
+    {
+        private readonly RecentlyUpdatedComparer _comparer;
+
+        public DisplayDataRecentlyAddedRankedComparer()
+        {
+            _comparer = new RecentlyUpdatedComparer();
+        }
+
+        public int Compare(ObroRia.Models.Control.DisplayDataItem<T, RankedVaultItem> x, ObroRia.Models.Control.DisplayDataItem<T, RankedVaultItem> y)
+        {
+            if (x?.DataItem == null)
+            {
+                return -1;
+            }
+
+            if (y?.DataItem == null)
+            {
+                return 1;
+            }
+
+            return _comparer.Compare(x?.DataItem.Item, y?.DataItem.Item);
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace ObroRia.Models.VaultItems.Comparers
+{
+    public enum VaultItemSortType
+    {
+        AlphabeticalAscending,
+        AlphabeticalDescending,
+        RecentlyUpdated,
+        RecentlyFilled,
+        MostRelevant
+    }
+}
