@@ -8,6 +8,7 @@ namespace ObroRia.Models.VaultItems
         ExactMatch,
         WhitelistMatch,
         Match,
+        DomainMatch,
         No
     }
 }

@@ -12,12 +12,12 @@ namespace ObroRia.Models.VaultItems.Comparers
         {
             if (string.IsNullOrEmpty(x?.Metadata.Name))
             {
-                return -1;
+                return 1;
             }
 
             if (string.IsNullOrEmpty(y?.Metadata.Name))
             {
-                return 1;
+                return -1;
             }
 
             // All strings are upper cased for comparison.

@@ -1,0 +1,42 @@
+namespace ObroRia.Common
+{
+    public enum ErrorSubType
+    {
+        None,
+        AccessDenied,
+        AccessTokenMissing,
+        AccountDoesntExist,
+        AccountInvalidOrNoConnection,
+        AlreadyExists,
+        AlreadySeen,
+        BadRequest,
+        CipherFromServerBadRequest,
+        Conflict,
+        CREDENTIALS_VALIDATION_KEYRING_READ_FAILED,
+        CREDENTIALS_VALIDATION_NEWDEVICEKEY_READ_FAILED,
+        DATABASE_PASSWORD_NOT_FOUND,
+        EmailInvalidFormat,
+        EmailMismatch,
+        EncryptionFailure,
+        Forbidden,
+        GlobalPasswordChanged,
+        Input,
+        InternalServerError,
+        InvalidData,
+        InvalidDevice,
+        LoadFailed,
+        LocalPasswordChanged,
+        MetadataUpdateServerBadRequest,
+        MissingAuthToken,
+        NetworkTimedOut,
+        NoAuthTokens,
+        NoInternetConnection,
+        NotLoggedIn,
+        NullNewDeviceKey,
+        RateLimited,
+        TaskCanceled,
+        TleValidationError,
+        Unauthorized,
+        WRONG_PASSWORD
+    }
+}

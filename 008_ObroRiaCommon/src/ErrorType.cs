@@ -1,0 +1,38 @@
+namespace ObroRia.Common
+{
+    public enum ErrorType
+    {
+        Unspecified,
+        Unknown,
+        Undefined,
+        AlreadySyncing,
+        ApiClientError,
+        ApiError,
+        Argument,
+        AuthenticationError,
+        AutoFillApi,
+        BadDataFormat,
+        ClosePageOrApp,
+        CommunicationsError,
+        CryptographicError,
+        Database,
+        DATABASE_ERROR_INVALID_LAST_SYNC,
+        Encryption,
+        ErrorSaving,
+        ImportNoResults,
+        ImportUnknownFileType,
+        InternalError,
+        INVALID_DATA,
+        InvalidEmail,
+        Locked,
+        Network,
+        NotAllowed,
+        NotFound,
+        NotInitialised,
+        PasswordFailure,
+        StorageInvalidState,
+        UserInput,
+        Validation,
+        VaultCorruptedError
+    }
+}
