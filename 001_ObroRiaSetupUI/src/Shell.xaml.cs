@@ -1,6 +1,7 @@
 using Microsoft.Deployment.WindowsInstaller;
 using ObroRia.Setup.UI.Services;
 using ObroRia.Setup.UI.ViewModels;
+using ObroRia.App.Services;
 using System;
 using System.ComponentModel;
 using System.Windows;
