@@ -12,7 +12,6 @@ using ObroRia.Models.VaultItems;
 using ObroRia.Models.VaultItems.LoginItem;
 using ObroRia.Models.WebExtension;
 using ObroRia.Services;
-using ObroRia.Services.Utility;
 using ObroRia.Models.Network;
 using ObroRia.Models.Achievements;
 using ObroRia.Services.Events;
@@ -49,9 +48,7 @@ using ExtensionWindow = ObroRia.App.Windows.MainWindow;
 using ObroRia.App.Pages.Client;
 using ObroRia.ViewModels.Resources;
 using ObroRia.Common;
-using ObroRia.Common.Platform;
 using ObroRia.ViewModels;
-using ObroRia.Services.Implementation;
 using System.Runtime.InteropServices;
 
 namespace ObroRia.App
@@ -737,7 +734,7 @@ namespace ObroRia.App
         /// </summary>
         private void HandleUpdateClientMessage(UpdateClientMessage m)
         {
-            if (Services.AutoUpdateService.Status.Equals(UpdateStatus.Downloaded))
+            if (Services.AutoUpdateService.Status.Equals(UpdateStatus.UpdateReady))
             {
                 ClientWindow?.Close();
 

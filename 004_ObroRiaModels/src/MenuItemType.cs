@@ -22,6 +22,16 @@ namespace ObroRia.Models
         Achievements,
         SelectAll,
         Restore,
-        DeletePermanently
+        DeletePermanently,
+        NewLogin,
+        NewNote,
+        NewCreditCard,
+        SearchResults,
+        // The settings sections and the new-item kinds also go by these names.
+        SettingsGeneral = General,
+        SettingsSecurity = Security,
+        SettingsAccount = Account,
+        CreditCard = NewCreditCard,
+        SecureNote = NewNote
     }
 }

@@ -3,6 +3,7 @@ using ObroRia.Common;
 using ObroRia.Services.Interfaces;
 using System.Runtime.InteropServices;
 using ZXing;
+using Result = ObroRia.Common.Result;
 using ZXing.Common;
 
 namespace ObroRia.Services.NetFramework

@@ -12,6 +12,10 @@ namespace ObroRia.Common
             Message = message;
         }
 
+        public Error(ErrorType type, string message) : this(type, ErrorSubType.None, message)
+        {
+        }
+
         public ErrorType Type { get; }
 
         public ErrorSubType SubType { get; }

@@ -13,7 +13,7 @@ namespace ObroRia.App.Services
         /// </summary>
         public AppConfiguration() : this(false) { }
 
-        public AppConfiguration(bool isProd, BuildStream stream = BuildStream.Stable)
+        public AppConfiguration(bool isProd, BuildStream stream = BuildStream.Release)
         {
             IsProd = isProd;
             Stream = stream;

@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using ObroRia.App.Configuration;
 using ObroRia.Common;
 using ObroRia.Models.VaultItems;
 using ObroRia.Models.VaultItems.CreditCardItem;

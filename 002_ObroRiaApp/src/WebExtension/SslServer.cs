@@ -288,12 +288,12 @@ namespace ObroRia.App.WebExtension {
                 if (!result) {
                     string certPem = (cert == null) ? "Couldn't retrieve client certificate" : ConvertToPemCertificate(cert);
                     TrackEvent(ClientEvent.BrowserCodesignFailed, certPem);
-                    Logger.Log($"Browser code signing check failed: \r\n{certPem}", LogLevel.Content);
+                    Logger.Log($"Browser code signing check failed: \r\n{certPem}", LogLevel.Debug);
                 }
 
                 return result;
             } catch (InvalidOperationException e) {
-                Logger.Log("Browser code signing check failed", LogLevel.Content);
+                Logger.Log("Browser code signing check failed", LogLevel.Debug);
                 Logger.Log(e);
                 TrackEvent(ClientEvent.BrowserCodesignFailed, e.ToString());
                 return false;

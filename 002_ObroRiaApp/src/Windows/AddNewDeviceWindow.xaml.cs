@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Interop;
 using ObroRia.App.Pages.Client;
 using ObroRia.App.Services;
+using ObroRia.ViewModels;
 using ObroRia.ViewModels.Client;
 
 namespace ObroRia.App.Windows
@@ -85,6 +86,19 @@ namespace ObroRia.App.Windows
         private void Window_SourceInitialized(object sender, EventArgs e)
         {
             WindowSizing.WindowInitialized(this);
+        }
+
+        /// <summary>
+        /// The view model navigates MainFrame to the window's first page once the frame exists.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as ObroRiaViewModel)?.LoadCommand.Execute(null);
+        }
+
+        private void Window_Closed(object sender, EventArgs e)
+        {
+            (DataContext as ObroRiaViewModel)?.UnloadCommand.Execute(null);
         }
     }
 }

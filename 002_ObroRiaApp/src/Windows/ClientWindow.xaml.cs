@@ -6,10 +6,10 @@ using System.Windows.Interop;
 using ObroRia.App.Pages.Client;
 using ObroRia.App.Services;
 using ObroRia.Models;
-using ObroRia.Models.Messaging;
 using ObroRia.Models.VaultItems;
 using ObroRia.Services;
 using static ObroRia.App.Services.WindowSizing;
+using ObroRia.ViewModels;
 using ObroRia.ViewModels.Client;
 
 namespace ObroRia.App.Windows
@@ -142,6 +142,19 @@ namespace ObroRia.App.Windows
         private void Window_SourceInitialized(object sender, EventArgs e)
         {
             WindowInitialized(this);
+        }
+
+        /// <summary>
+        /// The view model navigates MainFrame to the window's first page once the frame exists.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as ObroRiaViewModel)?.LoadCommand.Execute(null);
+        }
+
+        private void Window_Closed(object sender, EventArgs e)
+        {
+            (DataContext as ObroRiaViewModel)?.UnloadCommand.Execute(null);
         }
 
         public void OpenUpdateNotes()

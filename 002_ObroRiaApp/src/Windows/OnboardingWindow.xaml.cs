@@ -1,3 +1,4 @@
+using ObroRia.ViewModels;
 using ObroRia.ViewModels.Messages;
 using System;
 using System.Windows;
@@ -36,6 +37,19 @@ namespace ObroRia.App.Windows
         {
             // SourceInitialized is the first point at which the window has a native handle.
             Services.WindowSizing.WindowInitialized(this);
+        }
+
+        /// <summary>
+        /// The view model navigates MainFrame to the window's first page once the frame exists.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as ObroRiaViewModel)?.LoadCommand.Execute(null);
+        }
+
+        private void Window_Closed(object sender, EventArgs e)
+        {
+            (DataContext as ObroRiaViewModel)?.UnloadCommand.Execute(null);
         }
 
         private void Close_Click(object sender, RoutedEventArgs e)

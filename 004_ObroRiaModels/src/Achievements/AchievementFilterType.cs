@@ -7,6 +7,7 @@ namespace ObroRia.Models.Achievements
     {
         ShowAll,
         Locked,
-        Unlocked
+        Unlocked,
+        None = ShowAll
     }
 }

@@ -6,6 +6,7 @@ namespace ObroRia.Models.Client
     public enum ListSortDirection
     {
         Ascending,
-        Descending
+        Descending,
+        Default = Ascending
     }
 }

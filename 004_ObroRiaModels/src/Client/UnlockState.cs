@@ -7,6 +7,7 @@ namespace ObroRia.Models.Client
     {
         Normal,
         Success,
-        Error
+        Error,
+        Unlocked = Success
     }
 }

@@ -9,6 +9,12 @@ namespace ObroRia.Models.Client
 		Extension,
 		Widget,
 		Popup,
-        Verification
+        Verification,
+        AutoFill,
+        // The client window goes by several names; settings pages live in it too.
+        Main = ThickClient,
+        ClientWindow = ThickClient,
+        Settings = ThickClient,
+        VerificationCode = Verification
 	}
 }

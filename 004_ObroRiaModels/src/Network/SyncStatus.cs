@@ -8,6 +8,10 @@ namespace ObroRia.Models.Network
         Success,
         CompletedWithError,
         Syncing,
-        NotSynced
+        NotSynced,
+        // The sync footer's names for the same states.
+        Working = Success,
+        Warning = CompletedWithError,
+        OutOfSync = NotSynced
     }
 }

@@ -9,6 +9,11 @@ namespace ObroRia.Models.Network
         CheckingForUpdate,
         DownloadingUpdate,
         UpdateReady,
-        UpdateCheckFailed
+        UpdateCheckFailed,
+        // The update banner's names for the same states.
+        Checking = CheckingForUpdate,
+        Downloading = DownloadingUpdate,
+        Ready = UpdateReady,
+        Error = UpdateCheckFailed
     }
 }

@@ -3,11 +3,11 @@ namespace ObroRia.Models.VaultItems
     public static class HostMatchExtension
     {
         /// <summary>
-        /// Returns true for Match or WhitelistMatch; DomainMatch does not count.
+        /// Returns true for ExactMatch, Match or WhitelistMatch; DomainMatch does not count.
         /// </summary>
         public static bool IsMatch(this HostMatch h)
         {
-            return h == HostMatch.Match || h == HostMatch.WhitelistMatch || h == HostMatch.Match;
+            return h == HostMatch.ExactMatch || h == HostMatch.WhitelistMatch || h == HostMatch.Match;
         }
 
         /// <summary>
@@ -18,6 +18,7 @@ namespace ObroRia.Models.VaultItems
         {
             switch (h)
             {
+                case HostMatch.ExactMatch:
                 case HostMatch.Match:
                     return 4;
                 case HostMatch.WhitelistMatch:

@@ -76,6 +76,13 @@ namespace ObroRia.Services.Events
         UpdateQuietly,
         RemoveItem,
         RemoveAll,
-        Refresh
+        Refresh,
+        // The item lists' names for the same changes.
+        Create = NewItem,
+        Update = UpdateItem,
+        DateFilledUpdate = UpdateQuietly,
+        Delete = RemoveItem,
+        All = RemoveAll,
+        SyncComplete = Refresh
     }
 }

@@ -41,8 +41,9 @@ namespace ObroRia.Services.Implementations
 
         private static readonly string CLASS_NAME = typeof(ApiClientService).Name;
 
-        public string ApiRoot => !AppConfiguration.IsProd ? StagingApi : ProdApi;
-        private string SiteRoot => !AppConfiguration.IsProd ? StagingSite : ProdSite;
+        // OBRORIA_API_ROOT (a test setting) points both roots at another server, e.g. one on this machine.
+        public string ApiRoot => Environment.GetEnvironmentVariable("OBRORIA_API_ROOT") ?? (!AppConfiguration.IsProd ? StagingApi : ProdApi);
+        private string SiteRoot => Environment.GetEnvironmentVariable("OBRORIA_API_ROOT") ?? (!AppConfiguration.IsProd ? StagingSite : ProdSite);
 
         public string AccountPageUrl => SiteRoot + "/account";
 
@@ -221,7 +222,7 @@ namespace ObroRia.Services.Implementations
             var ex = e.ToString();
             // With no vault yet, e.g. during account setup, an encryption failure is a
             // cryptographic error. It is not logged or tracked, unlike the later case.
-            if (VaultService.GetVaultStatus() == VaultStatus.NoVault)
+            if (VaultService.GetVaultStatus() == VaultStatus.Locked)
             {
                 return new Error(ErrorType.CryptographicError, ErrorSubType.EncryptionFailure, ex);
             }
@@ -1381,11 +1382,11 @@ namespace ObroRia.Services.Implementations
                     {
                         if (response.IsSuccessStatusCode)
                         {
-                            // The content is copied into memory before the response is disposed.
-                            // The stream is left at its end, so callers must rewind it before
-                            // reading.
+                            // The content is copied into memory before the response is disposed,
+                            // and rewound so callers read it from the start.
                             var stream = new System.IO.MemoryStream();
                             await response.Content.CopyToAsync(stream);
+                            stream.Position = 0;
                             return Result<System.IO.Stream>.Success(stream);
                         }
 

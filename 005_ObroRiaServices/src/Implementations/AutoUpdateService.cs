@@ -154,7 +154,7 @@ namespace ObroRia.Services.Implementations
             StorageService = storageService;
             PersistenceService = persistenceService;
 
-            _status = UpdateStatus.NoChecked;
+            _status = UpdateStatus.UpToDate;
         }
 
         #region public methods
@@ -182,25 +182,25 @@ namespace ObroRia.Services.Implementations
         {
             switch (Status)
             {
-                case UpdateStatus.Checking:
-                case UpdateStatus.Downloading:
+                case UpdateStatus.CheckingForUpdate:
+                case UpdateStatus.DownloadingUpdate:
                     return false;
             }
 
             LastChecked = DateTime.UtcNow;
-            Status = UpdateStatus.Checking;
+            Status = UpdateStatus.CheckingForUpdate;
 
             var update = await GetUpdateManifestAsync();
 
             if (update == null)
             {
-                Status = UpdateStatus.Errored;
+                Status = UpdateStatus.UpdateCheckFailed;
                 return false;
             }
 
             if (update.Version <= AppConfiguration.AppVersion)
             {
-                Status = UpdateStatus.NoChecked;
+                Status = UpdateStatus.UpToDate;
                 return false;
             }
 
@@ -208,19 +208,19 @@ namespace ObroRia.Services.Implementations
 
             if (update.Version <= UpdateVersion && StorageService.FileExists(InstallerFilePath))
             {
-                Status = UpdateStatus.Ready;
+                Status = UpdateStatus.UpdateReady;
                 UpdateReady?.Invoke(this, EventArgs.Empty);
                 return true;
             }
 
             UpdateVersion = update.Version;
 
-            Status = UpdateStatus.Downloading;
+            Status = UpdateStatus.DownloadingUpdate;
 
             var is64 = IntPtr.Size == 8;
             if (await DownloadInstaller(is64 ? update.InstallerUrl : update.Installer32Url) && StorageService.FileExists(InstallerFilePath))
             {
-                Status = UpdateStatus.Ready;
+                Status = UpdateStatus.UpdateReady;
                 UpdateReady?.Invoke(this, EventArgs.Empty);
                 return true;
             }
@@ -230,7 +230,7 @@ namespace ObroRia.Services.Implementations
                 StorageService.DeleteFile(InstallerFilePath);
             }
 
-            Status = UpdateStatus.Errored;
+            Status = UpdateStatus.UpdateCheckFailed;
 
             return false;
         }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using ObroRia.Models.VaultItems;
-using static ObroRia.Models.VaultItems.CreditCardItem;
+using ObroRia.Models.VaultItems.CreditCardItem;
 using ObroRia.Services.Interfaces;
 
 namespace ObroRia.Services.Implementations
@@ -18,7 +18,7 @@ namespace ObroRia.Services.Implementations
         /// </summary>
         /// <param name="cardNumber">Card number</param>
         /// <returns>Credit card type</returns>
-        public CreditCardItem.CreditCardItemType IdentifyCreditCardType(string cardNumber)
+        public CreditCardItemType IdentifyCreditCardType(string cardNumber)
         {
             // Entries are tried in list order and the first prefix match wins, so the table order
             // decides overlapping cases.
@@ -32,7 +32,7 @@ namespace ObroRia.Services.Implementations
 
             // Input that is shorter than every prefix, or that has no matching prefix, also ends
             // up here.
-            return CreditCardItem.CreditCardItemType.Other;
+            return CreditCardItemType.Other;
         }
 
         /// <summary>
@@ -181,7 +181,7 @@ namespace ObroRia.Services.Implementations
         /// <param name="type">Credit card type</param>
         /// <param name="length">Length of the source credit card number</param>
         /// <returns>Formatting for card number</returns>
-        public string GetCreditCardFormat(CreditCardItem.CreditCardItemType type, int length)
+        public string GetCreditCardFormat(CreditCardItemType type, int length)
         {
             if (type == null)
             {

@@ -158,8 +158,8 @@ namespace ObroRia.Services.Implementations
             // this host, so the alias list is searched for an exact-host match; otherwise the
             // primary entry is used as is, and is null when the host is unknown.
             var favicon = Favicons.TryGetValue(host, out var tempFavicon)
-                && HostResolver.MatchesHost(tempFavicon.Url, url) == Models.VaultItems.HostMatch.EXACT_PORT
-                ? FaviconAliases?.FirstOrDefault(kvp => kvp.Key == host && HostResolver.MatchesHost(kvp.Value.Url, url) <= Models.VaultItems.HostMatch.EXACT_HOST).Value
+                && HostResolver.MatchesHost(tempFavicon.Url, url) == Models.VaultItems.HostMatch.ExactMatch
+                ? FaviconAliases?.FirstOrDefault(kvp => kvp.Key == host && HostResolver.MatchesHost(kvp.Value.Url, url) <= Models.VaultItems.HostMatch.Match).Value
                 : tempFavicon;
 
             if (favicon is null)

@@ -190,5 +190,14 @@ namespace ObroRia.Services.Implementations
             ReceiveDeviceKeyEvent = null;
             CurrentReceiveDeviceKeyStage = null;
         }
+
+        public void FinishOnboardingStage(DateTime startTimestamp, DateTime endTimestamp, string stage, string status)
+        {
+            // Sent on its own, like a device-key flow with a single stage; the caller does not
+            // wait for it.
+            var stageEvent = new HivemindMultiStageEvent(EventType.StageViewed, PlatformVersion, ClientType.App, ClientVersion);
+            stageEvent.AddEvent(startTimestamp, endTimestamp, stage, status);
+            Task.Run(async () => await ApiClientService.SendHivemindEventAsync(stageEvent));
+        }
     }
 }

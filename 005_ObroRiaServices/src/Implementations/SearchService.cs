@@ -79,7 +79,7 @@ namespace ObroRia.Services.Implementations
             // used.
             if (VaultItems == null)
             {
-                return Result<List<RankedVaultItem>>.Failure(ErrorType.VaultLocked);
+                return Result<List<RankedVaultItem>>.Failure(ErrorType.Locked);
             }
 
             var rankedItems = VaultItems.Select(vaultItem => new RankedVaultItem(vaultItem, Matches(vaultItem, query, hostQueries, type, trashed)));

@@ -29,13 +29,13 @@ namespace ObroRia.Services.Implementations
 
             // generate new key ring & SRP verifier
             var keyResult = EncryptionService.GenerateKeys(vaultPass, newDeviceKey);
-            var srpResult = EncryptionService.CalculateSrpVerifier(email, vaultPass, newDeviceKey);
+            var srpResult = EncryptionService.CalculateSrpVerifier(email, vaultPass, newDeviceKey, ConstantDefinitions.OpsLimit, ConstantDefinitions.MemLimit);
 
             // Both the keys and the verifier are computed before either result is checked. The
             // server is contacted only if both succeeded.
             if (!keyResult.IsSuccess || !srpResult.IsSuccess)
             {
-                return Result<KeyRing>.Failure(ErrorType.EncryptionError);
+                return Result<KeyRing>.Failure(ErrorType.Encryption);
             }
 
             // Only the generated keys and the SRP verifier are sent; the password itself is not

@@ -584,7 +584,7 @@ namespace ObroRia.Services.Implementations
 
             // The initial status is derived from the stored sync date. This reads the vault, so it
             // depends on VaultService having been assigned above.
-            _syncStatus = LastSynced.HasValue ? SyncStatus.Synced : SyncStatus.NeverSynced;
+            _syncStatus = LastSynced.HasValue ? SyncStatus.Success : SyncStatus.NotSynced;
             IsSyncEnabled = true;
         }
 
@@ -654,14 +654,14 @@ namespace ObroRia.Services.Implementations
         /// Runs one full sync pass. Local pushes and pending deletions go out before anything is
         /// pulled, so the server lists fetched afterwards already reflect this device's changes.
         /// Returns AlreadySyncing or Locked without touching SyncStatus. Any step's error gives
-        /// FailedToSync and an Unknown failure, but the remaining steps still run.
+        /// CompletedWithError and an Unknown failure, but the remaining steps still run.
         /// </summary>
         public async Task<Result> SyncWithServerAsync()
         {
             // This guard only covers callers that reach it after SyncStatus has been set to
-            // Synching below. The status is set after the awaits-free checks, so two calls
+            // Syncing below. The status is set after the awaits-free checks, so two calls
             // entering at the same moment can both pass.
-            if (SyncStatus == SyncStatus.Synching)
+            if (SyncStatus == SyncStatus.Syncing)
             {
                 LoggerService.Log("SyncService: attempt to sync while sync already in progress");
                 return Result.Failure(ErrorType.AlreadySyncing);
@@ -709,7 +709,7 @@ namespace ObroRia.Services.Implementations
                 // Set before the first await, so the guard at the top rejects re-entry for the
                 // rest of the pass. The setter raises SyncStatusChanged only when the value
                 // changes.
-                SyncStatus = SyncStatus.Synching;
+                SyncStatus = SyncStatus.Syncing;
 
                 // Payment info is best effort. A failed fetch keeps the previous info and does not
                 // count as a sync error.
@@ -772,7 +772,7 @@ namespace ObroRia.Services.Implementations
                 ResetSyncTimer();
                 if (errors.Count > 0)
                 {
-                    SyncStatus = SyncStatus.FailedToSync;
+                    SyncStatus = SyncStatus.CompletedWithError;
                     // Background tasks are awaited before returning on both the failure and
                     // success paths. On the exception path below they are not awaited.
                     await Task.WhenAll(nonSyncTasks);
@@ -783,13 +783,13 @@ namespace ObroRia.Services.Implementations
                 // Stored in local time to match the cached value that the LastSynced getter
                 // produces with ToLocalTime.
                 _lastSynced = DateTime.Now;
-                SyncStatus = SyncStatus.Synced;
+                SyncStatus = SyncStatus.Success;
             }
             catch
             {
-                // Keeps the status from staying at Synching after an exception. Otherwise every
+                // Keeps the status from staying at Syncing after an exception. Otherwise every
                 // later call would return AlreadySyncing.
-                SyncStatus = SyncStatus.FailedToSync;
+                SyncStatus = SyncStatus.CompletedWithError;
                 throw;
             }
 

@@ -129,7 +129,7 @@ namespace ObroRia.Services.Implementations
         /// Tracks only whether a connection is open. GetVaultStatus asks the encryption service
         /// instead, so the two can disagree, for example after a failed keyring wipe in LockVault.
         /// </summary>
-        private VaultStatus VaultStatus => DatabaseConnection != null ? VaultStatus.VAULT_UNLOCKED : VaultStatus.NO_VAULT;
+        private VaultStatus VaultStatus => DatabaseConnection != null ? VaultStatus.Unlocked : VaultStatus.Locked;
 
         /// <summary>
         /// Persistence key of the encrypted database key. Changing it leaves existing vaults
@@ -218,7 +218,7 @@ namespace ObroRia.Services.Implementations
         internal void CloseDatabaseConnection()
         {
             // Safe to call repeatedly. DatabaseConnection is null afterwards, which is what makes
-            // VaultStatus read as NO_VAULT.
+            // VaultStatus read as Locked.
             DatabaseConnection?.Dispose();
             DatabaseConnection = null;
         }
@@ -480,7 +480,7 @@ namespace ObroRia.Services.Implementations
                 Logger.Log("VaultService: error creating vault database", LogLevel.Error);
             }
 
-            return Result.Failure(ErrorType.DATABASE_ERROR);
+            return Result.Failure(ErrorType.Database);
         }
 
 
@@ -507,7 +507,7 @@ namespace ObroRia.Services.Implementations
                 }
             }
 
-            return Result.Failure(ErrorType.UNKNOWN);
+            return Result.Failure(ErrorType.Unknown);
         }
         #endregion
 
@@ -545,14 +545,14 @@ namespace ObroRia.Services.Implementations
             if (!encPassword.IsSuccess)
             {
                 Logger.Log("VaultService: error retrieving database password", LogLevel.Error);
-                return Result.Failure(ErrorType.DATABASE_ERROR, ErrorSubType.DATABASE_PASSWORD_NOT_FOUND);
+                return Result.Failure(ErrorType.Database, ErrorSubType.DATABASE_PASSWORD_NOT_FOUND);
             }
 
             var decPassword = EncryptionService.DecryptString(encPassword.Value, "");
             if (!decPassword.IsSuccess)
             {
                 Logger.Log("VaultService: error decrypting database password", LogLevel.Error);
-                return Result.Failure(ErrorType.DATABASE_ERROR, ErrorSubType.DATABASE_PASSWORD_NOT_FOUND);
+                return Result.Failure(ErrorType.Database, ErrorSubType.DATABASE_PASSWORD_NOT_FOUND);
             }
 
             DatabasePassword = decPassword.Value;
@@ -699,10 +699,10 @@ namespace ObroRia.Services.Implementations
         {
             if (!EncryptionService.CheckInitialised().IsSuccess)
             {
-                return VaultStatus.NO_VAULT;
+                return VaultStatus.Locked;
             }
 
-            return VaultStatus.VAULT_UNLOCKED;
+            return VaultStatus.Unlocked;
         }
         #endregion
 
@@ -714,9 +714,9 @@ namespace ObroRia.Services.Implementations
         /// </summary>
         public Result<Vault> CreateVault(string name)
         {
-            if (VaultStatus == VaultStatus.NO_VAULT)
+            if (VaultStatus == VaultStatus.Locked)
             {
-                return Result<Vault>.Failure(ErrorType.LOCKED);
+                return Result<Vault>.Failure(ErrorType.Locked);
             }
 
             var vault = new Vault(Guid.NewGuid().ToString(), name, null);
@@ -724,16 +724,16 @@ namespace ObroRia.Services.Implementations
             if (!InsertVault(vault).IsSuccess)
             {
                 Logger.Log("VaultService: error creating vault", LogLevel.Error);
-                return Result<Vault>.Failure(ErrorType.DATABASE_ERROR);
+                return Result<Vault>.Failure(ErrorType.Database);
             }
             return vault.WrapResult();
         }
 
         public Result<List<Vault>> GetVaults()
         {
-            if (VaultStatus == VaultStatus.NO_VAULT)
+            if (VaultStatus == VaultStatus.Locked)
             {
-                return Result<List<Vault>>.Failure(ErrorType.LOCKED);
+                return Result<List<Vault>>.Failure(ErrorType.Locked);
             }
 
             var sql = $"SELECT {Columns.Vaults.Uuid}, {Columns.Vaults.Name}, {Columns.Vaults.DateSynced} FROM {Tables.Vaults}";
@@ -765,7 +765,7 @@ namespace ObroRia.Services.Implementations
                 catch (SqliteException e)
                 {
                     HandleSqliteException(e);
-                    return Result<List<Vault>>.Failure(ErrorType.DATABASE_ERROR);
+                    return Result<List<Vault>>.Failure(ErrorType.Database);
                 }
             }
         }
@@ -776,14 +776,14 @@ namespace ObroRia.Services.Implementations
         /// </summary>
         public Result DeleteVaultItem(VaultItem item)
         {
-            if (VaultStatus == VaultStatus.NO_VAULT)
+            if (VaultStatus == VaultStatus.Locked)
             {
-                return Result.Failure(ErrorType.LOCKED);
+                return Result.Failure(ErrorType.Locked);
             }
 
             if (item.Content == null)
             {
-                return Result.Failure(ErrorType.DATABASE_ERROR, ErrorSubType.WRONG_PASSWORD);
+                return Result.Failure(ErrorType.Database, ErrorSubType.WRONG_PASSWORD);
             }
 
             var deleteVaultItemSql = $"DELETE FROM {Tables.VaultItems} WHERE {Columns.VaultItems.Uuid}=@uuid";
@@ -815,11 +815,11 @@ namespace ObroRia.Services.Implementations
                                 // back, so the delete is undone.
                                 if (deleteVaultItemCmd.ExecuteNonQuery() == 0)
                                 {
-                                    return Result.Failure(ErrorType.NOT_FOUND);
+                                    return Result.Failure(ErrorType.NotFound);
                                 }
                                 if (insertPendingDeleteCmd.ExecuteNonQuery() != 1)
                                 {
-                                    return Result.Failure(ErrorType.DATABASE_ERROR);
+                                    return Result.Failure(ErrorType.Database);
                                 }
                                 transaction.Commit();
                             }
@@ -827,7 +827,7 @@ namespace ObroRia.Services.Implementations
                             {
                                 HandleSqliteException(e);
                                 transaction.Rollback();
-                                return Result.Failure(ErrorType.DATABASE_ERROR);
+                                return Result.Failure(ErrorType.Database);
                             }
                         }
                     }
@@ -849,15 +849,15 @@ namespace ObroRia.Services.Implementations
         /// </summary>
         public Result BulkDeleteVaultItem(List<VaultItem> items)
         {
-            if (VaultStatus == VaultStatus.NO_VAULT)
+            if (VaultStatus == VaultStatus.Locked)
             {
-                return Result.Failure(ErrorType.LOCKED);
+                return Result.Failure(ErrorType.Locked);
             }
 
             var decryptedItems = items.Where(item => item.Content != null).ToList();
             if (decryptedItems.Count == 0)
             {
-                return Result.Failure(ErrorType.DATABASE_ERROR, ErrorSubType.WRONG_PASSWORD);
+                return Result.Failure(ErrorType.Database, ErrorSubType.WRONG_PASSWORD);
             }
 
             var results = new List<Result>();
@@ -880,7 +880,7 @@ namespace ObroRia.Services.Implementations
                                 // delete is queued for it.
                                 if (deleteVaultItemCmd.ExecuteNonQuery() != 1)
                                 {
-                                    results.Add(Result.Failure(ErrorType.DATABASE_ERROR));
+                                    results.Add(Result.Failure(ErrorType.Database));
                                     continue;
                                 }
                             }
@@ -890,7 +890,7 @@ namespace ObroRia.Services.Implementations
                                 insertPendingDeleteCmd.Parameters.AddWithValue("@uuid",
                                     item.PreviousUuid != null && !item.DateSynced.HasValue ? item.PreviousUuid : item.Uuid);
                                 insertPendingDeleteCmd.Parameters.AddWithValue("@vaultUuid", item.VaultUuid);
-                                results.Add(insertPendingDeleteCmd.ExecuteNonQuery() == 1 ? Result.Success() : Result.Failure(ErrorType.DATABASE_ERROR));
+                                results.Add(insertPendingDeleteCmd.ExecuteNonQuery() == 1 ? Result.Success() : Result.Failure(ErrorType.Database));
                             }
                         }
                         transaction.Commit();
@@ -899,7 +899,7 @@ namespace ObroRia.Services.Implementations
                     {
                         HandleSqliteException(e);
                         transaction.Rollback();
-                        return Result.Failure(ErrorType.DATABASE_ERROR);
+                        return Result.Failure(ErrorType.Database);
                     }
                 }
 
@@ -919,9 +919,9 @@ namespace ObroRia.Services.Implementations
         public Result<DateTime> GetLastSyncDate()
         {
 
-            if (VaultStatus == VaultStatus.NO_VAULT)
+            if (VaultStatus == VaultStatus.Locked)
             {
-                return Result<DateTime>.Failure(ErrorType.LOCKED);
+                return Result<DateTime>.Failure(ErrorType.Locked);
             }
 
             return SelectGeneralValue(GeneralTableKeys.DateSynced).Map(v => ParseNullableDate(v)).Then(d =>
@@ -936,9 +936,9 @@ namespace ObroRia.Services.Implementations
         /// </summary>
         public Result<VaultItem> GetVaultItem(string uuid)
         {
-            if (VaultStatus == VaultStatus.NO_VAULT)
+            if (VaultStatus == VaultStatus.Locked)
             {
-                return Result<VaultItem>.Failure(ErrorType.LOCKED);
+                return Result<VaultItem>.Failure(ErrorType.Locked);
             }
 
             var sql = $"SELECT {Columns.VaultItems.All} FROM {Tables.VaultItems} WHERE {Columns.VaultItems.Uuid}=@uuid";
@@ -964,19 +964,19 @@ namespace ObroRia.Services.Implementations
                                     reader.GetNullableString(7));
                                 if (item == null)
                                 {
-                                    return Result<VaultItem>.Failure(ErrorType.DATABASE_ERROR);
+                                    return Result<VaultItem>.Failure(ErrorType.Database);
                                 }
 
                                 return item.WrapResult();
                             }
 
-                            return Result<VaultItem>.Failure(ErrorType.NOT_FOUND);
+                            return Result<VaultItem>.Failure(ErrorType.NotFound);
                         }
                     }
                     catch (SqliteException e)
                     {
                         HandleSqliteException(e);
-                        return Result<VaultItem>.Failure(ErrorType.DATABASE_ERROR);
+                        return Result<VaultItem>.Failure(ErrorType.Database);
                     }
                 }
             }
@@ -984,9 +984,9 @@ namespace ObroRia.Services.Implementations
 
         public Result InsertVaultItem(VaultItem item)
         {
-            if (VaultStatus == VaultStatus.NO_VAULT)
+            if (VaultStatus == VaultStatus.Locked)
             {
-                return Result<VaultItem>.Failure(ErrorType.LOCKED);
+                return Result<VaultItem>.Failure(ErrorType.Locked);
             }
 
             var result = InsertVaultItemInternal(item);
@@ -1005,9 +1005,9 @@ namespace ObroRia.Services.Implementations
         /// </summary>
         public Result BulkInsertPendingDeletes(List<PendingDelete> pendingDeletes)
         {
-            if (VaultStatus == VaultStatus.NO_VAULT)
+            if (VaultStatus == VaultStatus.Locked)
             {
-                return Result.Failure(ErrorType.LOCKED);
+                return Result.Failure(ErrorType.Locked);
             }
 
             lock (_connectionLock)
@@ -1035,7 +1035,7 @@ namespace ObroRia.Services.Implementations
                     {
                         HandleSqliteException(e);
                         transaction.Rollback();
-                        return Result.Failure(ErrorType.DATABASE_ERROR);
+                        return Result.Failure(ErrorType.Database);
                     }
                 }
             }
@@ -1050,9 +1050,9 @@ namespace ObroRia.Services.Implementations
         /// </summary>
         internal Result BulkInsertApiVaultItem(List<ApiVaultItem> items, bool notifyChange = true)
         {
-            if (VaultStatus == VaultStatus.NO_VAULT)
+            if (VaultStatus == VaultStatus.Locked)
             {
-                return Result.Failure(ErrorType.LOCKED);
+                return Result.Failure(ErrorType.Locked);
             }
 
             lock (_connectionLock)
@@ -1088,7 +1088,7 @@ namespace ObroRia.Services.Implementations
                     {
                         HandleSqliteException(e);
                         transaction.Rollback();
-                        return Result.Failure(ErrorType.DATABASE_ERROR);
+                        return Result.Failure(ErrorType.Database);
                     }
                 }
             }
@@ -1108,9 +1108,9 @@ namespace ObroRia.Services.Implementations
         /// </summary>
         public Result BulkInsertVaultItem(List<VaultItem> items)
         {
-            if (VaultStatus == VaultStatus.NO_VAULT)
+            if (VaultStatus == VaultStatus.Locked)
             {
-                return Result.Failure(ErrorType.LOCKED);
+                return Result.Failure(ErrorType.Locked);
             }
 
             var apiItems = items.Select(i => VaultItemService.ConvertToApiRepresentation(i)).Where(i => i != null);
@@ -1124,9 +1124,9 @@ namespace ObroRia.Services.Implementations
         /// </summary>
         public Result<VaultItem> TrashVaultItem(VaultItem item)
         {
-            if (VaultStatus == VaultStatus.NO_VAULT)
+            if (VaultStatus == VaultStatus.Locked)
             {
-                return Result<VaultItem>.Failure(ErrorType.LOCKED);
+                return Result<VaultItem>.Failure(ErrorType.Locked);
             }
 
             if (item.Metadata.IsTrashed)
@@ -1138,7 +1138,7 @@ namespace ObroRia.Services.Implementations
 
             if (trashedCopy == null)
             {
-                return Result<VaultItem>.Failure(ErrorType.DATABASE_ERROR, ErrorSubType.WRONG_PASSWORD);
+                return Result<VaultItem>.Failure(ErrorType.Database, ErrorSubType.WRONG_PASSWORD);
             }
 
             return UpdateVaultItemInternal(trashedCopy, item, false, true);
@@ -1150,9 +1150,9 @@ namespace ObroRia.Services.Implementations
         /// </summary>
         public Result<VaultItem> RestoreVaultItem(VaultItem item)
         {
-            if (VaultStatus == VaultStatus.NO_VAULT)
+            if (VaultStatus == VaultStatus.Locked)
             {
-                return Result<VaultItem>.Failure(ErrorType.LOCKED);
+                return Result<VaultItem>.Failure(ErrorType.Locked);
             }
 
             if (!item.Metadata.IsTrashed)
@@ -1164,7 +1164,7 @@ namespace ObroRia.Services.Implementations
 
             if (restoredCopy == null)
             {
-                return Result<VaultItem>.Failure(ErrorType.DATABASE_ERROR, ErrorSubType.WRONG_PASSWORD);
+                return Result<VaultItem>.Failure(ErrorType.Database, ErrorSubType.WRONG_PASSWORD);
             }
 
             return UpdateVaultItemInternal(restoredCopy, item, false, true);
@@ -1172,9 +1172,9 @@ namespace ObroRia.Services.Implementations
 
         public Result UpdateSyncDate()
         {
-            if (VaultStatus == VaultStatus.NO_VAULT)
+            if (VaultStatus == VaultStatus.Locked)
             {
-                return Result.Failure(ErrorType.LOCKED);
+                return Result.Failure(ErrorType.Locked);
             }
 
             return InsertGeneralValue(GeneralTableKeys.DateSynced, DateTime.UtcNow.ToString("u"));
@@ -1197,20 +1197,20 @@ namespace ObroRia.Services.Implementations
         /// </summary>
         private Result<VaultItem> UpdateVaultItemInternal(VaultItem newItem, VaultItem oldItem, bool dateFilledUpdate, bool notifyChange)
         {
-            if (VaultStatus == VaultStatus.NO_VAULT)
+            if (VaultStatus == VaultStatus.Locked)
             {
-                return Result<VaultItem>.Failure(ErrorType.LOCKED);
+                return Result<VaultItem>.Failure(ErrorType.Locked);
             }
             
             if ((newItem.Content == null) || (oldItem.Content == null))
             {
-                return Result<VaultItem>.Failure(ErrorType.DATABASE_ERROR, ErrorSubType.WRONG_PASSWORD);
+                return Result<VaultItem>.Failure(ErrorType.Database, ErrorSubType.WRONG_PASSWORD);
             }
 
             var encryptMetaDataResult = VaultItemService.EncryptVaultItemMetadata(newItem);
             if (!encryptMetaDataResult.IsSuccess)
             {
-                return Result<VaultItem>.Failure(ErrorType.ENCRYPTION_ERROR);
+                return Result<VaultItem>.Failure(ErrorType.Encryption);
             }
             
             //if dateSynced == null then do not create a new vault item version, update existing entries
@@ -1252,11 +1252,11 @@ namespace ObroRia.Services.Implementations
                             // dispose leaves the table unchanged.
                             if (deleteVaultItemCmd.ExecuteNonQuery() == 0)
                             {
-                                return Result<VaultItem>.Failure(ErrorType.NOT_FOUND);
+                                return Result<VaultItem>.Failure(ErrorType.NotFound);
                             }
                             if (insertVaultItemCmd.ExecuteNonQuery() != 1)
                             {
-                                return Result<VaultItem>.Failure(ErrorType.DATABASE_ERROR);
+                                return Result<VaultItem>.Failure(ErrorType.Database);
                             }
                             transaction.Commit();
                         }
@@ -1264,7 +1264,7 @@ namespace ObroRia.Services.Implementations
                         {
                             HandleSqliteException(e);
                             transaction.Rollback();
-                            return Result<VaultItem>.Failure(ErrorType.DATABASE_ERROR);
+                            return Result<VaultItem>.Failure(ErrorType.Database);
                         }
                     }
                 }
@@ -1296,16 +1296,16 @@ namespace ObroRia.Services.Implementations
         /// </summary>
         private Result BulkUpdateVaultItem(List<(VaultItem NewItem, VaultItem OldItem)> updates)
         {
-            if (VaultStatus == VaultStatus.NO_VAULT)
+            if (VaultStatus == VaultStatus.Locked)
             {
-                return Result.Failure(ErrorType.LOCKED);
+                return Result.Failure(ErrorType.Locked);
             }
 
             // Only checks that at least one pair has both contents present.
             if (updates.Where(update => (update.Item1.Content != null) && (update.Item2.Content != null)).ToList()
                     .Count == 0)
             {
-                return Result.Failure(ErrorType.DATABASE_ERROR, ErrorSubType.WRONG_PASSWORD);
+                return Result.Failure(ErrorType.Database, ErrorSubType.WRONG_PASSWORD);
             }
 
             var results = new List<Result>();
@@ -1347,7 +1347,7 @@ namespace ObroRia.Services.Implementations
                                 deleteCmd.Parameters.AddWithValue("@uuid", oldItem.Uuid);
                                 if (deleteCmd.ExecuteNonQuery() != 1)
                                 {
-                                    results.Add(Result.Failure(ErrorType.DATABASE_ERROR));
+                                    results.Add(Result.Failure(ErrorType.Database));
                                     continue;
                                 }
 
@@ -1375,7 +1375,7 @@ namespace ObroRia.Services.Implementations
                                     JsonConvert.SerializeObject(newItem.Content.EncryptedContent));
                                 results.Add(insertCmd.ExecuteNonQuery() == 1
                                     ? Result.Success()
-                                    : Result.Failure(ErrorType.DATABASE_ERROR));
+                                    : Result.Failure(ErrorType.Database));
                             }
                         }
 
@@ -1385,7 +1385,7 @@ namespace ObroRia.Services.Implementations
                     {
                         HandleSqliteException(e);
                         transaction.Rollback();
-                        return Result.Failure(ErrorType.DATABASE_ERROR);
+                        return Result.Failure(ErrorType.Database);
                     }
                 }
             }
@@ -1403,9 +1403,9 @@ namespace ObroRia.Services.Implementations
         /// </summary>
         public Result BulkTrashVaultItem(List<VaultItem> items)
         {
-            if (VaultStatus == VaultStatus.NO_VAULT)
+            if (VaultStatus == VaultStatus.Locked)
             {
-                return Result.Failure(ErrorType.LOCKED);
+                return Result.Failure(ErrorType.Locked);
             }
 
             var updates = items
@@ -1423,9 +1423,9 @@ namespace ObroRia.Services.Implementations
         /// </summary>
         public Result BulkRestoreVaultItem(List<VaultItem> items)
         {
-            if (VaultStatus == VaultStatus.NO_VAULT)
+            if (VaultStatus == VaultStatus.Locked)
             {
-                return Result.Failure(ErrorType.LOCKED);
+                return Result.Failure(ErrorType.Locked);
             }
 
             var updates = items.Where(item => item.Metadata.IsTrashed)
@@ -1456,9 +1456,9 @@ namespace ObroRia.Services.Implementations
         /// </summary>
         public Result UpdateVaultItemSyncDate(ApiVaultItem item, string oldUuid)
         {
-            if (VaultStatus == VaultStatus.NO_VAULT)
+            if (VaultStatus == VaultStatus.Locked)
             {
-                return Result.Failure(ErrorType.LOCKED);
+                return Result.Failure(ErrorType.Locked);
             }
 
             VaultItem notifiableItem = null;
@@ -1518,7 +1518,7 @@ namespace ObroRia.Services.Implementations
                             Logger.Log(exception);
                         }
 
-                        return Result.Failure(ErrorType.DATABASE_ERROR);
+                        return Result.Failure(ErrorType.Database);
                     }
                 }
             }
@@ -1534,9 +1534,9 @@ namespace ObroRia.Services.Implementations
 
         public Result<List<PendingDelete>> GetPendingDeletes()
         {
-            if (VaultStatus == VaultStatus.NO_VAULT)
+            if (VaultStatus == VaultStatus.Locked)
             {
-                return Result<List<PendingDelete>>.Failure(ErrorType.LOCKED);
+                return Result<List<PendingDelete>>.Failure(ErrorType.Locked);
             }
 
             var sql = $"SELECT {Columns.PendingDeletes.Uuid},{Columns.PendingDeletes.VaultUuid} FROM {Tables.PendingDeletes}";
@@ -1565,7 +1565,7 @@ namespace ObroRia.Services.Implementations
                 catch (SqliteException e)
                 {
                     HandleSqliteException(e);
-                    return Result<List<PendingDelete>>.Failure(ErrorType.DATABASE_ERROR);
+                    return Result<List<PendingDelete>>.Failure(ErrorType.Database);
                 }
             }
         }
@@ -1575,9 +1575,9 @@ namespace ObroRia.Services.Implementations
         /// </summary>
         public Result<Vault> UpdateOrInsertVault(Vault vault)
         {
-            if (VaultStatus == VaultStatus.NO_VAULT)
+            if (VaultStatus == VaultStatus.Locked)
             {
-                return Result<Vault>.Failure(ErrorType.LOCKED);
+                return Result<Vault>.Failure(ErrorType.Locked);
             }
 
             var getVault = GetVault(vault.Uuid);
@@ -1590,9 +1590,9 @@ namespace ObroRia.Services.Implementations
         /// </summary>
         public Result DeleteFromPendingDelete(string uuid, string vaultUuid)
         {
-            if (VaultStatus == VaultStatus.NO_VAULT)
+            if (VaultStatus == VaultStatus.Locked)
             {
-                return Result.Failure(ErrorType.LOCKED);
+                return Result.Failure(ErrorType.Locked);
             }
 
             var sql = $"DELETE FROM {Tables.PendingDeletes} WHERE {Columns.PendingDeletes.Uuid}=@uuid AND " +
@@ -1608,7 +1608,7 @@ namespace ObroRia.Services.Implementations
                     {
                         if (cmd.ExecuteNonQuery() == 0)
                         {
-                            return Result.Failure(ErrorType.NOT_FOUND);
+                            return Result.Failure(ErrorType.NotFound);
                         }
 
                         return Result.Success();
@@ -1618,7 +1618,7 @@ namespace ObroRia.Services.Implementations
                         HandleSqliteException(e);
                     }
 
-                    return Result.Failure(ErrorType.DATABASE_ERROR);
+                    return Result.Failure(ErrorType.Database);
                 }
             }
         }
@@ -1630,9 +1630,9 @@ namespace ObroRia.Services.Implementations
         /// </summary>
         public Result DeleteVaultItemFromUuid(string uuid, string vaultUuid)
         {
-            if (VaultStatus == VaultStatus.NO_VAULT)
+            if (VaultStatus == VaultStatus.Locked)
             {
-                return Result.Failure(ErrorType.LOCKED);
+                return Result.Failure(ErrorType.Locked);
             }
 
             var selectSql = $"SELECT {Columns.VaultItems.All} FROM {Tables.VaultItems} WHERE {Columns.VaultItems.Uuid}=@uuid";
@@ -1671,12 +1671,12 @@ namespace ObroRia.Services.Implementations
                                 }
                                 else
                                 {
-                                    return Result.Failure(ErrorType.NOT_FOUND);
+                                    return Result.Failure(ErrorType.NotFound);
                                 }
                             }
                             if (deleteCmd.ExecuteNonQuery() != 1)
                             {
-                                return Result.Failure(ErrorType.NOT_FOUND);
+                                return Result.Failure(ErrorType.NotFound);
                             }
                             transaction.Commit();
                         }
@@ -1684,7 +1684,7 @@ namespace ObroRia.Services.Implementations
                         {
                             HandleSqliteException(e);
                             transaction.Rollback();
-                            return Result.Failure(ErrorType.DATABASE_ERROR);
+                            return Result.Failure(ErrorType.Database);
                         }
                     }
                 }
@@ -1705,9 +1705,9 @@ namespace ObroRia.Services.Implementations
 
         public Result<List<VaultItem>> GetVaultItems()
         {
-            if (VaultStatus == VaultStatus.NO_VAULT)
+            if (VaultStatus == VaultStatus.Locked)
             {
-                return Result<List<VaultItem>>.Failure(ErrorType.LOCKED);
+                return Result<List<VaultItem>>.Failure(ErrorType.Locked);
             }
 
             return SelectAllVaultItems();
@@ -1715,9 +1715,9 @@ namespace ObroRia.Services.Implementations
 
         public Result<List<ApiVaultItem>> GetApiVaultItems()
         {
-            if (VaultStatus == VaultStatus.NO_VAULT)
+            if (VaultStatus == VaultStatus.Locked)
             {
-                return Result<List<ApiVaultItem>>.Failure(ErrorType.LOCKED);
+                return Result<List<ApiVaultItem>>.Failure(ErrorType.Locked);
             }
 
             return SelectAllApiVaultItems();
@@ -1729,9 +1729,9 @@ namespace ObroRia.Services.Implementations
         /// </summary>
         public Result<List<ApiVaultItem>> GetUnsyncedVaultItems()
         {
-            if (VaultStatus == VaultStatus.NO_VAULT)
+            if (VaultStatus == VaultStatus.Locked)
             {
-                return Result<List<ApiVaultItem>>.Failure(ErrorType.LOCKED);
+                return Result<List<ApiVaultItem>>.Failure(ErrorType.Locked);
             }
 
             var getItemsResult = SelectAllApiVaultItems();
@@ -1749,9 +1749,9 @@ namespace ObroRia.Services.Implementations
         /// </summary>
         public Result<Dictionary<string, bool>> GetVaultItemUuidsForVault(Vault vault)
         {
-            if (VaultStatus == VaultStatus.NO_VAULT)
+            if (VaultStatus == VaultStatus.Locked)
             {
-                return Result<Dictionary<string, bool>>.Failure(ErrorType.LOCKED);
+                return Result<Dictionary<string, bool>>.Failure(ErrorType.Locked);
             }
 
             var sql = $"SELECT {Columns.VaultItems.Uuid}," +
@@ -1781,16 +1781,16 @@ namespace ObroRia.Services.Implementations
                 catch (SqliteException e)
                 {
                     HandleSqliteException(e);
-                    return Result<Dictionary<string, bool>>.Failure(ErrorType.DATABASE_ERROR);
+                    return Result<Dictionary<string, bool>>.Failure(ErrorType.Database);
                 }
             }
         }
 
         public Result<ApiVaultItem> GetApiVaultItem(string uuid)
         {
-            if (VaultStatus == VaultStatus.NO_VAULT)
+            if (VaultStatus == VaultStatus.Locked)
             {
-                return Result<ApiVaultItem>.Failure(ErrorType.LOCKED);
+                return Result<ApiVaultItem>.Failure(ErrorType.Locked);
             }
 
             var sql = $"SELECT {Columns.VaultItems.All} FROM {Tables.VaultItems} WHERE {Columns.VaultItems.Uuid}=@uuid";
@@ -1815,14 +1815,14 @@ namespace ObroRia.Services.Implementations
                                     reader.GetNullableString(7)).WrapResult();
                             }
 
-                            return Result<ApiVaultItem>.Failure(ErrorType.NOT_FOUND);
+                            return Result<ApiVaultItem>.Failure(ErrorType.NotFound);
                         }
                     }
                 }
                 catch (SqliteException e)
                 {
                     HandleSqliteException(e);
-                    return Result<ApiVaultItem>.Failure(ErrorType.DATABASE_ERROR);
+                    return Result<ApiVaultItem>.Failure(ErrorType.Database);
                 }
             }
         }
@@ -1833,15 +1833,15 @@ namespace ObroRia.Services.Implementations
         /// </summary>
         public Result InsertApiVaultItem(ApiVaultItem item)
         {
-            if (VaultStatus == VaultStatus.NO_VAULT)
+            if (VaultStatus == VaultStatus.Locked)
             {
-                return Result.Failure(ErrorType.LOCKED);
+                return Result.Failure(ErrorType.Locked);
             }
 
             var vaultItem = VaultItemService.InstantiateVaultItem(item);
             if (vaultItem == null)
             {
-                return Result.Failure(ErrorType.DATABASE_ERROR);
+                return Result.Failure(ErrorType.Database);
             }
 
             var insertResult = InsertVaultItemInternal(item);
@@ -1859,9 +1859,9 @@ namespace ObroRia.Services.Implementations
         /// </summary>
         public Result<string> GetPslChecksum()
         {
-            if (VaultStatus == VaultStatus.NO_VAULT)
+            if (VaultStatus == VaultStatus.Locked)
             {
-                return Result<string>.Failure(ErrorType.LOCKED);
+                return Result<string>.Failure(ErrorType.Locked);
             }
 
             return SelectGeneralValue(GeneralTableKeys.PslChecksum);
@@ -1872,9 +1872,9 @@ namespace ObroRia.Services.Implementations
         /// </summary>
         public Result<DateTime> GetPslLastModified()
         {
-            if (VaultStatus == VaultStatus.NO_VAULT)
+            if (VaultStatus == VaultStatus.Locked)
             {
-                return Result<DateTime>.Failure(ErrorType.LOCKED);
+                return Result<DateTime>.Failure(ErrorType.Locked);
             }
 
             // The date comes from the row's date_modified, that is, the last time the checksum was
@@ -1884,9 +1884,9 @@ namespace ObroRia.Services.Implementations
         }
         public Result<Domains> GetDomainWhitelist()
         {
-            if (VaultStatus == VaultStatus.NO_VAULT)
+            if (VaultStatus == VaultStatus.Locked)
             {
-                return Result<Domains>.Failure(ErrorType.LOCKED);
+                return Result<Domains>.Failure(ErrorType.Locked);
             }
 
             return SelectGeneralValue(GeneralTableKeys.DomainWhitelist).Map(s =>  JsonConvert.DeserializeObject<Domains>(s));
@@ -1897,9 +1897,9 @@ namespace ObroRia.Services.Implementations
         /// </summary>
         public Result UpdatePslChecksum(string checksum)
         {
-            if (VaultStatus == VaultStatus.NO_VAULT)
+            if (VaultStatus == VaultStatus.Locked)
             {
-                return Result.Failure(ErrorType.LOCKED);
+                return Result.Failure(ErrorType.Locked);
             }
 
             return InsertGeneralValue(GeneralTableKeys.PslChecksum, checksum);
@@ -1910,9 +1910,9 @@ namespace ObroRia.Services.Implementations
         /// </summary>
         public Result UpdateDomainWhitelist(Domains whitelist)
         {
-            if (VaultStatus == VaultStatus.NO_VAULT)
+            if (VaultStatus == VaultStatus.Locked)
             {
-                return Result.Failure(ErrorType.LOCKED);
+                return Result.Failure(ErrorType.Locked);
             }
 
             // A null whitelist is passed on as SQL NULL.
@@ -1924,9 +1924,9 @@ namespace ObroRia.Services.Implementations
         /// </summary>
         public Result DeletePslChecksum()
         {
-            if (VaultStatus == VaultStatus.NO_VAULT)
+            if (VaultStatus == VaultStatus.Locked)
             {
-                return Result.Failure(ErrorType.LOCKED);
+                return Result.Failure(ErrorType.Locked);
             }
 
             return DeleteGeneralValue(GeneralTableKeys.PslChecksum);
@@ -1934,9 +1934,9 @@ namespace ObroRia.Services.Implementations
 
         public Result DeleteDomainWhitelist()
         {
-            if (VaultStatus == VaultStatus.NO_VAULT)
+            if (VaultStatus == VaultStatus.Locked)
             {
-                return Result.Failure(ErrorType.LOCKED);
+                return Result.Failure(ErrorType.Locked);
             }
 
             return DeleteGeneralValue(GeneralTableKeys.DomainWhitelist);
@@ -1977,7 +1977,7 @@ namespace ObroRia.Services.Implementations
                         HandleSqliteException(e);
                     }
 
-                    return Result.Failure(ErrorType.DATABASE_ERROR);
+                    return Result.Failure(ErrorType.Database);
                 }
             }
         }
@@ -1987,7 +1987,7 @@ namespace ObroRia.Services.Implementations
             var apiItem = VaultItemService.ConvertToApiRepresentation(item);
             if (apiItem == null)
             {
-                return Result.Failure(ErrorType.DATABASE_ERROR);
+                return Result.Failure(ErrorType.Database);
             }
 
             return InsertVaultItemInternal(apiItem);
@@ -2027,7 +2027,7 @@ namespace ObroRia.Services.Implementations
                         HandleSqliteException(e);
                     }
 
-                    return Result.Failure(ErrorType.DATABASE_ERROR);
+                    return Result.Failure(ErrorType.Database);
                 }
             }
         }
@@ -2048,7 +2048,7 @@ namespace ObroRia.Services.Implementations
                     {
                         if (cmd.ExecuteNonQuery() == 0)
                         {
-                            return Result.Failure(ErrorType.NOT_FOUND);
+                            return Result.Failure(ErrorType.NotFound);
                         }
 
                         return Result.Success();
@@ -2058,7 +2058,7 @@ namespace ObroRia.Services.Implementations
                         HandleSqliteException(e);
                     }
 
-                    return Result.Failure(ErrorType.DATABASE_ERROR);
+                    return Result.Failure(ErrorType.Database);
                 }
             }
         }
@@ -2087,7 +2087,7 @@ namespace ObroRia.Services.Implementations
                     catch (SqliteException e)
                     {
                         HandleSqliteException(e);
-                        return Result.Failure(ErrorType.DATABASE_ERROR);
+                        return Result.Failure(ErrorType.Database);
                     }
                 }
             }
@@ -2113,14 +2113,14 @@ namespace ObroRia.Services.Implementations
                                     ParseNullableDate(reader.GetString(2))));
                             }
 
-                            return Result<Vault>.Failure(ErrorType.NOT_FOUND);
+                            return Result<Vault>.Failure(ErrorType.NotFound);
                         }
                     }
                 }
                 catch (SqliteException e)
                 {
                     HandleSqliteException(e);
-                    return Result<Vault>.Failure(ErrorType.DATABASE_ERROR);
+                    return Result<Vault>.Failure(ErrorType.Database);
                 }
             }
         }
@@ -2147,7 +2147,7 @@ namespace ObroRia.Services.Implementations
                     {
                         if (cmd.ExecuteNonQuery() == 0)
                         {
-                            return Result.Failure(ErrorType.NOT_FOUND);
+                            return Result.Failure(ErrorType.NotFound);
                         }
 
                         return Result.Success();
@@ -2155,7 +2155,7 @@ namespace ObroRia.Services.Implementations
                     catch (SqliteException e)
                     {
                         HandleSqliteException(e);
-                        return Result.Failure(ErrorType.DATABASE_ERROR);
+                        return Result.Failure(ErrorType.Database);
                     }
                 }
             }
@@ -2195,7 +2195,7 @@ namespace ObroRia.Services.Implementations
                 catch (SqliteException e)
                 {
                     HandleSqliteException(e);
-                    return Result<List<ApiVaultItem>>.Failure(ErrorType.DATABASE_ERROR);
+                    return Result<List<ApiVaultItem>>.Failure(ErrorType.Database);
                 }
             }
         }
@@ -2242,7 +2242,7 @@ namespace ObroRia.Services.Implementations
                 catch (SqliteException e)
                 {
                     HandleSqliteException(e);
-                    return Result<List<VaultItem>>.Failure(ErrorType.DATABASE_ERROR);
+                    return Result<List<VaultItem>>.Failure(ErrorType.Database);
                 }
             }
         }
@@ -2301,14 +2301,14 @@ namespace ObroRia.Services.Implementations
                                 return (reader.GetNullableString(1), reader.GetNullableString(2)).WrapResult();
                             }
 
-                            return Result<(string viewValue, string dateModified)>.Failure(ErrorType.NOT_FOUND);
+                            return Result<(string viewValue, string dateModified)>.Failure(ErrorType.NotFound);
                         }
                     }
                 }
                 catch (SqliteException e)
                 {
                     HandleSqliteException(e);
-                    return Result<(string viewValue, string dateModified)>.Failure(ErrorType.DATABASE_ERROR);
+                    return Result<(string viewValue, string dateModified)>.Failure(ErrorType.Database);
                 }
             }
         }
@@ -2345,7 +2345,7 @@ namespace ObroRia.Services.Implementations
                     catch (SqliteException e)
                     {
                         HandleSqliteException(e);
-                        return Result.Failure(ErrorType.DATABASE_ERROR);
+                        return Result.Failure(ErrorType.Database);
                     }
                 }
             }
@@ -2372,7 +2372,7 @@ namespace ObroRia.Services.Implementations
                     catch (SqliteException e)
                     {
                         HandleSqliteException(e);
-                        return Result.Failure(ErrorType.DATABASE_ERROR);
+                        return Result.Failure(ErrorType.Database);
                     }
                 }
             }

@@ -7,6 +7,9 @@ namespace ObroRia.Services.Interfaces
     {
         Hidden,
         Minimized,
-        Full
+        Full,
+        // The view models' names for the same states.
+        Small = Minimized,
+        Large = Full
     }
 }

@@ -7,6 +7,12 @@ namespace ObroRia.Services.Interfaces
     {
         Show,
         Click,
-        Dismiss
+        Dismiss,
+        // The view models' names for the same interactions.
+        View = Show,
+        Shown = Show,
+        Clicked = Click,
+        Close = Dismiss,
+        Closed = Dismiss
     }
 }

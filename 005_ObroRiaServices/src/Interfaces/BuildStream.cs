@@ -7,6 +7,8 @@ namespace ObroRia.Services.Interfaces
     {
         Internal,
         Beta,
-        Release
+        Release,
+        // The settings page's name for the release stream.
+        Live = Release
     }
 }

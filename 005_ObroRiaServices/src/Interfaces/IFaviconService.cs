@@ -28,6 +28,6 @@ namespace ObroRia.Services.Interfaces
 
         string GetPlaceholderText(string name);
 
-        List<ValueTuple<string, string, string>> GetMatchingItems(string query);
+        List<(string name, string image, string url)> GetMatchingItems(string query);
     }
 }

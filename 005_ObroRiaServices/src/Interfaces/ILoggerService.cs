@@ -9,7 +9,7 @@ namespace ObroRia.Services.Interfaces
     {
         void Log(string message);
 
-        void Log(string message, LogLevel level);
+        void Log(string message, LogLevel logLevel);
 
         void Log(Exception e);
 

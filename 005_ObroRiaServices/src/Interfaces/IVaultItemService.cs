@@ -5,7 +5,6 @@ using ObroRia.Models;
 using ObroRia.Models.Encryption;
 using ObroRia.Models.VaultItems;
 using ObroRia.Models.VaultItems.CreditCardItem;
-using ObroRia.Models.VaultItems.IdentityItem;
 using ObroRia.Models.VaultItems.LoginItem;
 using ObroRia.Models.VaultItems.NoteItem;
 

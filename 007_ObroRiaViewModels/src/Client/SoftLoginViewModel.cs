@@ -124,7 +124,7 @@ namespace ObroRia.ViewModels.Client
 
             IsLoading = true;
 
-            Result result = await AuthenticationService.LoginAsync(Email, password, NewDeviceKey, rememberMe: false);
+            Result result = await AuthenticationService.LoginAsync(Email, password, NewDeviceKey, forceUpdateKeyring: false);
 
             if (!result.IsSuccess)
             {

@@ -1,4 +1,3 @@
-using ObroRia.Models.Entries;
 using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;

@@ -1,7 +1,6 @@
 using System;
 using ObroRia.Models.VaultItems;
 using ObroRia.Models.VaultItems.CreditCardItem;
-using ObroRia.Models.VaultItems.CreditCardItem.FieldTypes;
 using ObroRia.Models.VaultItems.LoginItem;
 using ObroRia.Models.VaultItems.NoteItem;
 using ObroRia.Services.Interfaces;

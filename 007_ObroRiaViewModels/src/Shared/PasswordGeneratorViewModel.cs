@@ -336,7 +336,7 @@ namespace ObroRia.ViewModels.Shared
             var metadata = new LoginItemMetadata(PageUrl, null, null, null, false, 
                 false, false, null, PasswordStrength, title);
             var loginItem = new LoginItem(Guid.NewGuid().ToString(), vaultUuid, Guid.NewGuid().ToString(),
-                null, createdVaultItemKeyId, updatedAt: null, metadata: metadata, content: encryptedLoginContent);
+                null, createdVaultItemKeyId, dateSynced: null, metadata: metadata, content: encryptedLoginContent);
 
             VaultService.InsertVaultItem(loginItem);
         }

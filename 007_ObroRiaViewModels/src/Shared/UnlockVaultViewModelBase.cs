@@ -225,7 +225,7 @@ namespace ObroRia.ViewModels.Shared
                 {
                     SoftLogout();
                 }
-                if (unlockResult.Error.Type == ErrorType.Crypto)
+                if (unlockResult.Error.Type == ErrorType.Encryption)
                 {
                     // show the "try again" dialog which is shown whenever we get a wrong password
                     ErrorAttempt();

@@ -8,7 +8,7 @@ using System.Runtime.CompilerServices;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Views;
-using ObroRia.App.Extensions;
+using ObroRia.ViewModels.Extensions;
 using ObroRia.Models;
 using ObroRia.Models.Control;
 using ObroRia.Models.VaultItems;

@@ -1,6 +1,5 @@
 using ObroRia.App.Pages.Shared;
 using ObroRia.ViewModels.Client;
-using ObroRia.ViewModels.Common.Messages;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -26,7 +25,7 @@ namespace ObroRia.App.Pages.Client
             }
         }
 
-        protected override Popup ShareBearPopup
+        protected override System.Windows.Controls.Primitives.Popup ShareBearPopup
         {
             get
             {

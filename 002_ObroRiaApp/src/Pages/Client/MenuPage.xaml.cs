@@ -5,7 +5,7 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using GalaSoft.MvvmLight.Messaging;
 using ObroRia.App.Commands;
-using ObroRia.App.Windows.ClientWindow;
+using static ObroRia.App.Windows.ClientWindow;
 using ObroRia.Models;
 using ObroRia.ViewModels.Client;
 using ObroRia.ViewModels.Messages;
@@ -385,7 +385,7 @@ namespace ObroRia.App.Pages.Client
 
 			TopListBox.UnselectAll();
 
-			if (menuItem.Type == MenuItemType.LockVault)
+			if (menuItem.Type == MenuItemType.Lock)
 			{
 				// MenuUnloaded is raised before the vault is locked.
 				this.RaiseEvent(new RoutedEventArgs(MenuUnloadedEvent));

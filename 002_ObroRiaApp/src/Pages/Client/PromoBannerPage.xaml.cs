@@ -1,5 +1,4 @@
 using ObroRia.ViewModels.Client;
-using ObroRia.ViewModels.Client.Messages;
 using System;
 using System.Windows;
 using System.Windows.Controls;

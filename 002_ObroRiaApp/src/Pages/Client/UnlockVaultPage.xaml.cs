@@ -26,7 +26,7 @@ namespace ObroRia.App.Pages.Client
 
         protected override TextBlock PasswordBoxHintTextElement => PasswordBoxHintText;
 
-        protected override Popup SettingsPopupElement => SettingsPopup;
+        protected override System.Windows.Controls.Primitives.Popup SettingsPopupElement => SettingsPopup;
 
         protected override ListView SettingsListViewElement => SettingsListView;
 

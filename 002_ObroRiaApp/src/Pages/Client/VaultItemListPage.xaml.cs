@@ -186,13 +186,13 @@ namespace ObroRia.App.Pages.Client
 
             switch (type)
             {
-                case MenuItemType.Login:
+                case MenuItemType.NewLogin:
                     rightPane = new LoginItemDetailPage();
                     break;
                 case MenuItemType.CreditCard:
                     rightPane = new CreditCardItemDetailPage();
                     break;
-                case MenuItemType.Note:
+                case MenuItemType.NewNote:
                     rightPane = new NoteItemDetailPage();
                     break;
             }
@@ -209,7 +209,7 @@ namespace ObroRia.App.Pages.Client
 
         private void AddNoteButton_Click(object sender, RoutedEventArgs e)
         {
-            AddNewItem(MenuItemType.Note);
+            AddNewItem(MenuItemType.NewNote);
         }
 
         private void Page_Loaded(object sender, RoutedEventArgs e)

@@ -26,7 +26,7 @@ namespace ObroRia.App.Pages.Extension
 
         #region Properties
         
-        private ViewModel ViewModel => DataContext as ViewModel;
+        private ObroRia.ViewModels.Extension.HomePageViewModel ViewModel => DataContext as ObroRia.ViewModels.Extension.HomePageViewModel;
         /// <summary>
         /// Visibilities saved just before the overlay hides them, restored when it closes. If
         /// nothing was saved, the default restores all three to Visible.

@@ -7,7 +7,6 @@ using ObroRia.Models;
 using ObroRia.Models.Control;
 using ObroRia.ViewModels.DisplayModels;
 using ObroRia.ViewModels.Extension;
-using ObroRia.Services.Services;
 using Microsoft.HockeyApp;
 using System.Windows.Media.Animation;
 using ObroRia.ViewModels;
@@ -15,9 +14,7 @@ using System.Windows;
 using ObroRia.Models.VaultItems;
 using ObroRia.ViewModels.Shared;
 using ObroRia.App.Commands;
-using ObroRia.App.Utils;
 using System.Windows.Interop;
-using static ObroRia.Common.Globals.SharedConstants;
 
 namespace ObroRia.App.Pages.Extension
 {

@@ -1,11 +1,8 @@
-using ObroRia.App.Utils;
 using ObroRia.Common;
-using ObroRia.Common.Globals;
 using ObroRia.ViewModels;
 using ObroRia.ViewModels.Client;
 using ObroRia.ViewModels.Extension;
 using ObroRia.ViewModels.Messages;
-using ObroRia.ViewModels.ViewModels.Messages;
 using System;
 using System.ComponentModel;
 using System.Diagnostics;

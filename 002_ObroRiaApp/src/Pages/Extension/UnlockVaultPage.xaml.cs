@@ -3,8 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using ObroRia.App.Controls;
-using ObroRia.Models.Account;
-using ObroRia.Common.Utils;
 using ObroRia.ViewModels.Extension;
 using ObroRia.ViewModels.Messages;
 using GalaSoft.MvvmLight.Messaging;
@@ -26,7 +24,7 @@ namespace ObroRia.App.Pages.Extension
         protected override Grid CapsLockElement => CapsLock;
         protected override PasswordBox PasswordBoxElement => PasswordBox;
         protected override TextBlock PasswordBoxHintTextElement => PasswordBoxHintText;
-        protected override Popup SettingsPopupElement => SettingsPopup;
+        protected override System.Windows.Controls.Primitives.Popup SettingsPopupElement => SettingsPopup;
         protected override ListView SettingsListViewElement => SettingsListView;
 
         public UnlockVaultPage()

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using ObroRia.Models.VaultItems.LoginItem;
-using ObroRia.App.Common;
 using ObroRia.App.Pages.Shared;
 using ObroRia.App.Windows;
 using ObroRia.ViewModels.Extension;

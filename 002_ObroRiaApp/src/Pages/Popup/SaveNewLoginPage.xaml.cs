@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using ObroRia.App.Common;
 using ObroRia.App.Pages.Shared;
 using ObroRia.Models.VaultItems.LoginItem;
 using ObroRia.ViewModels.Extension;

@@ -5,7 +5,6 @@ using System.Windows.Input;
 using ObroRia.App.Controls;
 using ObroRia.App.Pages.Shared;
 using ObroRia.App.Services;
-using ObroRia.Extensions;
 using ObroRia.ViewModels.Popup;
 using ObroRia.ViewModels.Shared;
 

@@ -11,6 +11,7 @@ using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using Meta.Vlc;
 using Meta.Vlc.Interop.Media;
+using MediaState = Meta.Vlc.Interop.Media.MediaState;
 using Meta.Vlc.Wpf;
 using ObroRia.ViewModels.Client;
 
@@ -24,7 +25,7 @@ namespace ObroRia.App.Pages.Shared
     {
         protected abstract AchievementViewModel ViewModel { get; }
         protected abstract Button ShareBearButton { get; }
-        protected abstract Popup ShareBearPopup { get; }
+        protected abstract System.Windows.Controls.Primitives.Popup ShareBearPopup { get; }
 
         protected Storyboard InAnimation { get; set; }
         protected Storyboard OutAnimation { get; set; }

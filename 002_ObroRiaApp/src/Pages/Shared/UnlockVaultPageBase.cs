@@ -239,7 +239,7 @@ namespace ObroRia.App.Pages.Shared
         {
             // Any edit clears an error state left by a failed attempt.
             if (ViewModel.UnlockState.Equals(UnlockState.Error))
-                ViewModel.UnlockState = UnlockState.Initial;
+                ViewModel.UnlockState = UnlockState.Normal;
         }
         protected virtual void UpdatePasswordHintVisibility_PasswordChanged()
         {

@@ -25,7 +25,7 @@ namespace ObroRia.App.Pages.Verification
         /// <summary>
         /// This page has no settings popup or list, so the base gets null for both.
         /// </summary>
-        protected override Popup SettingsPopupElement => null;
+        protected override System.Windows.Controls.Primitives.Popup SettingsPopupElement => null;
         protected override ListView SettingsListViewElement => null;
 
         private Window _pageWindow;

@@ -25,5 +25,10 @@ namespace ObroRia.Models.Hivemind.Events
     {
         public const string AccountCreated = "accountCreated";
         public const string ReceiveDeviceKey = "receiveDeviceKey";
+        public const string AchievementEarned = "achievementEarned";
+        public const string DeviceAdded = "deviceAdded";
+        public const string FeatureUsed = "featureUsed";
+        public const string VaultSnapshot = "vaultSnapshot";
+        public const string StageViewed = "stageViewed";
     }
 }

@@ -6,6 +6,7 @@ namespace ObroRia.Models.VaultItems.Comparers
         AlphabeticalDescending,
         RecentlyUpdated,
         RecentlyFilled,
-        MostRelevant
+        MostRelevant,
+        RecentlyAdded
     }
 }

@@ -26,5 +26,20 @@ namespace ObroRia.Models.VaultItems.CreditCardItem
             CardType = CreditCardItemType.LookupType(cardType);
             Hint = hint;
         }
+
+        /// <summary>
+        /// A copy of old with the given fields replaced; the fields left null keep old's values.
+        /// The new version is updated now unless dateUpdated is given.
+        /// </summary>
+        public CreditCardMetadata(CreditCardMetadata old, string cardType = null, string hint = null, string name = null,
+            DateTime? dateUpdated = null, DateTime? dateFilled = null)
+            : this(cardType ?? old.CardTypeName, hint ?? old.Hint, name ?? old.Name, old.DateCreated,
+                dateUpdated ?? DateTime.UtcNow, dateFilled ?? old.DateFilled, old.Notes, old.IsTrashed)
+        {
+            foreach (var field in old.UnrecognizedFields)
+            {
+                UnrecognizedFields[field.Key] = field.Value;
+            }
+        }
     }
 }

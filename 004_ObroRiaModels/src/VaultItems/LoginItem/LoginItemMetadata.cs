@@ -69,5 +69,55 @@ namespace ObroRia.Models.VaultItems.LoginItem
             FrameUrl = frameUrl;
             PasswordStrength = passwordStrength;
         }
+
+        /// <summary>
+        /// A new login's metadata, created and updated now.
+        /// </summary>
+        public LoginItemMetadata(
+            string website,
+            string loginUrl = null,
+            string faviconUrl = null,
+            string username = null,
+            bool autofillPage = false,
+            bool autofillAllPages = false,
+            bool requireMasterPassword = false,
+            string frameUrl = null,
+            int passwordStrength = 0,
+            string name = null,
+            DateTime? dateFilled = null)
+            : this(website, loginUrl, faviconUrl, username, autofillPage, autofillAllPages, requireMasterPassword,
+                frameUrl, passwordStrength, name, DateTime.UtcNow, DateTime.UtcNow, dateFilled, null, false)
+        {
+        }
+
+        /// <summary>
+        /// A copy of old with the given fields replaced; the fields left null keep old's values.
+        /// The new version is updated now unless dateUpdated is given.
+        /// </summary>
+        public LoginItemMetadata(
+            LoginItemMetadata old,
+            string website = null,
+            string loginUrl = null,
+            string faviconUrl = null,
+            string username = null,
+            bool? autofillPage = null,
+            bool? autofillAllPages = null,
+            bool? requireMasterPassword = null,
+            string frameUrl = null,
+            int? passwordStrength = null,
+            string name = null,
+            DateTime? dateUpdated = null,
+            DateTime? dateFilled = null)
+            : this(website ?? old.Website, loginUrl ?? old.LoginUrl, faviconUrl ?? old.FaviconUrl,
+                username ?? old.Username, autofillPage ?? old.AutofillPage, autofillAllPages ?? old.AutofillAllPages,
+                requireMasterPassword ?? old.RequireMasterPassword, frameUrl ?? old.FrameUrl,
+                passwordStrength ?? old.PasswordStrength, name ?? old.Name, old.DateCreated,
+                dateUpdated ?? DateTime.UtcNow, dateFilled ?? old.DateFilled, old.Notes, old.IsTrashed)
+        {
+            foreach (var field in old.UnrecognizedFields)
+            {
+                UnrecognizedFields[field.Key] = field.Value;
+            }
+        }
     }
 }

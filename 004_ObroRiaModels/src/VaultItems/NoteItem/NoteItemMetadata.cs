@@ -20,5 +20,26 @@ namespace ObroRia.Models.VaultItems.NoteItem
             // Null becomes empty so searching the hint is never null.
             Hint = hint ?? string.Empty;
         }
+
+        /// <summary>
+        /// A new note's metadata, created and updated now.
+        /// </summary>
+        public NoteItemMetadata(string hint, string name)
+            : this(hint, name, DateTime.UtcNow, DateTime.UtcNow, null, null, false)
+        {
+        }
+
+        /// <summary>
+        /// The next version of old's metadata with a new hint and name, updated now. The
+        /// multiplier is accepted from callers and not stored.
+        /// </summary>
+        public NoteItemMetadata(NoteItemMetadata old, string hint, string name, string multiplier = null)
+            : this(hint, name, old.DateCreated, DateTime.UtcNow, old.DateFilled, old.Notes, old.IsTrashed)
+        {
+            foreach (var field in old.UnrecognizedFields)
+            {
+                UnrecognizedFields[field.Key] = field.Value;
+            }
+        }
     }
 }

@@ -15,7 +15,7 @@ namespace ObroRia.ViewModels.Client.Onboarding
     /// Onboarding step that waits for the browser extension to connect; Continue stays disabled
     /// until then, while Skip is always available.
     /// </summary>
-    public class OnboardingExtensionViewModel : ObroRiaViewModel
+    public class OnboardingExtensionViewModel : Shared.NavigationViewModel
     {
         private bool _chromeAdded;
         private DateTime _startTime;

@@ -5,7 +5,6 @@ using GalaSoft.MvvmLight.Views;
 using System;
 using System.Linq;
 using System.Linq.Expressions;
-using ObroRia.Common.Enums;
 using ObroRia.Common.Extensions;
 using ObroRia.Common;
 using ObroRia.Models;

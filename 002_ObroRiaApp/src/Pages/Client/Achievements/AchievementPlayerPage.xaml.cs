@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using Meta.Vlc;
 using Meta.Vlc.Interop.Media;
+using MediaState = Meta.Vlc.Interop.Media.MediaState;
 using ObroRia.App.Pages.Shared;
 using ObroRia.ViewModels.Client;
 using ObroRia.ViewModels.Client.Achievements;
@@ -16,9 +17,9 @@ namespace ObroRia.App.Pages.Client.Achievements
         /// <summary>
         /// The casts below assume DataContext is an AchievementPlayerViewModel.
         /// </summary>
-        protected override AchievementViewModel ViewModel => DataContext as AchievementPlayerViewModel;
+        protected override ObroRia.ViewModels.Client.AchievementViewModel ViewModel => DataContext as AchievementPlayerViewModel;
         protected override Button ShareBearButton => ShareThisBearButton;
-        protected override Popup ShareBearPopup => ShareThisBearPopup;
+        protected override System.Windows.Controls.Primitives.Popup ShareBearPopup => ShareThisBearPopup;
         protected override Image ImageControlElement => PlayerImage;
 
         public event EventHandler<EventArgs> FinishedPlaying;

@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using ObroRia.App.Extensions;
-using ObroRia.App.Helpers;
 using ObroRia.Common;
 using ObroRia.ViewModels.Client;
 

@@ -1,5 +1,4 @@
 using ObroRia.App.Extensions;
-using ObroRia.App.Helpers;
 using ObroRia.App.Windows;
 using ObroRia.ViewModels.Client;
 using System.Windows;

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ObroRia.Models.Import;
 using ObroRia.Services.Interfaces;
+using ObroRia.Services.Events;
 using ObroRia.Common;
 using System.IO;
 using System.Threading.Tasks;

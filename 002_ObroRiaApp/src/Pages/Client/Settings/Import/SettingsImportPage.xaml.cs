@@ -4,7 +4,6 @@ using ObroRia.App.Controls.AttachedProperties;
 using ObroRia.App.Pages.Shared;
 using ObroRia.App.Util;
 using ObroRia.App.ValueConverters;
-using ObroRia.Common.Enums;
 using ObroRia.Models.Client;
 using ObroRia.Models.Import;
 using ObroRia.Models.Import.Comparers;
