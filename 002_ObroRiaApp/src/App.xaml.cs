@@ -42,6 +42,7 @@ using System.Windows.Interop;
 using System.Windows.Media;
 using Forms = System.Windows.Forms;
 using WebSocketSharp;
+using LogLevel = ObroRia.Services.Interfaces.LogLevel;
 using DrawingPoint = System.Drawing.Point;
 using Rectangle = System.Drawing.Rectangle;
 using ExtensionWindow = ObroRia.App.Windows.MainWindow;
@@ -1158,7 +1159,7 @@ namespace ObroRia.App
             {
                 if (WidgetWindow == null)
                 {
-                    WidgetWindow = new WidgetWindow(new VaultItemQuery(query, type));
+                    WidgetWindow = new WidgetWindow(new VaultItemQuery(query, type, false));
                     WidgetWindow.Loaded += (s, e) =>
                     {
                         // The widget is positioned in Loaded so its real size is known. If the

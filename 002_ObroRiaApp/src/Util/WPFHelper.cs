@@ -3,13 +3,13 @@ using System.Windows.Media;
 
 namespace ObroRia.App.Util
 {
-    public class WPFHelper
+    public static class WPFHelper
     {
         /// <summary>
         /// Depth-first search of the visual tree below parent. Returns the first FrameworkElement
         /// whose Name matches, or null. Parent itself is not checked.
         /// </summary>
-        public static FrameworkElement GetDescendentFromName(DependencyObject parent, string name)
+        public static FrameworkElement GetDescendentFromName(this DependencyObject parent, string name)
         {
             int count = VisualTreeHelper.GetChildrenCount(parent);
             if (count < 1)
@@ -42,7 +42,7 @@ namespace ObroRia.App.Util
         /// Depth-first search for a descendant of exactly type T, so subclasses of T do not match.
         /// Returns null when none is found.
         /// </summary>
-        public static T GetChildFromType<T>(DependencyObject element) where T : DependencyObject
+        public static T GetChildFromType<T>(this DependencyObject element) where T : DependencyObject
         {
             var count = VisualTreeHelper.GetChildrenCount(element);
 
@@ -68,7 +68,7 @@ namespace ObroRia.App.Util
         /// Walks up the visual parents to the first one of exactly type T. Returns null once the
         /// root is passed.
         /// </summary>
-        public static T GetParentFromType<T>(DependencyObject element) where T : DependencyObject
+        public static T GetParentFromType<T>(this DependencyObject element) where T : DependencyObject
         {
             DependencyObject parent = VisualTreeHelper.GetParent(element);
 

@@ -221,6 +221,15 @@ namespace ObroRia.App.WebExtension
                 return;
             }
 
+            // As the app's other new items, the login goes to the first vault.
+            Result<List<Vault>> vaults = VaultService.GetVaults();
+            if (!vaults.IsSuccess || vaults.Value.Count == 0)
+            {
+                Logger.Log("ExtensionController: no vault, login not saved");
+                return;
+            }
+
+            param["vaultUuid"] = vaults.Value.First().Uuid;
             if (!(VaultItemService.NewVaultItemFromBrowserJson(param) is LoginItem newItem))
             {
                 Logger.Log("ExtensionController: updateVaultItem without a login");

@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using ObroRia.Services.Interfaces;
 using WebSocketSharp;
+using LogLevel = ObroRia.Services.Interfaces.LogLevel;
 using WebSocketSharp.Server;
 
 namespace ObroRia.App.WebExtension

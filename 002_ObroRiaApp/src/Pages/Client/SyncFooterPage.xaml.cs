@@ -4,6 +4,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using ObroRia.ViewModels.Client;
+using ObroRia.ViewModels;
 using ObroRia.ViewModels.Shared;
 
 namespace ObroRia.App.Pages.Client

@@ -175,7 +175,7 @@ namespace ObroRia.App.Pages.Shared
 				return;
 			}
 
-			var popup = button.GetChildFromType<Popup>();
+			var popup = button.GetChildFromType<System.Windows.Controls.Primitives.Popup>();
 			if (!(button.GetParentFromType<ListViewItem>().DataContext is ImportItem item))
 			{
 				return;
@@ -239,7 +239,7 @@ namespace ObroRia.App.Pages.Shared
 				return;
 			}
 
-			var popup = button.GetChildFromType<Popup>();
+			var popup = button.GetChildFromType<System.Windows.Controls.Primitives.Popup>();
 			// The content is rebuilt on every mouse enter, so it is dropped on leave.
 			popup.Child = null;
 			popup.IsOpen = false;

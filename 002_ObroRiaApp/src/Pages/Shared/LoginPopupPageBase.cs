@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Meta.Vlc.Interop.Media;
+using MediaState = Meta.Vlc.Interop.Media.MediaState;
 using Meta.Vlc.Wpf;
 using ObroRia.App.Controls;
 

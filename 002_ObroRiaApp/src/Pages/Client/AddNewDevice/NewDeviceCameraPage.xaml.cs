@@ -52,6 +52,14 @@ namespace ObroRia.App.Pages.Client.AddNewDevice
         /// Set on the Page, so every button click ends here. A failed browser launch is silently
         /// ignored.
         /// </summary>
+        /// <summary>
+        /// The view model reads the account and key when the page is shown.
+        /// </summary>
+        private void Page_Loaded(object sender, System.Windows.RoutedEventArgs e)
+        {
+            ViewModel.OnLoadCommand.Execute(null);
+        }
+
         private void InstructionsButton_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             try

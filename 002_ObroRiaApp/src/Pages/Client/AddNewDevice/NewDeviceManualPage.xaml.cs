@@ -17,6 +17,14 @@ namespace ObroRia.App.Pages.Client.AddNewDevice
         /// Set on the Page through ButtonBase.Click, so any button opens the help link. Launch
         /// failures are ignored.
         /// </summary>
+        /// <summary>
+        /// The view model reads the account and key when the page is shown.
+        /// </summary>
+        private void Page_Loaded(object sender, System.Windows.RoutedEventArgs e)
+        {
+            ViewModel.OnLoadCommand.Execute(null);
+        }
+
         private void InstructionsButton_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             try

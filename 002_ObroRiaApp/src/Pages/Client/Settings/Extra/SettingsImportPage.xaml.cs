@@ -40,7 +40,7 @@ namespace ObroRia.App.Pages.Client.Settings.Extra
 
             // Awaited only after the window has closed; exceptions here escape this async void
             // handler to the dispatcher.
-            await ViewModel.TriggerAchievementAsync();
+            await ViewModel.TriggerAchievementAsync(null);
         }
 
         private void ScanButton_OnClick(object sender, RoutedEventArgs e)

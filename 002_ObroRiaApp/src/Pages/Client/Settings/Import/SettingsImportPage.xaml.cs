@@ -296,7 +296,7 @@ namespace ObroRia.App.Pages.Client.Settings.Import
                 return;
             }
 
-            Popup popup = button.GetChildFromType<Popup>();
+            System.Windows.Controls.Primitives.Popup popup = button.GetChildFromType<System.Windows.Controls.Primitives.Popup>();
             
             ListViewItem parentElement = button.GetParentFromType<ListViewItem>();
             ImportItem item = parentElement.DataContext as ImportItem;
@@ -407,7 +407,7 @@ namespace ObroRia.App.Pages.Client.Settings.Import
                 return;
             }
 
-            Popup popup = button.GetChildFromType<Popup>();
+            System.Windows.Controls.Primitives.Popup popup = button.GetChildFromType<System.Windows.Controls.Primitives.Popup>();
             // Drops the content holding decrypted values, so the next hover rebuilds it.
             popup.Child = null;
             popup.IsOpen = false;
