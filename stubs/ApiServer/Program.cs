@@ -84,26 +84,27 @@ namespace ObroRia.Stubs.ApiServer
             app.MapGet("/groups", Handle(true, c =>
             {
                 var account = c.Account;
-                var vault = new JsonObject
+                var vaults = account.Vaults.Select(v => (JsonNode) new JsonObject
                 {
-                    ["uuid"] = account.VaultUuid, ["name"] = VaultName, ["dateSynced"] = account.VaultChanged
-                };
+                    ["uuid"] = v.Key, ["name"] = VaultName, ["dateSynced"] = v.Value
+                });
                 return Json(new JsonArray(new JsonObject
                 {
-                    ["uuid"] = account.GroupUuid, ["name"] = VaultName, ["vaults"] = new JsonArray(vault)
+                    ["uuid"] = account.GroupUuid, ["name"] = VaultName, ["vaults"] = new JsonArray(vaults.ToArray())
                 }));
             }));
             app.MapGet("/vault/sync", Handle(true, c =>
             {
-                if (c.Query("vaultUuid") != c.Account.VaultUuid)
+                var vaultUuid = c.Query("vaultUuid");
+                if (!HasVault(c.Account, vaultUuid))
                 {
                     return Results.NotFound();
                 }
-                var live = c.Account.Items.Values.Select(i => (JsonNode) new JsonObject
+                var live = c.Account.Items.Values.Where(i => i.VaultUuid == vaultUuid).Select(i => (JsonNode) new JsonObject
                 {
                     ["uuid"] = i.Uuid, ["itemUuid"] = i.ItemUuid, ["shouldBeRevealed"] = !string.IsNullOrEmpty(i.Content)
                 });
-                var deleted = c.Account.Deleted.Select(i => (JsonNode) new JsonObject { ["uuid"] = i.Uuid, ["itemUuid"] = i.ItemUuid });
+                var deleted = c.Account.Deleted.Where(i => i.VaultUuid == vaultUuid).Select(i => (JsonNode) new JsonObject { ["uuid"] = i.Uuid, ["itemUuid"] = i.ItemUuid });
                 return Json(new JsonObject
                 {
                     ["vaultItems"] = new JsonArray(live.ToArray()), ["deletedVaultItems"] = new JsonArray(deleted.ToArray())
@@ -111,8 +112,8 @@ namespace ObroRia.Stubs.ApiServer
             }));
             app.MapPost("/batch", Handle(true, Batch));
             app.MapGet("/vaultitem", Handle(true, c => Answer(GetItem(c.Account, c.Query("uuid"), c.Query("vaultUuid")))));
-            app.MapGet("/vault", Handle(true, c => c.Query("vaultUuid") == c.Account.VaultUuid
-                ? Json(new JsonArray(c.Account.Items.Values.Select(i => (JsonNode) i.ToJson()).ToArray()))
+            app.MapGet("/vault", Handle(true, c => HasVault(c.Account, c.Query("vaultUuid"))
+                ? Json(new JsonArray(c.Account.Items.Values.Where(i => i.VaultUuid == c.Query("vaultUuid")).Select(i => (JsonNode) i.ToJson()).ToArray()))
                 : Results.NotFound()));
             app.MapPost("/vaultitem", Handle(true, c =>
             {
@@ -121,7 +122,7 @@ namespace ObroRia.Stubs.ApiServer
             }));
             app.MapPost("/vaultitem/export", Handle(true, c =>
             {
-                if (Str(c.Json, "vaultUuid") != c.Account.VaultUuid || Prop(c.Json, "items")?.ValueKind != JsonValueKind.Array)
+                if (!HasVault(c.Account, Str(c.Json, "vaultUuid")) || Prop(c.Json, "items")?.ValueKind != JsonValueKind.Array)
                 {
                     return Results.BadRequest();
                 }
@@ -406,14 +407,16 @@ namespace ObroRia.Stubs.ApiServer
 
         private (int, JsonObject) GetItem(Account account, string uuid, string vaultUuid)
         {
-            return vaultUuid == account.VaultUuid && uuid != null && account.Items.TryGetValue(uuid, out var item)
+            return HasVault(account, vaultUuid) && uuid != null && account.Items.TryGetValue(uuid, out var item) && item.VaultUuid == vaultUuid
                 ? (200, item.ToJson())
                 : (404, null);
         }
 
         /// <summary>
         /// Stores a new item version under a new server uuid. A previousUuid that names a live item
-        /// retires it (it moves to the deleted list) and hands on its itemUuid.
+        /// retires it (it moves to the deleted list) and hands on its itemUuid. The API has no call
+        /// that makes a vault (the app makes its first vault itself), so a vault is taken on with
+        /// the first item posted to it.
         /// </summary>
         private (int, JsonObject) PostItem(Account account, JsonElement? body)
         {
@@ -421,7 +424,8 @@ namespace ObroRia.Stubs.ApiServer
             {
                 return (400, null);
             }
-            if (Str(body, "vaultUuid") != account.VaultUuid)
+            var vaultUuid = Str(body, "vaultUuid");
+            if (string.IsNullOrEmpty(vaultUuid))
             {
                 return (404, null);
             }
@@ -436,7 +440,7 @@ namespace ObroRia.Stubs.ApiServer
             var item = new StoredItem
             {
                 Uuid = Guid.NewGuid().ToString(),
-                VaultUuid = account.VaultUuid,
+                VaultUuid = vaultUuid,
                 ItemUuid = NullIfEmpty(Str(body, "itemUuid")) ?? previous?.ItemUuid ?? Guid.NewGuid().ToString(),
                 PreviousUuid = previousUuid,
                 KeyGenerator = Str(body, "keyGenerator"),
@@ -445,14 +449,14 @@ namespace ObroRia.Stubs.ApiServer
                 Content = NullIfEmpty(Str(body, "encryptedContent"))
             };
             account.Items[item.Uuid] = item;
-            account.VaultChanged = item.DateSynced;
+            account.Vaults[vaultUuid] = item.DateSynced;
             return (201, item.ToJson());
         }
 
         /// <summary>Deleting a uuid the vault doesn't hold (never synced, or gone already) succeeds.</summary>
         private (int, JsonObject) DeleteItem(Account account, string uuid, string vaultUuid)
         {
-            if (vaultUuid != account.VaultUuid || uuid == null)
+            if (!HasVault(account, vaultUuid) || uuid == null)
             {
                 return (404, null);
             }
@@ -460,7 +464,7 @@ namespace ObroRia.Stubs.ApiServer
             if (account.Items.Remove(uuid, out var item))
             {
                 account.Deleted.Add(item);
-                account.VaultChanged = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+                account.Vaults[vaultUuid] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
             }
             return (200, null);
         }
@@ -554,6 +558,8 @@ namespace ObroRia.Stubs.ApiServer
             return value?.ValueKind == JsonValueKind.String ? value.Value.GetString() : null;
         }
 
+        private static bool HasVault(Account account, string vaultUuid) => vaultUuid != null && account.Vaults.ContainsKey(vaultUuid);
+
         private static string NullIfEmpty(string value) => string.IsNullOrEmpty(value) ? null : value;
 
         private static string NewId() => Convert.ToHexStringLower(RandomNumberGenerator.GetBytes(32));
@@ -574,10 +580,9 @@ namespace ObroRia.Stubs.ApiServer
             public string WorkFactors;
             public string KeyPair;
             public int CredentialsVersion;
-            // Each account has one group with one vault.
+            // Each account has one group, which starts with one vault: vault uuid to its last change.
             public readonly string GroupUuid = Guid.NewGuid().ToString();
-            public readonly string VaultUuid = Guid.NewGuid().ToString();
-            public long? VaultChanged;
+            public readonly Dictionary<string, long?> Vaults = new Dictionary<string, long?> { [Guid.NewGuid().ToString()] = null };
             public readonly Dictionary<string, StoredItem> Items = new Dictionary<string, StoredItem>();
             public readonly List<StoredItem> Deleted = new List<StoredItem>();
             public readonly Dictionary<string, AchievementState> Achievements = new Dictionary<string, AchievementState>();

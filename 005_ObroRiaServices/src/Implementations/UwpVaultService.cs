@@ -136,7 +136,8 @@ namespace ObroRia.Services.Implementations
         /// unopenable, with InitEncryption failing as DATABASE_PASSWORD_NOT_FOUND.
         /// </summary>
         internal string DatabasePasswordKey => "vault_database_key";
-        private string DatabaseConnectionString => "Filename=" + DBPath + ";";
+        // Unpooled, so closing the connection closes the keyed file (lock, DeleteDB then CreateDB).
+        private string DatabaseConnectionString => "Filename=" + DBPath + ";Pooling=False;";
 
         internal SqliteConnection DatabaseConnection { get; private set; }
 
@@ -259,8 +260,12 @@ namespace ObroRia.Services.Implementations
 
         private void KeyDatabase(string password, SqliteConnection connection)
         {
-            using (var quoteCmd = new SqliteCommand("SELECT quote($password);", connection))
+            // SQLite3MC reads the file for any statement run before the key, so the quoting runs on
+            // a connection of its own.
+            using (var quoteConnection = new SqliteConnection("Data Source=:memory:"))
+            using (var quoteCmd = new SqliteCommand("SELECT quote($password);", quoteConnection))
             {
+                quoteConnection.Open();
                 quoteCmd.Parameters.AddWithValue("$password", password);
                
                 // This looks a bit funny, but it's just how we have to set the PRAGMA key
@@ -542,6 +547,12 @@ namespace ObroRia.Services.Implementations
             }
 
             var encPassword = PersistenceService.GetObject<EncryptedData>(DatabasePasswordKey);
+            // A device's first unlock has neither file nor key yet: UnlockVault's CreateDB makes both.
+            if (!encPassword.IsSuccess && !DatabaseExists() && MigrationService?.LegacyVaultExists() != true)
+            {
+                return Result.Success();
+            }
+
             if (!encPassword.IsSuccess)
             {
                 Logger.Log("VaultService: error retrieving database password", LogLevel.Error);
@@ -806,7 +817,7 @@ namespace ObroRia.Services.Implementations
                             // uuid. For example, uuid B, PreviousUuid A and no DateSynced queues
                             // A.
                             insertPendingDeleteCmd.Parameters.AddWithValue("@uuid",
-                                item.PreviousUuid != null && !item.DateSynced.HasValue ? item.PreviousUuid : item.Uuid);
+                                !string.IsNullOrEmpty(item.PreviousUuid) && !item.DateSynced.HasValue ? item.PreviousUuid : item.Uuid);
                             insertPendingDeleteCmd.Parameters.AddWithValue("@vaultUuid", item.VaultUuid);
                             try
                             {
@@ -888,7 +899,7 @@ namespace ObroRia.Services.Implementations
                             {
                                 insertPendingDeleteCmd.Transaction = transaction;
                                 insertPendingDeleteCmd.Parameters.AddWithValue("@uuid",
-                                    item.PreviousUuid != null && !item.DateSynced.HasValue ? item.PreviousUuid : item.Uuid);
+                                    !string.IsNullOrEmpty(item.PreviousUuid) && !item.DateSynced.HasValue ? item.PreviousUuid : item.Uuid);
                                 insertPendingDeleteCmd.Parameters.AddWithValue("@vaultUuid", item.VaultUuid);
                                 results.Add(insertPendingDeleteCmd.ExecuteNonQuery() == 1 ? Result.Success() : Result.Failure(ErrorType.Database));
                             }

@@ -86,16 +86,9 @@ namespace ObroRia.Services.Implementations
             try
             {
                 SQLitePCL.Batteries.Init();
-                var connection = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = DBPath, Mode = SqliteOpenMode.ReadOnly, Pooling = false }.ToString());
+                // Keyed by the connection: SQLite3MC reads the file for any statement run before the key.
+                var connection = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = DBPath, Mode = SqliteOpenMode.ReadOnly, Pooling = false, Password = key.Value }.ToString());
                 connection.Open();
-                using (var quote = new SqliteCommand("SELECT quote($password);", connection))
-                {
-                    quote.Parameters.AddWithValue("$password", key.Value);
-                    using (var pragma = new SqliteCommand("PRAGMA key = " + (string)quote.ExecuteScalar(), connection))
-                    {
-                        pragma.ExecuteNonQuery();
-                    }
-                }
 
                 DatabaseConnection?.Dispose();
                 DatabaseConnection = connection;

@@ -55,6 +55,14 @@ namespace ObroRia.Services.Interfaces
 
         Task<Result> RegisterBrowserAsync(string certificateHash);
 
+        Task<Result> AddExceptionAsync(string host, string formType, Dictionary<string, object> exception);
+
+        Task<Result<object>> GetExceptionsAsync();
+
+        Task<Result<object>> GetWeightsAsync();
+
+        Task<Result<string>> GetLoginTokenAsync();
+
         Task<Result> SendEventAsync(ClientEvent e);
 
         Task<Result> SendEventUnauthenticatedAsync(ClientEvent e);

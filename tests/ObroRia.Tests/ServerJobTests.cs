@@ -1,0 +1,218 @@
+using System;
+using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
+using ObroRia.Common;
+using ObroRia.Models;
+using ObroRia.Models.VaultItems.LoginItem;
+using ObroRia.Services;
+using ObroRia.Services.Interfaces.Internal;
+using ObroRia.Tests.App;
+using Xunit;
+
+namespace ObroRia.Tests
+{
+    /// <summary>
+    /// The jobs that talk to the server, through the app's own services, against stubs/ApiServer
+    /// (OBRORIA_API_ROOT). Two devices of one account run one after the other.
+    /// </summary>
+    public class ServerJobTests
+    {
+        private sealed class ServerFactAttribute : FactAttribute
+        {
+            public ServerFactAttribute()
+            {
+                if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("OBRORIA_API_ROOT")))
+                {
+                    Skip = "needs the API server stand-in (stubs/ApiServer) at OBRORIA_API_ROOT";
+                }
+            }
+        }
+
+        /// <summary>
+        /// A device whose end waits for the sync that its unlock and changes start, then locks it
+        /// (which stops its sync timer), so nothing of it runs on into the next test.
+        /// </summary>
+        private sealed class OpenDevice : IAsyncDisposable
+        {
+            private readonly Device _device = new Device();
+
+            public ServiceCatalogueBase S => _device.Services;
+
+            public async ValueTask DisposeAsync()
+            {
+                await Task.Delay(1100);
+                await SyncAsync(S);
+                S.VaultService.LockVault();
+                _device.Dispose();
+            }
+        }
+
+        private static void Ok(Result result) => Assert.True(result.IsSuccess, result.Error?.ToString());
+
+        private static DisposableString Pass(string text) => new DisposableString(Encoding.UTF8.GetBytes(text));
+
+        /// <summary>As CreateAccountViewModel: create, log in, unlock and make the first vault.</summary>
+        private static async Task<OpenDevice> NewAccountAsync(string email, string password)
+        {
+            var device = new OpenDevice();
+            var s = device.S;
+            Ok(await s.AuthenticationService.CreateAccountAsync(email, Pass(password)));
+            Ok(await s.AuthenticationService.LoginAsync(email, Pass(password), null, false));
+            Ok(s.VaultService.UnlockVault(Pass(password)));
+            Ok(s.VaultService.CreateVault("Default"));
+            return device;
+        }
+
+        /// <summary>As LoginViewModel on a new device: log in with the new device key, then unlock.</summary>
+        private static async Task<Result> LoginAsync(ServiceCatalogueBase s, string email, string password, string newDeviceKey)
+        {
+            var result = await s.AuthenticationService.LoginAsync(email, Pass(password), newDeviceKey, false);
+            return result.IsSuccess ? s.VaultService.UnlockVault(Pass(password)) : result;
+        }
+
+        /// <summary>Unlocks and changes start syncs of their own; waits for them rather than failing with AlreadySyncing.</summary>
+        private static async Task<Result> SyncAsync(ServiceCatalogueBase s)
+        {
+            Result result;
+            while ((result = await s.SyncService.SyncWithServerAsync()).Error?.Type == ErrorType.AlreadySyncing)
+            {
+                await Task.Delay(50);
+            }
+            return result;
+        }
+
+        /// <summary>As LoginItemDetailViewModel saves a new login: into the first vault.</summary>
+        private static LoginItem AddLogin(ServiceCatalogueBase s, string name, string password)
+        {
+            var vault = s.VaultService.GetVaults().Value.First();
+            var keyGenerator = Guid.NewGuid().ToString();
+            var content = (LoginItemContent)s.VaultItemService.EncryptContent(new DecryptedLoginItemContent(password, null, null), keyGenerator);
+            var item = new LoginItem(Guid.NewGuid().ToString(), vault.Uuid, Guid.NewGuid().ToString(), null, keyGenerator,
+                new LoginItemMetadata("https://example.com", username: "me", name: name), content);
+            Ok(s.VaultService.InsertVaultItem(item));
+            return item;
+        }
+
+        // Jobs 2, 3 and 16: an account made on one device opens on a second one with the new device
+        // key (a wrong password gives an M1 that the server refuses, and the device stays logged
+        // out), an item added on the first reaches the second by sync, and the billing answer
+        // (unpaid) leaves the account without premium.
+        [ServerFact]
+        public async Task AccountOpensOnASecondDeviceAndItsItemsSyncThere()
+        {
+            var email = Device.NewEmail();
+            string newDeviceKey;
+            await using (var first = await NewAccountAsync(email, "first password 1"))
+            {
+                newDeviceKey = first.S.AccountInfoService.GetNewDeviceKey();
+                AddLogin(first.S, "Shop", "secret-1");
+                Ok(await SyncAsync(first.S));
+            }
+
+            await using var second = new OpenDevice();
+            var s = second.S;
+            var wrong = await LoginAsync(s, email, "wrong password 1", newDeviceKey);
+            Assert.Equal(ErrorSubType.Unauthorized, wrong.Error?.SubType);
+            Assert.False(s.AccountInfoService.IsLoggedIn());
+            Ok(await LoginAsync(s, email, "first password 1", newDeviceKey));
+            Ok(await SyncAsync(s));
+
+            var item = Assert.IsType<LoginItem>(Assert.Single(s.SearchService.Search("Shop").Value).Item);
+            Assert.Equal("secret-1", s.VaultItemService.DecryptLoginItem(item).Password);
+            Assert.NotNull(((IAccountInfoInternal)s.AccountInfoService).GetPaymentInfo());
+            Assert.False(s.AccountInfoService.IsPremium());
+        }
+
+        // Job 4: the vault locks, refuses a wrong password and opens again with the right one.
+        [ServerFact]
+        public async Task VaultLocksAndUnlocksWithTheMasterPassword()
+        {
+            await using var device = await NewAccountAsync(Device.NewEmail(), "lock password 1");
+            var vault = device.S.VaultService;
+            Assert.Equal(VaultStatus.Unlocked, vault.GetVaultStatus());
+            Ok(vault.LockVault());
+            Assert.Equal(VaultStatus.Locked, vault.GetVaultStatus());
+            Assert.False(vault.UnlockVault(Pass("wrong password 1")).IsSuccess);
+            Ok(vault.UnlockVault(Pass("lock password 1")));
+            Assert.Equal(VaultStatus.Unlocked, vault.GetVaultStatus());
+        }
+
+        // Job 13: after a change of master password a new device logs in with the new one only.
+        [ServerFact]
+        public async Task ChangedMasterPasswordLogsInAndTheOldOneIsRefused()
+        {
+            var email = Device.NewEmail();
+            string newDeviceKey;
+            await using (var first = await NewAccountAsync(email, "old password 1"))
+            {
+                Ok(await first.S.AuthenticationService.ChangePasswordAsync(Pass("old password 1"), Pass("new password 2")));
+                newDeviceKey = first.S.AccountInfoService.GetNewDeviceKey();
+            }
+
+            await using var second = new OpenDevice();
+            Assert.Equal(ErrorSubType.Unauthorized, (await LoginAsync(second.S, email, "old password 1", newDeviceKey)).Error?.SubType);
+            Ok(await LoginAsync(second.S, email, "new password 2", newDeviceKey));
+        }
+
+        // Job 13: after a change of email a new device logs in with the new address.
+        [ServerFact]
+        public async Task ChangedEmailLogsIn()
+        {
+            var newEmail = Device.NewEmail();
+            string newDeviceKey;
+            await using (var first = await NewAccountAsync(Device.NewEmail(), "email password 1"))
+            {
+                Ok(await first.S.AuthenticationService.ChangeEmailAsync(Pass("email password 1"), newEmail));
+                Assert.Equal(newEmail, first.S.AccountInfoService.GetCurrentAccount());
+                newDeviceKey = first.S.AccountInfoService.GetNewDeviceKey();
+            }
+
+            await using var second = new OpenDevice();
+            Ok(await LoginAsync(second.S, newEmail, "email password 1", newDeviceKey));
+        }
+
+        // Job 14: logging out ends the session on the server and wipes the device.
+        [ServerFact]
+        public async Task LogoutEndsTheSessionAndWipesTheDevice()
+        {
+            await using var device = await NewAccountAsync(Device.NewEmail(), "logout password 1");
+            var s = device.S;
+            Ok(await s.AuthenticationService.LogoutAsync());
+            Assert.False(s.AccountInfoService.HasAccount());
+            Assert.Equal(VaultStatus.Locked, s.VaultService.GetVaultStatus());
+            Assert.Equal(ErrorSubType.Unauthorized, (await s.ApiClientService.GetVaultsAsync()).Error?.SubType);
+        }
+
+        // Job 21: an item is shared as a secret message: the link carries the message's id, nonce
+        // and key, and the message holds the item.
+        [ServerFact]
+        public async Task ItemIsSharedAsASecretMessageLink()
+        {
+            await using var device = await NewAccountAsync(Device.NewEmail(), "share password 1");
+            var s = device.S;
+            var message = s.VaultItemService.CreateShareableVaultItem(AddLogin(s, "Bank", "shared-secret")).Value;
+
+            var link = await s.ApiClientService.ShareSecretMessageAsync(message);
+
+            Ok(link);
+            Assert.StartsWith(Environment.GetEnvironmentVariable("OBRORIA_API_ROOT") + "/item-share?u=", link.Value);
+            Assert.EndsWith("&n=" + Uri.EscapeDataString(message.EncryptedData.Nonce) + "#" + message.Key, link.Value);
+            Assert.Contains("shared-secret", s.EncryptionService.DecryptSecretMessage(message).Value);
+        }
+
+        // Job 22: a report is sent as feedback, as the report window sends it, encrypted with the
+        // session's transport key: under another key the server can't read it.
+        [ServerFact]
+        public async Task ReportIsSentAsFeedback()
+        {
+            await using var device = await NewAccountAsync(Device.NewEmail(), "report password 1");
+            var report = new ObroRia.ViewModels.Report.ReportWindowViewModel(device.S.ApiClientService) { Notes = "It broke" };
+            report.ContentRendered("log lines");
+            Ok(await report.SendReportAsync());
+
+            ((IAccountInfoInternal)device.S.AccountInfoService).SetTransportKey(new string('0', 64));
+            Assert.Equal(ErrorSubType.TleValidationError, (await report.SendReportAsync()).Error?.SubType);
+        }
+    }
+}

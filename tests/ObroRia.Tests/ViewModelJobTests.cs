@@ -1,0 +1,246 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using GalaSoft.MvvmLight.Views;
+using ObroRia.Common;
+using ObroRia.Models;
+using ObroRia.Models.Client;
+using ObroRia.Models.VaultItems.LoginItem;
+using ObroRia.Services;
+using ObroRia.Services.Interfaces.Internal;
+using ObroRia.Tests.App;
+using ObroRia.ViewModels.Client;
+using ObroRia.ViewModels.Client.Onboarding;
+using ObroRia.ViewModels.Client.Settings.Export;
+using ObroRia.ViewModels.Client.VaultItemDetail;
+using ObroRia.ViewModels.Resources;
+using ObroRia.ViewModels.Shared;
+using Xunit;
+
+namespace ObroRia.Tests
+{
+    /// <summary>Issue 7: the jobs driven through the view models, with the app's own services behind them.</summary>
+    public class ViewModelJobTests
+    {
+        /// <summary>Records where the view models ask to go (the app's navigation service is WPF).</summary>
+        private sealed class Navigation : INavigationService
+        {
+            public List<string> Pages { get; } = new List<string>();
+
+            public string CurrentPageKey => Pages.LastOrDefault();
+
+            public void GoBack() => Pages.Add("back");
+
+            public void NavigateTo(string pageKey) => NavigateTo(pageKey, null);
+
+            public void NavigateTo(string pageKey, object parameter) => Pages.Add(pageKey);
+        }
+
+        private const string Password = "correct horse battery staple 7";
+
+        private readonly Navigation _nav = new Navigation();
+
+        private static DisposableString Secret(string text)
+        {
+            var secret = new DisposableString(text.Length);
+            secret.CopyFromArray(text.ToCharArray());
+            return secret;
+        }
+
+        /// <summary>
+        /// A device on the server stand-in (never the code's own hosts). An unlock starts a sync a
+        /// second later and each change one more; they end before the vault locks, since closing
+        /// the database under a running sync fails it.
+        /// </summary>
+        private sealed class ServerDevice : IAsyncDisposable
+        {
+            private readonly Device _device;
+
+            public ServerDevice()
+            {
+                Assert.NotNull(Environment.GetEnvironmentVariable("OBRORIA_API_ROOT"));
+                _device = new Device();
+            }
+
+            public ServiceCatalogueBase S => _device.Services;
+
+            public async Task LockAsync()
+            {
+                await Task.Delay(1100);
+                while ((await S.SyncService.SyncWithServerAsync()).Error?.Type == ErrorType.AlreadySyncing)
+                {
+                    await Task.Delay(50);
+                }
+                S.VaultService.LockVault();
+            }
+
+            public async ValueTask DisposeAsync()
+            {
+                await LockAsync();
+                _device.Dispose();
+            }
+        }
+
+        private CreateAccountViewModel CreateAccountPage(ServiceCatalogueBase s) =>
+            new CreateAccountViewModel(_nav, s.AuthenticationService, s.VaultService, s.PasswordService, s.DiagnosticService,
+                s.AchievementService, s.HivemindService, s.AccountInfoService);
+
+        private async Task<string> CreateAccountAsync(ServiceCatalogueBase services)
+        {
+            var page = CreateAccountPage(services);
+            var email = Device.NewEmail();
+            Assert.True(page.ValidateEmail(email));
+            var created = await page.CreateAccountAsync(Secret(Password), Secret(Password));
+            Assert.True(created.IsSuccess, page.ValidationSummary);
+            return email;
+        }
+
+        private LoginItemDetailViewModel LoginDetailPage(ServiceCatalogueBase s) =>
+            new LoginItemDetailViewModel(_nav, s.VaultService, s.VaultItemService, s.AuthenticationService, s.PasswordService,
+                s.OTPService, s.FaviconService, s.HostResolverService, s.ApiClientService);
+
+        [Fact]
+        public async Task CreateAccountOpensTheVaultAndShowsTheBackupKitButNotWithPasswordsThatDiffer()
+        {
+            await using var device = new ServerDevice();
+            var s = device.S;
+            var page = CreateAccountPage(s);
+            page.StartCreateAccount();
+            Assert.True(page.ValidateEmail(Device.NewEmail()));
+
+            var mismatch = await page.CreateAccountAsync(Secret(Password), Secret(Password + "!"));
+            Assert.Equal(ErrorType.Unspecified, mismatch.Error.Type);
+            Assert.Equal(ErrorStrings.PasswordsDontMatch, page.ValidationSummary);
+            Assert.Empty(_nav.Pages);
+
+            Assert.True((await page.CreateAccountAsync(Secret(Password), Secret(Password))).IsSuccess);
+            Assert.Equal(VaultStatus.Unlocked, s.VaultService.GetVaultStatus());
+            Assert.Single(s.VaultService.GetVaults().Value);
+            Assert.Equal(typeof(OnboardingBackupKitViewModel).FullName, _nav.CurrentPageKey);
+        }
+
+        [Fact]
+        public async Task LoginOnASecondDeviceWithTheNewDeviceKeyOpensTheVaultButNotWithAWrongPassword()
+        {
+            string email, newDeviceKey;
+            await using (var first = new ServerDevice())
+            {
+                email = await CreateAccountAsync(first.S);
+                newDeviceKey = first.S.AccountInfoService.GetNewDeviceKey();
+            }
+            _nav.Pages.Clear();
+
+            await using var second = new ServerDevice();
+            var s = second.S;
+            var page = new LoginViewModel(_nav, s.AuthenticationService, s.VaultService, s.AchievementService, s.DiagnosticService, s.HivemindService);
+            page.OnNavigatedTo(_nav, newDeviceKey);
+            page.Email = email;
+
+            await page.LoginAsync(Secret(Password + "!"));
+            Assert.Equal(ErrorStrings.WrongLogin, page.ValidationSummary);
+            Assert.Empty(_nav.Pages);
+
+            await page.LoginAsync(Secret(Password));
+            Assert.Equal(VaultStatus.Unlocked, s.VaultService.GetVaultStatus());
+            Assert.Equal(typeof(OnboardingSuccessViewModel).FullName, _nav.CurrentPageKey);
+        }
+
+        [Fact]
+        public async Task UnlockWithAWrongPasswordCountsAnAttemptThenTheRightOneOpensTheApp()
+        {
+            await using var device = new ServerDevice();
+            var s = device.S;
+            await CreateAccountAsync(s);
+            await device.LockAsync();
+            _nav.Pages.Clear();
+            var page = new UnlockVaultViewModel(_nav, s.VaultService, s.AccountInfoService, s.AuthenticationService, s.ApiClientService, s.DiagnosticService)
+            {
+                IsSubmittable = true
+            };
+
+            Assert.False(await page.UnlockVaultAsync(Secret(Password + "!")));
+            Assert.Equal(UnlockState.Error, page.UnlockState);
+            Assert.Equal(1, page.UnlockAttempts);
+            Assert.Equal(ErrorStrings.WrongPasswordAttempt1, page.ValidationSummary);
+            Assert.Equal(VaultStatus.Locked, s.VaultService.GetVaultStatus());
+
+            Assert.True(await page.UnlockVaultAsync(Secret(Password)));
+            Assert.Equal(UnlockState.Success, page.UnlockState);
+            Assert.Equal(0, page.UnlockAttempts);
+            page.NavigateToApp();
+            Assert.Equal(new[] { typeof(HomePageViewModel).FullName }, _nav.Pages);
+        }
+
+        [Fact]
+        public async Task ANewLoginSavedFromItsDetailPageIsInTheVaultOnceItHasAName()
+        {
+            await using var device = new ServerDevice();
+            var s = device.S;
+            await CreateAccountAsync(s);
+            var page = LoginDetailPage(s);
+
+            page.AddNewVaultItem();
+            page.Website = "https://github.com";
+            page.Login = "octocat";
+            Assert.False(page.IsFormSubmittable);
+            page.Name = "GitHub";
+            Assert.True(page.IsFormSubmittable);
+            page.SaveVaultItem("secret", "", "notes");
+
+            Assert.False(page.EditMode);
+            var item = Assert.IsType<LoginItem>(Assert.Single(((IVaultInternal)s.VaultService).GetVaultItems().Value));
+            Assert.Equal(("GitHub", "https://github.com", "octocat"), (item.Name, item.LoginMetadata.Website, item.LoginMetadata.Username));
+            var content = s.VaultItemService.DecryptLoginItem(item);
+            Assert.Equal(("secret", "notes"), (content.Password, content.Notes));
+        }
+
+        [Fact]
+        public void GeneratorMakesRoomForMoreSymbolsThanTheLengthLeaves()
+        {
+            using var device = new Device();
+            var s = device.Services;
+            var page = new PasswordGeneratorViewModel(_nav, s.PasswordService, s.VaultService, s.HostResolverService, s.VaultItemService);
+            page.GeneratePasswordCommand.Execute(null);
+            Assert.Equal(18, page.Password.Length);
+
+            page.Length = 4;
+            page.Symbols = 3;
+            Assert.Equal((0, 1, 3), (page.Digits, page.Capitals, page.Symbols));
+            Assert.Equal(4, page.Password.Length);
+            Assert.Equal(1, page.Password.Count(char.IsUpper));
+            Assert.Equal(3, page.Password.Count(c => !char.IsLetterOrDigit(c)));
+            Assert.True(page.PasswordStrength > 0);
+        }
+
+        [Fact]
+        public async Task ExportAfterConfirmingThePasswordWritesTheVaultButNotAfterAWrongOne()
+        {
+            await using var device = new ServerDevice();
+            var s = device.S;
+            await CreateAccountAsync(s);
+            var detail = LoginDetailPage(s);
+            detail.AddNewVaultItem();
+            detail.Name = "GitHub";
+            detail.Login = "octocat";
+            detail.SaveVaultItem("secret", "", "");
+            _nav.Pages.Clear();
+
+            var confirm = new ExportConfirmPasswordViewModel(_nav, s.AuthenticationService);
+            Assert.False(confirm.ConfirmPassword(Secret(Password + "!")));
+            Assert.True(confirm.HasError);
+            Assert.Empty(_nav.Pages);
+            Assert.True(confirm.ConfirmPassword(Secret(Password)));
+            Assert.Equal(typeof(ExportViewModel).FullName, _nav.CurrentPageKey);
+
+            var writer = new StringWriter();
+            Assert.True(await new ExportViewModel(_nav, s.ExportService, s.LoggerService).ExportAsync(writer));
+            Assert.Equal(typeof(ExportSuccessViewModel).FullName, _nav.CurrentPageKey);
+            var rows = writer.ToString().Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+            Assert.Equal(2, rows.Length);
+            Assert.Contains("octocat", rows[1]);
+            Assert.Contains("secret", rows[1]);
+        }
+    }
+}
