@@ -53,10 +53,10 @@ namespace ObroRia.Services.Implementations
                 return Result<List<ImportItem>>.Failure(ErrorType.NotFound);
             }
 
-            var vaults = VaultService.GetVaults();
-            if (!vaults.IsSuccess || vaults.Value.Count == 0)
+            var vaultUuid = ImportItemBuilder.TargetVaultUuid(VaultService);
+            if (!vaultUuid.IsSuccess)
             {
-                return Result<List<ImportItem>>.Failure(vaults.IsSuccess ? new Error(ErrorType.NotFound) : vaults.Error);
+                return Result<List<ImportItem>>.Failure(vaultUuid.Error);
             }
 
             var key = ReadPasswordKey();
@@ -65,7 +65,7 @@ namespace ObroRia.Services.Implementations
             {
                 try
                 {
-                    items.AddRange(BrowserDatabase.Read(loginData, connection => ReadLogins(connection, key, vaults.Value.First().Uuid)));
+                    items.AddRange(BrowserDatabase.Read(loginData, connection => ReadLogins(connection, key, vaultUuid.Value)));
                 }
                 catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is SqliteException)
                 {

@@ -58,10 +58,10 @@ namespace ObroRia.Services.Implementations
                 return Result<List<ImportItem>>.Failure(ErrorType.NotFound);
             }
 
-            var vaults = VaultService.GetVaults();
-            if (!vaults.IsSuccess || vaults.Value.Count == 0)
+            var vaultUuid = ImportItemBuilder.TargetVaultUuid(VaultService);
+            if (!vaultUuid.IsSuccess)
             {
-                return Result<List<ImportItem>>.Failure(vaults.IsSuccess ? new Error(ErrorType.NotFound) : vaults.Error);
+                return Result<List<ImportItem>>.Failure(vaultUuid.Error);
             }
 
             var items = new List<ImportItem>();
@@ -83,7 +83,7 @@ namespace ObroRia.Services.Implementations
                         continue;
                     }
 
-                    items.AddRange(ReadLogins(StorageService.ReadFile(loginsPath), key, vaults.Value.First().Uuid));
+                    items.AddRange(ReadLogins(StorageService.ReadFile(loginsPath), key, vaultUuid.Value));
                 }
                 catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is SqliteException || e is JsonException
                                           || e is CryptographicException || e is NotSupportedException || e is InvalidCastException || e is ArgumentException)

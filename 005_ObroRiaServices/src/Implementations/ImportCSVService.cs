@@ -68,13 +68,13 @@ namespace ObroRia.Services.Implementations
 
         public Result<List<ImportItem>> ImportCsv(string pathToCsv)
         {
-            var vaults = VaultService.GetVaults();
-            if (!vaults.IsSuccess || vaults.Value.Count == 0)
+            var targetVault = ImportItemBuilder.TargetVaultUuid(VaultService);
+            if (!targetVault.IsSuccess)
             {
-                return Result<List<ImportItem>>.Failure(vaults.IsSuccess ? new Error(ErrorType.NotFound) : vaults.Error);
+                return Result<List<ImportItem>>.Failure(targetVault.Error);
             }
 
-            var vaultUuid = vaults.Value.First().Uuid;
+            var vaultUuid = targetVault.Value;
             var items = new List<ImportItem>();
             try
             {

@@ -1,11 +1,14 @@
 using System;
+using System.Linq;
 using Newtonsoft.Json.Linq;
+using ObroRia.Common;
 using ObroRia.Common.Extensions;
 using ObroRia.Models.VaultItems;
 using ObroRia.Models.VaultItems.CreditCardItem;
 using ObroRia.Models.VaultItems.LoginItem;
 using ObroRia.Models.VaultItems.NoteItem;
 using ObroRia.Services.Interfaces;
+using ObroRia.Services.Interfaces.Internal;
 
 namespace ObroRia.Services.Implementations
 {
@@ -26,6 +29,20 @@ namespace ObroRia.Services.Implementations
             PasswordService = passwordService;
             HostResolver = hostResolver;
             CreditCardService = creditCardService;
+        }
+
+        /// <summary>
+        /// The vault imported items go to: the first one; NotFound when there is none.
+        /// </summary>
+        public static Result<string> TargetVaultUuid(IVaultInternal vaultService)
+        {
+            var vaults = vaultService.GetVaults();
+            if (!vaults.IsSuccess || vaults.Value.Count == 0)
+            {
+                return Result<string>.Failure(vaults.IsSuccess ? new Error(ErrorType.NotFound) : vaults.Error);
+            }
+
+            return vaults.Value.First().Uuid.WrapResult();
         }
 
         /// <summary>
