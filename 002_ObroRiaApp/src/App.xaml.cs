@@ -267,15 +267,17 @@ namespace ObroRia.App
 
         /// <summary>
         /// UnlockActionQueued holds an action requested from the extension while the vault was
-        /// locked. DismissActionQueued is cleared before the action runs and the window closes, so
-        /// ClearWidgetAction does not fire it.
+        /// locked; it runs on the next unlock only. DismissActionQueued is cleared before the
+        /// action runs and the window closes, so ClearWidgetAction does not fire it.
         /// </summary>
         private void VaultService_VaultUnlocked(object sender, EventArgs e)
         {
             if (UnlockActionQueued != null)
             {
+                var unlockAction = UnlockActionQueued;
                 DismissActionQueued = null;
-                UnlockActionQueued?.Invoke();
+                UnlockActionQueued = null;
+                unlockAction.Invoke();
                 ExtensionWindow.Close();
             }
         }

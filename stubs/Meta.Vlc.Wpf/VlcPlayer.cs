@@ -1,7 +1,9 @@
 // Stand-in for the Meta.Vlc.Wpf video player (libVLC), which is not served here. It renders no
 // video: it keeps the media path and reports the player states the app waits for, on the
-// dispatcher it was given, so the pages that play an animation go on as after playback.
+// dispatcher it was given, so the pages that play an animation go on as after playback. Every
+// medium plays for a nominal length, as no frames are read.
 using System;
+using System.Threading.Tasks;
 using System.Windows.Media;
 using System.Windows.Threading;
 using Meta.Vlc;
@@ -68,7 +70,11 @@ namespace Meta.Vlc.Wpf
     public class VlcPlayer : IDisposable
     {
         private readonly Dispatcher _dispatcher;
+        private static readonly TimeSpan NominalLength = TimeSpan.FromSeconds(1);
         private MediaState _state = MediaState.NothingSpecial;
+        private TimeSpan _played;
+        private DateTime _playingSince;
+        private int _run;
 
         public VlcPlayer(Dispatcher dispatcher)
         {
@@ -92,7 +98,7 @@ namespace Meta.Vlc.Wpf
 
         public TimeSpan Length { get; private set; } = TimeSpan.Zero;
 
-        public TimeSpan Time { get; private set; } = TimeSpan.Zero;
+        public TimeSpan Time => _state == MediaState.Playing ? _played + (DateTime.UtcNow - _playingSince) : _played;
 
         public void Initialize(string libVlcPath, params string[] options)
         {
@@ -102,19 +108,31 @@ namespace Meta.Vlc.Wpf
         public void LoadMedia(string path)
         {
             MediaPath = path;
-            Time = TimeSpan.Zero;
+            Length = NominalLength;
+            _played = TimeSpan.Zero;
+            _run++;
             SetState(MediaState.Opening);
         }
 
         /// <summary>
-        /// Nothing is drawn, so playback ends at once unless the player repeats.
+        /// Nothing is drawn; playback ends when the rest of the length has passed, unless the
+        /// player repeats.
         /// </summary>
         public void Play()
         {
+            _playingSince = DateTime.UtcNow;
             SetState(MediaState.Playing);
             if (EndBehavior != EndBehavior.Repeat && EndBehavior != EndBehavior.Loop)
             {
-                SetState(MediaState.Ended);
+                var run = ++_run;
+                Task.Delay(Length > _played ? Length - _played : TimeSpan.Zero).ContinueWith(t =>
+                {
+                    if (run == _run && _state == MediaState.Playing)
+                    {
+                        _played = Length;
+                        SetState(MediaState.Ended);
+                    }
+                });
             }
         }
 
@@ -122,6 +140,8 @@ namespace Meta.Vlc.Wpf
         {
             if (_state == MediaState.Playing)
             {
+                _played = Time;
+                _run++;
                 SetState(MediaState.Paused);
             }
         }
@@ -136,6 +156,7 @@ namespace Meta.Vlc.Wpf
 
         public void Stop()
         {
+            _run++;
             SetState(MediaState.Stopped);
         }
 

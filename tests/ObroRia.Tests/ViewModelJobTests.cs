@@ -66,13 +66,18 @@ namespace ObroRia.Tests
 
             public ServiceCatalogueBase S => _device.Services;
 
-            public async Task LockAsync()
+            public async Task SyncAsync()
             {
                 await Task.Delay(1100);
                 while ((await S.SyncService.SyncWithServerAsync()).Error?.Type == ErrorType.AlreadySyncing)
                 {
                     await Task.Delay(50);
                 }
+            }
+
+            public async Task LockAsync()
+            {
+                await SyncAsync();
                 S.VaultService.LockVault();
             }
 
@@ -194,6 +199,13 @@ namespace ObroRia.Tests
             Assert.Equal(("GitHub", "https://github.com", "octocat"), (item.Name, item.LoginMetadata.Website, item.LoginMetadata.Username));
             var content = s.VaultItemService.DecryptLoginItem(item);
             Assert.Equal(("secret", "notes"), (content.Password, content.Notes));
+
+            // Copying the password of the item the list shows (as synced) records a use, which "Recently used" sorts by.
+            await device.SyncAsync();
+            page.VaultItem = item = Assert.IsType<LoginItem>(Assert.Single(((IVaultInternal)s.VaultService).GetVaultItems().Value));
+            page.UpdateDateFilled();
+            var used = Assert.Single(((IVaultInternal)s.VaultService).GetVaultItems().Value);
+            Assert.True(used.Metadata.DateFilled > item.Metadata.DateUpdated);
         }
 
         [Fact]

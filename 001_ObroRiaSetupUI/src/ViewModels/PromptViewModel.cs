@@ -48,11 +48,11 @@ namespace ObroRia.Setup.UI.ViewModels
             {
                 return _command1 ?? (_command1 = new PromptCommand(() => { }));
             }
-            // No change notification is raised, so the command must be assigned before the view
-            // binds to it.
+            // The view binds when the prompt is created, before the caller assigns the command.
             set
             {
                 _command1 = value;
+                RaisePropertyChanged();
             }
         }
 
@@ -83,6 +83,7 @@ namespace ObroRia.Setup.UI.ViewModels
             set
             {
                 _command2 = value;
+                RaisePropertyChanged();
             }
         }
 

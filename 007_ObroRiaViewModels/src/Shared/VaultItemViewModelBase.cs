@@ -22,10 +22,12 @@ namespace ObroRia.ViewModels.Shared
 
         public void UpdateLoginItemDateFilledChange(LoginItem oldItem)
         {
+            VaultService.UpdateVaultItem(UpdateLoginDateFilled(oldItem), oldItem, true);
         }
 
         public void UpdateCreditCardDateFilledChange(CreditCardItem oldItem)
         {
+            VaultService.UpdateVaultItem(UpdateCreditCardDateFilled(oldItem), oldItem, true);
         }
 
         /// <summary>
@@ -34,9 +36,8 @@ namespace ObroRia.ViewModels.Shared
         private VaultItem UpdateLoginDateFilled(LoginItem oldItem)
         {
             var oldMetadata = oldItem.LoginMetadata;
-            // The previous DateUpdated becomes dateFilled, and DateUpdated is set to the current
-            // UTC time, so the old update time is kept rather than lost.
-            var newMetadata = new LoginItemMetadata(oldMetadata, dateFilled: oldMetadata.DateUpdated,
+            // Both dateFilled and DateUpdated become the current UTC time, so the fill is synced.
+            var newMetadata = new LoginItemMetadata(oldMetadata, dateFilled: DateTime.UtcNow,
                 dateUpdated: DateTime.UtcNow);
 
             // A fresh Guid fills the first argument on every call, while the vault and item
@@ -48,9 +49,8 @@ namespace ObroRia.ViewModels.Shared
         private VaultItem UpdateCreditCardDateFilled(CreditCardItem oldItem)
         {
             var oldMetadata = oldItem.CreditCardMetadata;
-            // The same date shift applies here: the old DateUpdated moves into dateFilled, and
-            // DateUpdated becomes the current UTC time.
-            var newMetadata = new CreditCardMetadata(oldMetadata, dateFilled: oldMetadata.DateUpdated,
+            // The same dates apply here: dateFilled and DateUpdated become the current UTC time.
+            var newMetadata = new CreditCardMetadata(oldMetadata, dateFilled: DateTime.UtcNow,
                 dateUpdated: DateTime.UtcNow);
 
             return new CreditCardItem(Guid.NewGuid().ToString(), oldItem.VaultUuid, oldItem.ItemUuid, oldItem.Uuid,

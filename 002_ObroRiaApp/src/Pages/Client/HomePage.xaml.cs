@@ -145,7 +145,7 @@ namespace ObroRia.App.Pages.Client
 
         private void ShowAchievementsPage_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            DetailFrame.Content = new AchievementsPage();
+            DetailFrame.Content = new Achievements.AchievementsPage();
         }
     }
 }

@@ -72,6 +72,14 @@ namespace ObroRia.App.Pages.Shared
 
             Messenger.Default.Register<FocusPrimaryElementMessage>(this, FocusPrimaryElement);
         }
+        protected override void OnInitialized(EventArgs e)
+        {
+            base.OnInitialized(e);
+            // The player starts itself when loaded, so it needs its frames first: the follow-cursor
+            // frame of an empty box.
+            AnimationPlayerElement.BasePath = BaseFollow;
+            AnimationPlayerElement.StartIndex = CursorStartingFrame;
+        }
 
         private void ViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)
         {

@@ -15,6 +15,7 @@ namespace ObroRia.App.Pages.Client.Settings
             // The view model comes from the XAML DataContext binding, which exists only after
             // InitializeComponent, so subscribing must follow it.
             ViewModel.PropertyChanged += ViewModelOnPropertyChanged;
+            SelectedIndexChanged();
         }
 
         private void ViewModelOnPropertyChanged(object sender, PropertyChangedEventArgs args)

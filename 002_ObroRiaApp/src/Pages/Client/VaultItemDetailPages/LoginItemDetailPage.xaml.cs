@@ -92,7 +92,8 @@ namespace ObroRia.App.Pages.Client.VaultItemDetailPages
 			set
 			{
 				this.CancelButton.IsEnabled = value;
-				this.SaveButton.IsEnabled = value;
+				// Set as the current value, so the button still follows the form check.
+				this.SaveButton.SetCurrentValue(IsEnabledProperty, value);
 			}
 		}
 
