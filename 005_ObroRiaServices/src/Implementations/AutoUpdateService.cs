@@ -130,7 +130,9 @@ namespace ObroRia.Services.Implementations
         {
             get
             {
-                return UPDATE_LINKS[(int)AppConfiguration.Stream];
+                var link = UPDATE_LINKS[(int)AppConfiguration.Stream];
+                // OBRORIA_UPDATE_ROOT (a test setting) puts another root, e.g. a server on this machine, in place of the link's host and keeps its path.
+                return Environment.GetEnvironmentVariable("OBRORIA_UPDATE_ROOT") is string root ? root + new Uri(link).AbsolutePath : link;
             }
         }
 

@@ -155,11 +155,12 @@ namespace ObroRia.Services.Implementations
             }
 
             // An exact-port match on the primary entry means a more specific entry may exist for
-            // this host, so the alias list is searched for an exact-host match; otherwise the
-            // primary entry is used as is, and is null when the host is unknown.
+            // this host, so the alias list is searched for an exact-host match, falling back to the
+            // primary entry; otherwise the primary entry is used as is, and is null when the host
+            // is unknown.
             var favicon = Favicons.TryGetValue(host, out var tempFavicon)
                 && HostResolver.MatchesHost(tempFavicon.Url, url) == Models.VaultItems.HostMatch.ExactMatch
-                ? FaviconAliases?.FirstOrDefault(kvp => kvp.Key == host && HostResolver.MatchesHost(kvp.Value.Url, url) <= Models.VaultItems.HostMatch.Match).Value
+                ? FaviconAliases?.FirstOrDefault(kvp => kvp.Key == host && HostResolver.MatchesHost(kvp.Value.Url, url) <= Models.VaultItems.HostMatch.Match).Value ?? tempFavicon
                 : tempFavicon;
 
             if (favicon is null)
@@ -234,7 +235,9 @@ namespace ObroRia.Services.Implementations
 
             try
             {
-                HttpResponseMessage response = await HttpClient.GetAsync(FAVICON_DOWNLOAD_URL);
+                // OBRORIA_FAVICON_ROOT (a test setting) puts another root, e.g. a server on this machine, in place of the package link's host and keeps its path.
+                var root = Environment.GetEnvironmentVariable("OBRORIA_FAVICON_ROOT");
+                HttpResponseMessage response = await HttpClient.GetAsync(root is null ? FAVICON_DOWNLOAD_URL : root + new Uri(FAVICON_DOWNLOAD_URL).AbsolutePath);
                 if (response.IsSuccessStatusCode)
                 {
                     byte[] faviconPackageData = await response.Content.ReadAsByteArrayAsync();
