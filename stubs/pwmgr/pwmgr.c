@@ -24,7 +24,7 @@
  * Keys: the wrapping key is scrypt (crypto_pwhash_scryptsalsa208sha256, the caller's work factors)
  * of passphrase | 0x00 | new device key, salted with BLAKE2b-256 of the salt. The key ring holds a
  * crypto_box key pair and a random vault key, both sealed with crypto_secretbox; an item's key is
- * BLAKE2b of its item_id keyed with the vault key. SRP-6a and the transport cipher follow the lead's
+ * BLAKE2b of its item_id keyed with the vault key. SRP-6a and the transport cipher use these
  * wire conventions (RFC 5054 2048-bit group, SHA-256; AES-256-GCM with key SHA-256(K | label)).
  */
 #define _GNU_SOURCE
@@ -50,7 +50,7 @@
 
 typedef struct { int code; void *result; } ExternalResult;
 
-enum { OK = 200, BAD_INPUT = 400, DENIED = 401, FAILED = 500, UNSUPPORTED = 501 };
+enum { OK = 200, BAD_INPUT = 400, DENIED = 401, FAILED = 500 };
 
 static char OUT_OF_MEMORY[] = "out of memory", RING_OPEN[] = "key ring initialised",
             RING_CLOSED[] = "key ring not initialised", RING_WIPED[] = "key ring wiped";
@@ -875,18 +875,6 @@ EXPORT ExternalResult generate_rsa_keys(int size)
     return r;
 }
 
-EXPORT ExternalResult generate_pkcs12_keys(int size)
-{
-    READY();
-    EVP_PKEY *key;
-    X509 *cert;
-    ExternalResult r = make_certificate(size, &key, &cert) ? pkcs12_answer(key, cert)
-                                                           : say(BAD_INPUT, "certificate generation failed (size 1024..16384)");
-    EVP_PKEY_free(key);
-    X509_free(cert);
-    return r;
-}
-
 EXPORT ExternalResult convert_pem_pkcs12(const char *private_key, const char *public_cert)
 {
     READY();
@@ -1305,10 +1293,3 @@ EXPORT ExternalResult decrypt_transport_message(const char *transport_key_hex, c
     free(in), free(n);
     return r;
 }
-
-/* ---------- public suffix list: nothing in the tree calls these ---------- */
-
-EXPORT ExternalResult initialise_public_suffix_list(const char *path) { (void)path; return say(UNSUPPORTED, "not supported"); }
-EXPORT ExternalResult get_host_root(const char *host) { (void)host; return say(UNSUPPORTED, "not supported"); }
-EXPORT ExternalResult get_host_suffix(const char *host) { (void)host; return say(UNSUPPORTED, "not supported"); }
-EXPORT ExternalResult check_hosts_match(const char *a, const char *b) { (void)a, (void)b; return say(UNSUPPORTED, "not supported"); }

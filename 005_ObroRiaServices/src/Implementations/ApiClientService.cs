@@ -220,8 +220,8 @@ namespace ObroRia.Services.Implementations
         private Error HandleException(TransportEncryptionException e)
         {
             var ex = e.ToString();
-            // With no vault yet, e.g. during account setup, an encryption failure is a
-            // cryptographic error. It is not logged or tracked, unlike the later case.
+            // While the vault is locked, e.g. during account setup or login, an encryption failure
+            // is a cryptographic error. It is not logged or tracked, unlike the later case.
             if (VaultService.GetVaultStatus() == VaultStatus.Locked)
             {
                 return new Error(ErrorType.CryptographicError, ErrorSubType.EncryptionFailure, ex);

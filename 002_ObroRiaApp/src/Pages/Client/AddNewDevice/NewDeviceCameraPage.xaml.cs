@@ -49,10 +49,6 @@ namespace ObroRia.App.Pages.Client.AddNewDevice
         }
 
         /// <summary>
-        /// Set on the Page, so every button click ends here. A failed browser launch is silently
-        /// ignored.
-        /// </summary>
-        /// <summary>
         /// The view model reads the account and key when the page is shown.
         /// </summary>
         private void Page_Loaded(object sender, System.Windows.RoutedEventArgs e)
@@ -60,6 +56,10 @@ namespace ObroRia.App.Pages.Client.AddNewDevice
             ViewModel.OnLoadCommand.Execute(null);
         }
 
+        /// <summary>
+        /// The Instructions button opens the help link. A failed browser launch is silently
+        /// ignored.
+        /// </summary>
         private void InstructionsButton_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             try

@@ -14,10 +14,6 @@ namespace ObroRia.App.Pages.Client.AddNewDevice
         }
 
         /// <summary>
-        /// Set on the Page through ButtonBase.Click, so any button opens the help link. Launch
-        /// failures are ignored.
-        /// </summary>
-        /// <summary>
         /// The view model reads the account and key when the page is shown.
         /// </summary>
         private void Page_Loaded(object sender, System.Windows.RoutedEventArgs e)
@@ -25,6 +21,9 @@ namespace ObroRia.App.Pages.Client.AddNewDevice
             ViewModel.OnLoadCommand.Execute(null);
         }
 
+        /// <summary>
+        /// The Instructions button opens the help link. Launch failures are ignored.
+        /// </summary>
         private void InstructionsButton_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             try
