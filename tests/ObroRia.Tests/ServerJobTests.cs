@@ -172,16 +172,20 @@ namespace ObroRia.Tests
             Ok(await LoginAsync(second.S, newEmail, "email password 1", newDeviceKey));
         }
 
-        // Job 14: logging out ends the session on the server and wipes the device.
+        // Job 14: logging out ends the session on the server and wipes the device, which then logs
+        // in again.
         [ServerFact]
         public async Task LogoutEndsTheSessionAndWipesTheDevice()
         {
-            await using var device = await NewAccountAsync(Device.NewEmail(), "logout password 1");
+            var email = Device.NewEmail();
+            await using var device = await NewAccountAsync(email, "logout password 1");
             var s = device.S;
+            var newDeviceKey = s.AccountInfoService.GetNewDeviceKey();
             Ok(await s.AuthenticationService.LogoutAsync());
             Assert.False(s.AccountInfoService.HasAccount());
             Assert.Equal(VaultStatus.Locked, s.VaultService.GetVaultStatus());
             Assert.Equal(ErrorSubType.Unauthorized, (await s.ApiClientService.GetVaultsAsync()).Error?.SubType);
+            Ok(await LoginAsync(s, email, "logout password 1", newDeviceKey));
         }
 
         // Job 21: an item is shared as a secret message: the link carries the message's id, nonce

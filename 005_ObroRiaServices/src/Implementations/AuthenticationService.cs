@@ -370,7 +370,7 @@ namespace ObroRia.Services.Implementations
         public Result WipeLocalData()
         {
             var failedResults = new[] {
-                EncryptionService.WipeKeyRing(),
+                VaultService.LockVault(),
                 VaultService.DeleteDB(),
                 PersistenceService.Erase(),
             }.Where(r => !r.IsSuccess).ToList();
