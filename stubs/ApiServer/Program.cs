@@ -73,13 +73,12 @@ namespace ObroRia.Stubs.ApiServer
                 }
                 return Results.Ok();
             }));
-            app.MapGet("/user/loginChanged", Handle(true, c =>
-            {
-                var device = _devices.TryGetValue(c.Context.Request.Headers[DeviceIdHeader].ToString(), out var d) && d.Account == c.Account
-                    ? d
-                    : c.Session.Device;
-                return Results.StatusCode(device.CredentialsVersionAtLogin != c.Account.CredentialsVersion ? 201 : 200);
-            }));
+            // Asked while the vault is locked, so without a token: the device id header names the
+            // device.
+            app.MapGet("/user/loginChanged", Handle(false, c =>
+                _devices.TryGetValue(c.Context.Request.Headers[DeviceIdHeader].ToString(), out var device)
+                    ? Results.StatusCode(device.CredentialsVersionAtLogin != device.Account.CredentialsVersion ? 201 : 200)
+                    : Results.Unauthorized()));
 
             app.MapGet("/groups", Handle(true, c =>
             {

@@ -8,6 +8,7 @@ using ObroRia.Models.VaultItems.LoginItem;
 using ObroRia.Services;
 using ObroRia.Services.Interfaces.Internal;
 using ObroRia.Tests.App;
+using ObroRia.ViewModels.Client;
 using Xunit;
 
 namespace ObroRia.Tests
@@ -39,11 +40,16 @@ namespace ObroRia.Tests
 
             public ServiceCatalogueBase S => _device.Services;
 
-            public async ValueTask DisposeAsync()
+            public async Task LockAsync()
             {
                 await Task.Delay(1100);
                 await SyncAsync(S);
                 S.VaultService.LockVault();
+            }
+
+            public async ValueTask DisposeAsync()
+            {
+                await LockAsync();
                 _device.Dispose();
             }
         }
@@ -138,17 +144,29 @@ namespace ObroRia.Tests
             Assert.Equal(VaultStatus.Unlocked, vault.GetVaultStatus());
         }
 
-        // Job 13: after a change of master password a new device logs in with the new one only.
+        // Job 13: after a change of master password on another device, a device signed in before
+        // it unlocks with the new one (the server says its login changed, so it logs in again),
+        // and a new device logs in with the new one only.
         [ServerFact]
         public async Task ChangedMasterPasswordLogsInAndTheOldOneIsRefused()
         {
             var email = Device.NewEmail();
-            string newDeviceKey;
-            await using (var first = await NewAccountAsync(email, "old password 1"))
+            await using var first = await NewAccountAsync(email, "old password 1");
+            var newDeviceKey = first.S.AccountInfoService.GetNewDeviceKey();
+            await first.LockAsync();
+            await using (var changer = new OpenDevice())
             {
-                Ok(await first.S.AuthenticationService.ChangePasswordAsync(Pass("old password 1"), Pass("new password 2")));
-                newDeviceKey = first.S.AccountInfoService.GetNewDeviceKey();
+                Ok(await LoginAsync(changer.S, email, "old password 1", newDeviceKey));
+                Ok(await changer.S.AuthenticationService.ChangePasswordAsync(Pass("old password 1"), Pass("new password 2")));
             }
+
+            var s = first.S;
+            var unlock = new UnlockVaultViewModel(null, s.VaultService, s.AccountInfoService, s.AuthenticationService, s.ApiClientService, s.DiagnosticService)
+            {
+                IsSubmittable = true
+            };
+            Assert.True(await unlock.UnlockVaultAsync(Pass("new password 2")));
+            await first.LockAsync();
 
             await using var second = new OpenDevice();
             Assert.Equal(ErrorSubType.Unauthorized, (await LoginAsync(second.S, email, "old password 1", newDeviceKey)).Error?.SubType);
