@@ -51,6 +51,11 @@ namespace ObroRia.Stubs.ApiServer
         private readonly Dictionary<string, Queue<string>> _messages = new Dictionary<string, Queue<string>>();
         private readonly Dictionary<string, string> _secretMessages = new Dictionary<string, string>();
 
+        // The achievements the app defines (005's achievement_definitions.json, embedded): each
+        // account holds a state for each.
+        private static readonly string[] AchievementIds = JsonNode.Parse(typeof(Server).Assembly.GetManifestResourceStream("achievement_definitions.json"))
+            .AsArray().Select(a => (string) a["achievementId"]).ToArray();
+
         public void Map(WebApplication app)
         {
             app.Use(TransportLayerAsync);
@@ -584,7 +589,7 @@ namespace ObroRia.Stubs.ApiServer
             public readonly Dictionary<string, long?> Vaults = new Dictionary<string, long?> { [Guid.NewGuid().ToString()] = null };
             public readonly Dictionary<string, StoredItem> Items = new Dictionary<string, StoredItem>();
             public readonly List<StoredItem> Deleted = new List<StoredItem>();
-            public readonly Dictionary<string, AchievementState> Achievements = new Dictionary<string, AchievementState>();
+            public readonly Dictionary<string, AchievementState> Achievements = AchievementIds.ToDictionary(id => id, id => new AchievementState());
         }
 
         private sealed class Device
