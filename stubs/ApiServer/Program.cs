@@ -40,7 +40,6 @@ namespace ObroRia.Stubs.ApiServer
         private const string TleHeader = "obroria-tle";
         private const string DeviceIdHeader = "obroria-device-id";
         private const string RequestIdHeader = "obroria-request-id";
-        private const string VaultName = "Personal";
         private const int KeptMessages = 20;
 
         private readonly object _lock = new object();
@@ -90,11 +89,11 @@ namespace ObroRia.Stubs.ApiServer
                 var account = c.Account;
                 var vaults = account.Vaults.Select(v => (JsonNode) new JsonObject
                 {
-                    ["uuid"] = v.Key, ["name"] = VaultName, ["dateSynced"] = v.Value
+                    ["uuid"] = v.Key, ["name"] = account.VaultNames.GetValueOrDefault(v.Key), ["dateSynced"] = v.Value
                 });
                 return Json(new JsonArray(new JsonObject
                 {
-                    ["uuid"] = account.GroupUuid, ["name"] = VaultName, ["vaults"] = new JsonArray(vaults.ToArray())
+                    ["uuid"] = account.GroupUuid, ["vaults"] = new JsonArray(vaults.ToArray())
                 }));
             }));
             app.MapGet("/vault/sync", Handle(true, c =>
@@ -396,6 +395,7 @@ namespace ObroRia.Stubs.ApiServer
                     "/vaultitem/batch" => GetItem(c.Account, Str(body, "uuid"), Str(body, "vaultUuid")),
                     "/vaultitem" => PostItem(c.Account, body),
                     "/vaultitem/delete" => DeleteItem(c.Account, Str(body, "uuid"), Str(body, "vaultUuid")),
+                    "/vault" => PostVault(c.Account, body),
                     _ => (404, null)
                 };
                 var response = new JsonObject { ["id"] = Str(operation, "id"), ["status"] = status, ["from"] = route };
@@ -418,9 +418,8 @@ namespace ObroRia.Stubs.ApiServer
 
         /// <summary>
         /// Stores a new item version under a new server uuid. A previousUuid that names a live item
-        /// retires it (it moves to the deleted list) and hands on its itemUuid. The API has no call
-        /// that makes a vault (the app makes its first vault itself), so a vault is taken on with
-        /// the first item posted to it.
+        /// retires it (it moves to the deleted list) and hands on its itemUuid. A vault is taken on
+        /// with the first item posted to it; its name comes when the app posts the vault itself.
         /// </summary>
         private (int, JsonObject) PostItem(Account account, JsonElement? body)
         {
@@ -455,6 +454,20 @@ namespace ObroRia.Stubs.ApiServer
             account.Items[item.Uuid] = item;
             account.Vaults[vaultUuid] = item.DateSynced;
             return (201, item.ToJson());
+        }
+
+        /// <summary>A vault the app made, under the uuid and name it gave it.</summary>
+        private (int, JsonObject) PostVault(Account account, JsonElement? body)
+        {
+            var uuid = Str(body, "uuid");
+            if (string.IsNullOrEmpty(uuid))
+            {
+                return (400, null);
+            }
+
+            account.VaultNames[uuid] = Str(body, "name");
+            account.Vaults[uuid] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+            return (201, null);
         }
 
         /// <summary>Deleting a uuid the vault doesn't hold (never synced, or gone already) succeeds.</summary>
@@ -584,9 +597,11 @@ namespace ObroRia.Stubs.ApiServer
             public string WorkFactors;
             public string KeyPair;
             public int CredentialsVersion;
-            // Each account has one group, which starts with one vault: vault uuid to its last change.
+            // Each account has one group, holding the vaults its clients posted: vault uuid to its
+            // last change, and to its name.
             public readonly string GroupUuid = Guid.NewGuid().ToString();
-            public readonly Dictionary<string, long?> Vaults = new Dictionary<string, long?> { [Guid.NewGuid().ToString()] = null };
+            public readonly Dictionary<string, long?> Vaults = new Dictionary<string, long?>();
+            public readonly Dictionary<string, string> VaultNames = new Dictionary<string, string>();
             public readonly Dictionary<string, StoredItem> Items = new Dictionary<string, StoredItem>();
             public readonly List<StoredItem> Deleted = new List<StoredItem>();
             public readonly Dictionary<string, AchievementState> Achievements = AchievementIds.ToDictionary(id => id, id => new AchievementState());

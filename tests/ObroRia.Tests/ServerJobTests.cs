@@ -102,9 +102,9 @@ namespace ObroRia.Tests
 
         // Jobs 2, 3, 16 and 19: an account made on one device opens on a second one with the new
         // device key (a wrong password gives an M1 that the server refuses, and the device stays
-        // logged out), an item added on the first reaches the second by sync, with every
-        // achievement the app defines, and the billing answer (unpaid) leaves the account without
-        // premium.
+        // logged out), an item added on the first reaches the second by sync, in the first's one
+        // vault under its name, with every achievement the app defines, and the billing answer
+        // (unpaid) leaves the account without premium.
         [ServerFact]
         public async Task AccountOpensOnASecondDeviceAndItsItemsSyncThere()
         {
@@ -127,6 +127,7 @@ namespace ObroRia.Tests
 
             var item = Assert.IsType<LoginItem>(Assert.Single(s.SearchService.Search("Shop").Value).Item);
             Assert.Equal("secret-1", s.VaultItemService.DecryptLoginItem(item).Password);
+            Assert.Equal("Default", Assert.Single(s.VaultService.GetVaults().Value).Name);
             Assert.Equal(9, s.AchievementService.GetAchievements().Count);
             Assert.NotNull(((IAccountInfoInternal)s.AccountInfoService).GetPaymentInfo());
             Assert.False(s.AccountInfoService.IsPremium());

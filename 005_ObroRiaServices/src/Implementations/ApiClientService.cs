@@ -822,8 +822,8 @@ namespace ObroRia.Services.Implementations
             }
         }
 
-        public async Task<Result<List<BatchOperationResponse<ApiVaultItem>>>> SendBatchVaultItemRequestAsync(
-            List<BatchOperationRequest<ApiVaultItem>> operations)
+        public async Task<Result<List<BatchOperationResponse<ApiVaultItem>>>> SendBatchVaultItemRequestAsync<T>(
+            List<BatchOperationRequest<T>> operations)
         {
             var body = new StringContent(JsonConvert.SerializeObject(operations), Encoding.UTF8,
                 JsonContentType);

@@ -29,6 +29,15 @@ namespace ObroRia.Services.Implementations
         internal async Task<Result> UpdateVaultsAsync()
         {
             LoggerService.Log("SyncService: starting UpdateVaults");
+            // Vaults made on this device that the server has not listed yet (no sync date) are
+            // posted first, so the list below holds them under their own names; one the server
+            // doesn't take is posted again on the next sync.
+            var newVaults = VaultService.GetVaults().Value?.Where(v => v.DateSynced == null)
+                .Select(v => ApiClientService.BuildPostVaultOperation(v.Uuid, v)).ToList();
+            if (newVaults?.Count > 0)
+            {
+                await ApiClientService.SendBatchVaultItemRequestAsync(newVaults);
+            }
             var vaultResult = await ApiClientService.GetVaultsAsync();
             if (!vaultResult.IsSuccess)
             {

@@ -45,13 +45,15 @@ namespace ObroRia.Services.Interfaces
 
         Task<Result<VaultSyncList>> GetVaultSyncListAsync(Vault vault);
 
-        Task<Result<List<BatchOperationResponse<ApiVaultItem>>>> SendBatchVaultItemRequestAsync(List<BatchOperationRequest<ApiVaultItem>> operations);
+        Task<Result<List<BatchOperationResponse<ApiVaultItem>>>> SendBatchVaultItemRequestAsync<T>(List<BatchOperationRequest<T>> operations);
 
         BatchOperationRequest<ApiVaultItem> BuildGetVaultItemOperation(string id, string uuid, string vaultUuid);
 
         BatchOperationRequest<ApiVaultItem> BuildPostVaultItemOperation(string id, ApiVaultItem item);
 
         BatchOperationRequest<ApiVaultItem> BuildDeleteVaultItemOperation(string id, PendingDelete pendingDelete);
+
+        BatchOperationRequest<Vault> BuildPostVaultOperation(string id, Vault vault);
 
         Task<Result> RegisterBrowserAsync(string certificateHash);
 
