@@ -8,6 +8,7 @@ using ObroRia.Models.VaultItems.LoginItem;
 using ObroRia.Services;
 using ObroRia.Services.Interfaces.Internal;
 using ObroRia.Tests.App;
+using ObroRia.ViewModels.Client;
 using Xunit;
 
 namespace ObroRia.Tests
@@ -39,11 +40,16 @@ namespace ObroRia.Tests
 
             public ServiceCatalogueBase S => _device.Services;
 
-            public async ValueTask DisposeAsync()
+            public async Task LockAsync()
             {
                 await Task.Delay(1100);
                 await SyncAsync(S);
                 S.VaultService.LockVault();
+            }
+
+            public async ValueTask DisposeAsync()
+            {
+                await LockAsync();
                 _device.Dispose();
             }
         }
@@ -94,9 +100,10 @@ namespace ObroRia.Tests
             return item;
         }
 
-        // Jobs 2, 3 and 16: an account made on one device opens on a second one with the new device
-        // key (a wrong password gives an M1 that the server refuses, and the device stays logged
-        // out), an item added on the first reaches the second by sync, and the billing answer
+        // Jobs 2, 3, 16 and 19: an account made on one device opens on a second one with the new
+        // device key (a wrong password gives an M1 that the server refuses, and the device stays
+        // logged out), an item added on the first reaches the second by sync, in the first's one
+        // vault under its name, with every achievement the app defines, and the billing answer
         // (unpaid) leaves the account without premium.
         [ServerFact]
         public async Task AccountOpensOnASecondDeviceAndItsItemsSyncThere()
@@ -120,6 +127,8 @@ namespace ObroRia.Tests
 
             var item = Assert.IsType<LoginItem>(Assert.Single(s.SearchService.Search("Shop").Value).Item);
             Assert.Equal("secret-1", s.VaultItemService.DecryptLoginItem(item).Password);
+            Assert.Equal("Default", Assert.Single(s.VaultService.GetVaults().Value).Name);
+            Assert.Equal(9, s.AchievementService.GetAchievements().Count);
             Assert.NotNull(((IAccountInfoInternal)s.AccountInfoService).GetPaymentInfo());
             Assert.False(s.AccountInfoService.IsPremium());
         }
@@ -138,17 +147,29 @@ namespace ObroRia.Tests
             Assert.Equal(VaultStatus.Unlocked, vault.GetVaultStatus());
         }
 
-        // Job 13: after a change of master password a new device logs in with the new one only.
+        // Job 13: after a change of master password on another device, a device signed in before
+        // it unlocks with the new one (the server says its login changed, so it logs in again),
+        // and a new device logs in with the new one only.
         [ServerFact]
         public async Task ChangedMasterPasswordLogsInAndTheOldOneIsRefused()
         {
             var email = Device.NewEmail();
-            string newDeviceKey;
-            await using (var first = await NewAccountAsync(email, "old password 1"))
+            await using var first = await NewAccountAsync(email, "old password 1");
+            var newDeviceKey = first.S.AccountInfoService.GetNewDeviceKey();
+            await first.LockAsync();
+            await using (var changer = new OpenDevice())
             {
-                Ok(await first.S.AuthenticationService.ChangePasswordAsync(Pass("old password 1"), Pass("new password 2")));
-                newDeviceKey = first.S.AccountInfoService.GetNewDeviceKey();
+                Ok(await LoginAsync(changer.S, email, "old password 1", newDeviceKey));
+                Ok(await changer.S.AuthenticationService.ChangePasswordAsync(Pass("old password 1"), Pass("new password 2")));
             }
+
+            var s = first.S;
+            var unlock = new UnlockVaultViewModel(null, s.VaultService, s.AccountInfoService, s.AuthenticationService, s.ApiClientService, s.DiagnosticService)
+            {
+                IsSubmittable = true
+            };
+            Assert.True(await unlock.UnlockVaultAsync(Pass("new password 2")));
+            await first.LockAsync();
 
             await using var second = new OpenDevice();
             Assert.Equal(ErrorSubType.Unauthorized, (await LoginAsync(second.S, email, "old password 1", newDeviceKey)).Error?.SubType);
@@ -172,16 +193,20 @@ namespace ObroRia.Tests
             Ok(await LoginAsync(second.S, newEmail, "email password 1", newDeviceKey));
         }
 
-        // Job 14: logging out ends the session on the server and wipes the device.
+        // Job 14: logging out ends the session on the server and wipes the device, which then logs
+        // in again.
         [ServerFact]
         public async Task LogoutEndsTheSessionAndWipesTheDevice()
         {
-            await using var device = await NewAccountAsync(Device.NewEmail(), "logout password 1");
+            var email = Device.NewEmail();
+            await using var device = await NewAccountAsync(email, "logout password 1");
             var s = device.S;
+            var newDeviceKey = s.AccountInfoService.GetNewDeviceKey();
             Ok(await s.AuthenticationService.LogoutAsync());
             Assert.False(s.AccountInfoService.HasAccount());
             Assert.Equal(VaultStatus.Locked, s.VaultService.GetVaultStatus());
             Assert.Equal(ErrorSubType.Unauthorized, (await s.ApiClientService.GetVaultsAsync()).Error?.SubType);
+            Ok(await LoginAsync(s, email, "logout password 1", newDeviceKey));
         }
 
         // Job 21: an item is shared as a secret message: the link carries the message's id, nonce
