@@ -1,6 +1,7 @@
 // Stand-in for the product's web API server, which can't be had: written from the calls that
 // 005_ObroRiaServices' ApiClientService makes. This file holds the server side of SRP-6a and the
-// transport-layer encryption, both as the lead's wire/crypto conventions fix them.
+// transport-layer encryption, as the client's library does them (RFC 5054 2048-bit group with
+// SHA-256; AES-256-GCM).
 using System;
 using System.Linq;
 using System.Numerics;

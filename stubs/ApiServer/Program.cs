@@ -1,7 +1,7 @@
 // Stand-in for the product's web API server, which can't be had: written from the calls that
 // 005_ObroRiaServices' ApiClientService makes (and the services that read its answers), with only
-// those endpoints. State lives in memory. SRP-6a and the transport-layer encryption follow the
-// lead's wire/crypto conventions; billing always answers unpaid.
+// those endpoints. State lives in memory. SRP-6a and the transport-layer encryption are in
+// Crypto.cs; billing always answers unpaid.
 // Start: dotnet run --project stubs/ApiServer -- --urls http://127.0.0.1:5123
 using System;
 using System.Collections.Generic;

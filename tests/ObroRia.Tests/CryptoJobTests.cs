@@ -9,12 +9,12 @@ using Xunit;
 
 namespace ObroRia.Tests
 {
-    // Issue 4: the native crypto library's jobs, through the services as the app joins them.
+    // The native crypto library's jobs, through the services as the app joins them.
     public class CryptoJobTests
     {
         private static DisposableString Password(string text) => new DisposableString(Encoding.UTF8.GetBytes(text));
 
-        // Jobs 2-4 and 6: a new key ring opens with its master password only, and an item's
+        // A new key ring opens with its master password only, and an item's
         // content comes back from its cipher only with its own key.
         [Fact]
         public void KeyRingOpensWithTheMasterPasswordAndItemContentDecryptsBack()
@@ -39,7 +39,7 @@ namespace ObroRia.Tests
             Assert.Null(vaultItems.DecryptLoginItem(new LoginItem("uuid", "vault", "item", null, Guid.NewGuid().ToString(), login.LoginMetadata, content)));
         }
 
-        // Job 9: generated passwords and passphrases have what their settings ask for.
+        // Generated passwords and passphrases have what their settings ask for.
         [Fact]
         public void GeneratedPasswordsAndPassphrasesMeetTheirSettings()
         {
@@ -55,7 +55,7 @@ namespace ObroRia.Tests
             Assert.All(words, word => Assert.Matches("^[a-z]+$", word));
         }
 
-        // Job 6: the one-time password of an otpauth URL or a bare secret is RFC 6238's code now.
+        // The one-time password of an otpauth URL or a bare secret is RFC 6238's code now.
         [Fact]
         public void OneTimePasswordIsTheRfc6238CodeOfTheCurrentStep()
         {

@@ -82,7 +82,7 @@ namespace ObroRia.App
 namespace ObroRia.Tests
 {
     /// <summary>
-    /// Job 17, the browser-extension server, through the app's own services against
+    /// The browser-extension server, through the app's own services against
     /// stubs/ApiServer (OBRORIA_API_ROOT); only the App class is a stand-in. The server speaks
     /// TLS 1.1, which ObroRia.Tests.runsettings lets OpenSSL use.
     /// </summary>
@@ -311,7 +311,7 @@ namespace ObroRia.Tests
             }
         }
 
-        // Job 17: an unknown browser is refused and shows a code that the extension works out from
+        // An unknown browser is refused and shows a code that the extension works out from
         // the two certificates; once accepted it connects, and its commands reach the save popup,
         // the widget (search and fill) and the update popup.
         [ServerFact]
@@ -376,7 +376,7 @@ namespace ObroRia.Tests
             }
         }
 
-        // Job 17: with the vault locked the popup asks for the master password first: closing it
+        // With the vault locked the popup asks for the master password first: closing it
         // answers that the request was dismissed, unlocking opens the widget asked for; unlocked,
         // the login token is sent at once.
         [ServerFact]

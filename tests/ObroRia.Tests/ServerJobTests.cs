@@ -100,7 +100,7 @@ namespace ObroRia.Tests
             return item;
         }
 
-        // Jobs 2, 3, 16 and 19: an account made on one device opens on a second one with the new
+        // An account made on one device opens on a second one with the new
         // device key (a wrong password gives an M1 that the server refuses, and the device stays
         // logged out), an item added on the first reaches the second by sync, in the first's one
         // vault under its name, with every achievement the app defines, and the billing answer
@@ -133,21 +133,7 @@ namespace ObroRia.Tests
             Assert.False(s.AccountInfoService.IsPremium());
         }
 
-        // Job 4: the vault locks, refuses a wrong password and opens again with the right one.
-        [ServerFact]
-        public async Task VaultLocksAndUnlocksWithTheMasterPassword()
-        {
-            await using var device = await NewAccountAsync(Device.NewEmail(), "lock password 1");
-            var vault = device.S.VaultService;
-            Assert.Equal(VaultStatus.Unlocked, vault.GetVaultStatus());
-            Ok(vault.LockVault());
-            Assert.Equal(VaultStatus.Locked, vault.GetVaultStatus());
-            Assert.False(vault.UnlockVault(Pass("wrong password 1")).IsSuccess);
-            Ok(vault.UnlockVault(Pass("lock password 1")));
-            Assert.Equal(VaultStatus.Unlocked, vault.GetVaultStatus());
-        }
-
-        // Job 13: after a change of master password on another device, a device signed in before
+        // After a change of master password on another device, a device signed in before
         // it unlocks with the new one (the server says its login changed, so it logs in again),
         // and a new device logs in with the new one only.
         [ServerFact]
@@ -176,7 +162,7 @@ namespace ObroRia.Tests
             Ok(await LoginAsync(second.S, email, "new password 2", newDeviceKey));
         }
 
-        // Job 13: after a change of email a new device logs in with the new address.
+        // After a change of email a new device logs in with the new address.
         [ServerFact]
         public async Task ChangedEmailLogsIn()
         {
@@ -193,7 +179,7 @@ namespace ObroRia.Tests
             Ok(await LoginAsync(second.S, newEmail, "email password 1", newDeviceKey));
         }
 
-        // Job 14: logging out ends the session on the server and wipes the device, which then logs
+        // Logging out ends the session on the server and wipes the device, which then logs
         // in again.
         [ServerFact]
         public async Task LogoutEndsTheSessionAndWipesTheDevice()
@@ -209,7 +195,7 @@ namespace ObroRia.Tests
             Ok(await LoginAsync(s, email, "logout password 1", newDeviceKey));
         }
 
-        // Job 21: an item is shared as a secret message: the link carries the message's id, nonce
+        // An item is shared as a secret message: the link carries the message's id, nonce
         // and key, and the message holds the item.
         [ServerFact]
         public async Task ItemIsSharedAsASecretMessageLink()
@@ -226,7 +212,7 @@ namespace ObroRia.Tests
             Assert.Contains("shared-secret", s.EncryptionService.DecryptSecretMessage(message).Value);
         }
 
-        // Job 22: a report is sent as feedback, as the report window sends it, encrypted with the
+        // A report is sent as feedback, as the report window sends it, encrypted with the
         // session's transport key: under another key the server can't read it.
         [ServerFact]
         public async Task ReportIsSentAsFeedback()

@@ -40,7 +40,7 @@ namespace ObroRia.Tests
         private static LoginItem Login(string name, string website) =>
             new LoginItem(Guid.NewGuid().ToString(), "vault", null, null, "key", new LoginItemMetadata(website, name: name), null);
 
-        // Job 5: search ranks items by name, website and host, leaving out trashed and unmatched ones.
+        // Search ranks items by name, website and host, leaving out trashed and unmatched ones.
         [Fact]
         public void SearchRanksMatchesAndLeavesOutTrashedAndUnmatchedItems()
         {
@@ -62,7 +62,35 @@ namespace ObroRia.Tests
             Assert.Equal(new[] { "GitHub" }, byHost);
         }
 
-        // Job 8: a card number's leading digits tell its network; the longer prefix wins.
+        // Hosts resolve by the public suffix list, and addresses of one site match.
+        [Fact]
+        public void HostsResolveByThePublicSuffixListAndMatchBySite()
+        {
+            var hostResolver = new HostResolverService(Fake<IPersistenceService>.Create(name => null));
+            var suffixList = Path.GetTempFileName();
+            File.WriteAllText(suffixList, "// comment\ncom\nuk\nco.uk\n*.ck\n!www.ck\n// ===END===\n");
+            Assert.True(hostResolver.SetPublicSuffixList(suffixList).IsSuccess);
+            File.Delete(suffixList);
+            hostResolver.SetDomainsList(new Domains(new List<List<string>> { new List<string> { "example.com", "example-cdn.com" } }));
+
+            Assert.Equal("example.co.uk", hostResolver.GetTopLevelHost("https://login.example.co.uk/path"));
+            Assert.Equal("b.foo.ck", hostResolver.GetTopLevelHost("a.b.foo.ck"));
+            Assert.Equal("www.ck", hostResolver.GetTopLevelHost("http://www.ck"));
+            Assert.Equal("example.org", hostResolver.GetTopLevelHost("mail.example.org"));
+
+            Assert.Equal(HostMatch.ExactMatch, hostResolver.MatchesHost("https://www.example.com/a", "http://www.example.com/b"));
+            Assert.Equal(HostMatch.Match, hostResolver.MatchesHost("https://login.example.com", "example.com:8080"));
+            Assert.Equal(HostMatch.WhitelistMatch, hostResolver.MatchesHost("example-cdn.com", "https://example.com"));
+            Assert.Equal(HostMatch.DomainMatch, hostResolver.MatchesHost("example.com", "example.co.uk"));
+            Assert.Equal(HostMatch.No, hostResolver.MatchesHost("example.com", "other.com"));
+            Assert.False(hostResolver.IsValidUrl("bank"));
+
+            // A login saved for the exact site is found by that site's address.
+            var login = Login("Example", "https://www.example.com");
+            Assert.Equal(4, login.Matches("", new List<string> { "https://www.example.com" }, hostResolver.MatchesHost));
+        }
+
+        // A card number's leading digits tell its network; the longer prefix wins.
         [Theory]
         [InlineData("6011000990139424", "discover")]
         [InlineData("6759649826438453", "maestro")]
@@ -73,7 +101,7 @@ namespace ObroRia.Tests
             Assert.Equal(type, new CreditCardService().IdentifyCreditCardType(number).Value);
         }
 
-        // Job 8: a card number is grouped by its network's pattern for its length.
+        // A card number is grouped by its network's pattern for its length.
         [Theory]
         [InlineData("36227206271667", "3622  720627  1667")]
         [InlineData("41111111111111112", "4111  1111  1111  1111")]
@@ -82,7 +110,7 @@ namespace ObroRia.Tests
             Assert.Equal(formatted, new CreditCardService().FormatCardNumber(number));
         }
 
-        // Job 4 (migration of a legacy vault): copies sharing a uuid keep it only on the newest synced one.
+        // Migration of a legacy vault: copies sharing a uuid keep it only on the newest synced one.
         [Fact]
         public void MigrationRenamesAllButTheNewestSyncedCopyOfAUuid()
         {
@@ -101,7 +129,7 @@ namespace ObroRia.Tests
             Assert.Null(items.Single(i => i.Metadata == "meta-").PreviousUuid);
         }
 
-        // Jobs 12 and 15: the new-device key is shown and printed as a QR code PNG.
+        // The new-device key is shown and printed as a QR code PNG.
         [Fact]
         public void QRCodeIsWrittenAsAPngOfTheAskedSize()
         {

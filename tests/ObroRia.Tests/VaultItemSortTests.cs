@@ -8,7 +8,7 @@ using Xunit;
 
 namespace ObroRia.Tests
 {
-    // Job 5: the vault list sorts its items.
+    // The vault list sorts its items.
     public class VaultItemSortTests
     {
         private static VaultItem Note(string name, int createdDay) =>

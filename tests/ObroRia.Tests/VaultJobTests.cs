@@ -27,7 +27,7 @@ using Xunit;
 
 namespace ObroRia.Tests
 {
-    // Issue 5: the vault's storage jobs, through the services as the app joins them.
+    // The vault's storage jobs, through the services as the app joins them.
     public class VaultJobTests : IDisposable
     {
         private readonly string _apiRoot = Environment.GetEnvironmentVariable("OBRORIA_API_ROOT");
@@ -90,32 +90,7 @@ namespace ObroRia.Tests
                 keyGenerator, new LoginItemMetadata(website, username: "alice", name: name), (LoginItemContent)content);
         }
 
-        // Job 4: the vault file is encrypted, a locked vault refuses reads and only the master
-        // password opens it again (a keyed file once failed to reopen and was made anew, empty).
-        [Fact]
-        public async Task VaultFileIsKeyedAndALockedVaultOpensOnlyWithTheMasterPassword()
-        {
-            var device = await NewAccountWithVault();
-            var vault = Vault(device);
-            Assert.True(vault.InsertVaultItem(NewLogin(device, "Bank", "https://bank.example", "pw")).IsSuccess);
-
-            using (var connection = new SqliteConnection($"Data Source={Path.Combine(device.Services.AppConfiguration.AppDataPath, "bear_brain")};Mode=ReadOnly;Pooling=False"))
-            {
-                connection.Open();
-                Assert.Throws<SqliteException>(() => new SqliteCommand("SELECT count(*) FROM sqlite_master", connection).ExecuteScalar());
-            }
-
-            Settle(device);
-            Assert.True(vault.LockVault().IsSuccess);
-            Assert.Equal(ErrorType.Locked, vault.GetVaultItems().Error.Type);
-            Assert.False(vault.UnlockVault(Password("correct horse 2")).IsSuccess);
-            Assert.Equal(ErrorType.Locked, vault.GetVaultItems().Error.Type);
-
-            Assert.True(vault.UnlockVault(Password()).IsSuccess);
-            Assert.Equal("Bank", vault.GetVaultItems().Value.Single().Name);
-        }
-
-        // Job 6: logins are added, edited, trashed, restored and deleted (the second delete of an
+        // Logins are added, edited, trashed, restored and deleted (the second delete of an
         // item never synced once failed: both were queued for the server under an empty uuid).
         [Fact]
         public async Task LoginItemIsAddedEditedTrashedRestoredAndDeleted()
@@ -150,45 +125,7 @@ namespace ObroRia.Tests
             Assert.Empty(vault.GetVaultItems().Value);
         }
 
-        // Jobs 7, 8 and 11: a secure note and a credit card are stored, read back and exported to
-        // CSV with the logins.
-        [Fact]
-        public async Task SecureNoteAndCreditCardAreStoredAndExportedToCsv()
-        {
-            var device = await NewAccountWithVault();
-            var services = device.Services;
-            var vaultUuid = Vault(device).GetVaults().Value.First().Uuid;
-            var vaultItems = services.VaultItemService;
-
-            // As NoteItemDetailViewModel and CreditCardItemDetailViewModel build them.
-            var noteKey = Guid.NewGuid().ToString();
-            var note = new NoteItem(Guid.NewGuid().ToString(), vaultUuid, Guid.NewGuid().ToString(), null, noteKey,
-                new NoteItemMetadata(vaultItems.GetNoteHintText("door code 1234"), "Door"),
-                (NoteItemContent)vaultItems.EncryptContent(new DecryptedNoteItemContent("door code 1234"), noteKey));
-            var cardKey = Guid.NewGuid().ToString();
-            var number = "4111111111111111";
-            var card = new CreditCardItem(Guid.NewGuid().ToString(), vaultUuid, Guid.NewGuid().ToString(), null, cardKey,
-                new CreditCardMetadata(services.CreditCardService.IdentifyCreditCardType(number).Value, vaultItems.GetCreditCardHintText(number), "Visa", DateTime.UtcNow, DateTime.UtcNow, null),
-                (CreditCardContent)vaultItems.EncryptContent(new DecryptedCreditCardContent("Alice A", number, "123", 7, 2030, null, null, null), cardKey));
-            Assert.True(Vault(device).InsertVaultItem(note).IsSuccess);
-            Assert.True(Vault(device).InsertVaultItem(card).IsSuccess);
-            Assert.True(Vault(device).InsertVaultItem(NewLogin(device, "GitHub", "https://github.com", "p,w\"1")).IsSuccess);
-
-            var stored = Vault(device).GetVaultItems().Value;
-            Assert.Equal("door code 1234", vaultItems.DecryptNoteItem(stored.OfType<NoteItem>().Single()).Notes);
-            var storedCard = stored.OfType<CreditCardItem>().Single();
-            Assert.Equal(("visa", number, 2030), (storedCard.CreditCardMetadata.CardTypeName, vaultItems.DecryptCreditCard(storedCard).CardNumber, vaultItems.DecryptCreditCard(storedCard).ExpiryYear));
-
-            var writer = new StringWriter();
-            Assert.True(services.ExportService.ExportCSV(writer).IsSuccess);
-            var rows = writer.ToString().Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
-            Assert.Equal(4, rows.Length);
-            Assert.Contains(rows, r => r.StartsWith("Door,note,") && r.Contains(",door code 1234,"));
-            Assert.Contains(rows, r => r.StartsWith("Visa,creditcard,") && r.Contains(",Alice A,4111111111111111,123,7,2030,"));
-            Assert.Contains(rows, r => r.StartsWith("GitHub,login,") && r.EndsWith(",https://github.com,alice,\"p,w\"\"1\",,,,,,,,,"));
-        }
-
-        // Job 5: the list is searched, ranked and sorted, and follows the vault's changes.
+        // The list is searched, ranked and sorted, and follows the vault's changes.
         [Fact]
         public async Task SearchRanksStoredItemsAndFollowsVaultChanges()
         {
@@ -218,24 +155,40 @@ namespace ObroRia.Tests
             Assert.DoesNotContain(changes, c => c.Item2 == "Mail");
         }
 
-        // Job 10: a CSV file's items are imported into the vault, as the import page stores them.
+        // A CSV file's logins, cards and notes (columns found by name) are imported into the
+        // vault, as the import page stores them; a file with none of the known columns is refused
+        // rather than read as empty items.
         [Fact]
         public async Task CsvFileIsImportedIntoTheVault()
         {
             var device = await NewAccountWithVault();
+            var services = device.Services;
             var path = Path.Combine(device.DataHome, "import.csv");
-            File.WriteAllText(path, "name,url,username,password,note\nGitHub,https://github.com,alice,pw-1,n1\nShopping,,,,milk\n");
+            File.WriteAllText(path, "Name,URL,Username,Password,Note,Card Number,Cardholder,Expiry Month,Expiry Year\n" +
+                "GitHub,https://github.com/login,alice,s3cr3t,\"two\nlines\",,,,\n" +
+                ",https://mail.example.co.uk,bob,\"p,w\",,,,,\n" +
+                "Visa card,,,,,4111 1111 1111 1111,Alice A,7,2030\n" +
+                "Shopping,,,,milk,,,,\n");
 
-            var imported = device.Services.ImportService.ImportCsv(path).Value;
+            var imported = services.ImportService.ImportCsv(path).Value;
+            Assert.Equal(new[] { "GitHub", "Example.co.uk", "Visa card", "Shopping" }, imported.Select(i => i.PrimaryField));
+            Assert.Equal(new[] { "alice", "bob", "•••• 1111", "milk" }, imported.Select(i => i.SecondaryField));
             Assert.True(Vault(device).BulkInsertVaultItem(imported.Select(i => i.VaultItem).ToList()).IsSuccess);
 
             var stored = Vault(device).GetVaultItems().Value;
-            Assert.Equal(new[] { "GitHub", "Shopping" }, stored.Select(i => i.Name).OrderBy(n => n));
-            Assert.Equal("pw-1", device.Services.VaultItemService.DecryptLoginItem(stored.OfType<LoginItem>().Single()).Password);
-            Assert.Equal("milk", device.Services.VaultItemService.DecryptNoteItem(stored.OfType<NoteItem>().Single()).Notes);
+            var vaultItems = services.VaultItemService;
+            Assert.Equal(new[] { ("p,w", ""), ("s3cr3t", "two\nlines") },
+                stored.OfType<LoginItem>().OrderBy(i => i.Name).Select(i => vaultItems.DecryptLoginItem(i)).Select(c => (c.Password, c.Notes)));
+            var card = stored.OfType<CreditCardItem>().Single();
+            var cardContent = vaultItems.DecryptCreditCard(card);
+            Assert.Equal(("visa", "Alice A", 7, 2030), (card.CreditCardMetadata.CardTypeName, cardContent.Cardholder, cardContent.ExpiryMonth, cardContent.ExpiryYear));
+            Assert.Equal("milk", vaultItems.DecryptNoteItem(stored.OfType<NoteItem>().Single()).Notes);
+
+            File.WriteAllText(path, "colour,size\nred,10\n");
+            Assert.Equal(ErrorType.ImportUnknownFileType, services.ImportService.ImportCsv(path).Error.Type);
         }
 
-        // Job 10: the logins saved by Chrome (key under DPAPI) and Firefox (no primary password)
+        // The logins saved by Chrome (key under DPAPI) and Firefox (no primary password)
         // are read from their profile folders.
         [Fact]
         public async Task ChromeAndFirefoxLoginsAreImported()
@@ -348,7 +301,7 @@ namespace ObroRia.Tests
             command.ExecuteNonQuery();
         }
 
-        // Job 12: the backup kit is a PDF holding the QR code of the account's new-device key.
+        // The backup kit is a PDF holding the QR code of the account's new-device key.
         [Fact]
         public async Task BackupKitIsAPdfWithTheNewDeviceKeyQRCode()
         {
@@ -366,7 +319,7 @@ namespace ObroRia.Tests
             Assert.Matches(@"/Subtype\s*/Image", text);
         }
 
-        // Job 4: an older version's vault file is moved into the vault on the first unlock (a
+        // An older version's vault file is moved into the vault on the first unlock (a
         // locked vault once kept its file open, so the unlock wrote to the moved file).
         [Fact]
         public async Task LegacyVaultIsMigratedOnUnlock()

@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Views;
+using Microsoft.Data.Sqlite;
 using ObroRia.Common;
 using ObroRia.Models;
 using ObroRia.Models.Client;
@@ -21,7 +23,7 @@ using Xunit;
 
 namespace ObroRia.Tests
 {
-    /// <summary>Issue 7: the jobs driven through the view models, with the app's own services behind them.</summary>
+    /// <summary>The jobs driven through the view models, with the app's own services behind them.</summary>
     public class ViewModelJobTests
     {
         /// <summary>Records where the view models ask to go (the app's navigation service is WPF).</summary>
@@ -152,13 +154,21 @@ namespace ObroRia.Tests
             Assert.Equal(typeof(OnboardingSuccessViewModel).FullName, _nav.CurrentPageKey);
         }
 
+        // The vault file is keyed; a locked vault refuses reads, and only the master password opens
+        // it again, with what it held (a keyed file once failed to reopen and was made anew, empty).
         [Fact]
         public async Task UnlockWithAWrongPasswordCountsAnAttemptThenTheRightOneOpensTheApp()
         {
             await using var device = new ServerDevice();
             var s = device.S;
             await CreateAccountAsync(s);
+            using (var connection = new SqliteConnection($"Data Source={Path.Combine(s.AppConfiguration.AppDataPath, "bear_brain")};Mode=ReadOnly;Pooling=False"))
+            {
+                connection.Open();
+                Assert.Throws<SqliteException>(() => new SqliteCommand("SELECT count(*) FROM sqlite_master", connection).ExecuteScalar());
+            }
             await device.LockAsync();
+            var vault = (IVaultInternal)s.VaultService;
             _nav.Pages.Clear();
             var page = new UnlockVaultViewModel(_nav, s.VaultService, s.AccountInfoService, s.AuthenticationService, s.ApiClientService, s.DiagnosticService)
             {
@@ -169,9 +179,10 @@ namespace ObroRia.Tests
             Assert.Equal(UnlockState.Error, page.UnlockState);
             Assert.Equal(1, page.UnlockAttempts);
             Assert.Equal(ErrorStrings.WrongPasswordAttempt1, page.ValidationSummary);
-            Assert.Equal(VaultStatus.Locked, s.VaultService.GetVaultStatus());
+            Assert.Equal(ErrorType.Locked, vault.GetVaults().Error.Type);
 
             Assert.True(await page.UnlockVaultAsync(Secret(Password)));
+            Assert.Equal("Default", Assert.Single(vault.GetVaults().Value).Name);
             Assert.Equal(UnlockState.Success, page.UnlockState);
             Assert.Equal(0, page.UnlockAttempts);
             page.NavigateToApp();
@@ -226,6 +237,8 @@ namespace ObroRia.Tests
             Assert.True(page.PasswordStrength > 0);
         }
 
+        // A login, a secure note and a credit card saved from their pages are exported after the
+        // password is confirmed: a header of the ExportItem fields and one decrypted row per item.
         [Fact]
         public async Task ExportAfterConfirmingThePasswordWritesTheVaultButNotAfterAWrongOne()
         {
@@ -235,8 +248,17 @@ namespace ObroRia.Tests
             var detail = LoginDetailPage(s);
             detail.AddNewVaultItem();
             detail.Name = "GitHub";
+            detail.Website = "https://github.com";
             detail.Login = "octocat";
-            detail.SaveVaultItem("secret", "", "");
+            detail.SaveVaultItem("p,w\"1", "", "");
+            var note = new NoteItemDetailViewModel(_nav, s.VaultService, s.VaultItemService, s.AuthenticationService, s.AchievementService, s.ApiClientService);
+            note.AddNewVaultItem();
+            note.Name = "Door";
+            note.SaveVaultItem("door code 1234");
+            var card = new CreditCardItemDetailViewModel(_nav, s.VaultService, s.VaultItemService, s.AuthenticationService, s.CreditCardService, s.AchievementService, s.ApiClientService);
+            card.AddNewVaultItem();
+            card.Name = "Visa";
+            card.SaveVaultItem("Alice A", "4111111111111111", "123", 7, 2030, "", "", "");
             _nav.Pages.Clear();
 
             var confirm = new ExportConfirmPasswordViewModel(_nav, s.AuthenticationService);
@@ -249,10 +271,12 @@ namespace ObroRia.Tests
             var writer = new StringWriter();
             Assert.True(await new ExportViewModel(_nav, s.ExportService, s.LoggerService).ExportAsync(writer));
             Assert.Equal(typeof(ExportSuccessViewModel).FullName, _nav.CurrentPageKey);
-            var rows = writer.ToString().Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
-            Assert.Equal(2, rows.Length);
-            Assert.Contains("octocat", rows[1]);
-            Assert.Contains("secret", rows[1]);
+            var rows = writer.ToString().Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
+            Assert.Equal(4, rows.Length);
+            Assert.Equal("name,type,dateCreated,dateUpdated,notes,trash,website,username,password,hint,cardType,cardholder,number,verification,expiryMonth,expiryYear,pin,zipCode", rows[0]);
+            Assert.Contains(rows, r => Regex.IsMatch(r, "^GitHub,login,\\d+,\\d+,,false,https://github.com,octocat,\"p,w\"\"1\",,,,,,,,,$"));
+            Assert.Contains(rows, r => r.StartsWith("Door,note,") && r.Contains(",door code 1234,"));
+            Assert.Contains(rows, r => r.StartsWith("Visa,creditcard,") && r.Contains(",visa,Alice A,4111111111111111,123,7,2030,"));
         }
     }
 }

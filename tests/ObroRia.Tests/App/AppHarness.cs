@@ -10,7 +10,7 @@ using Xunit;
 
 namespace ObroRia.App.Services
 {
-    /// <summary>The app's notification service shows WPF windows; here it only counts them.</summary>
+    /// <summary>The app's notification service shows WPF windows; here desktop notifications are off and nothing is shown.</summary>
     sealed class NotificationService : INotificationService
     {
         public NotificationService(ISettingsService settings)
