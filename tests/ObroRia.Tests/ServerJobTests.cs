@@ -30,38 +30,14 @@ namespace ObroRia.Tests
             }
         }
 
-        /// <summary>
-        /// A device whose end waits for the sync that its unlock and changes start, then locks it
-        /// (which stops its sync timer), so nothing of it runs on into the next test.
-        /// </summary>
-        private sealed class OpenDevice : IAsyncDisposable
-        {
-            private readonly Device _device = new Device();
-
-            public ServiceCatalogueBase S => _device.Services;
-
-            public async Task LockAsync()
-            {
-                await Task.Delay(1100);
-                await SyncAsync(S);
-                S.VaultService.LockVault();
-            }
-
-            public async ValueTask DisposeAsync()
-            {
-                await LockAsync();
-                _device.Dispose();
-            }
-        }
-
         private static void Ok(Result result) => Assert.True(result.IsSuccess, result.Error?.ToString());
 
         private static DisposableString Pass(string text) => new DisposableString(Encoding.UTF8.GetBytes(text));
 
         /// <summary>As CreateAccountViewModel: create, log in, unlock and make the first vault.</summary>
-        private static async Task<OpenDevice> NewAccountAsync(string email, string password)
+        private static async Task<ServerDevice> NewAccountAsync(string email, string password)
         {
-            var device = new OpenDevice();
+            var device = new ServerDevice();
             var s = device.S;
             Ok(await s.AuthenticationService.CreateAccountAsync(email, Pass(password)));
             Ok(await s.AuthenticationService.LoginAsync(email, Pass(password), null, false));
@@ -75,17 +51,6 @@ namespace ObroRia.Tests
         {
             var result = await s.AuthenticationService.LoginAsync(email, Pass(password), newDeviceKey, false);
             return result.IsSuccess ? s.VaultService.UnlockVault(Pass(password)) : result;
-        }
-
-        /// <summary>Unlocks and changes start syncs of their own; waits for them rather than failing with AlreadySyncing.</summary>
-        private static async Task<Result> SyncAsync(ServiceCatalogueBase s)
-        {
-            Result result;
-            while ((result = await s.SyncService.SyncWithServerAsync()).Error?.Type == ErrorType.AlreadySyncing)
-            {
-                await Task.Delay(50);
-            }
-            return result;
         }
 
         /// <summary>As LoginItemDetailViewModel saves a new login: into the first vault.</summary>
@@ -114,16 +79,16 @@ namespace ObroRia.Tests
             {
                 newDeviceKey = first.S.AccountInfoService.GetNewDeviceKey();
                 AddLogin(first.S, "Shop", "secret-1");
-                Ok(await SyncAsync(first.S));
+                Ok(await first.SyncAsync());
             }
 
-            await using var second = new OpenDevice();
+            await using var second = new ServerDevice();
             var s = second.S;
             var wrong = await LoginAsync(s, email, "wrong password 1", newDeviceKey);
             Assert.Equal(ErrorSubType.Unauthorized, wrong.Error?.SubType);
             Assert.False(s.AccountInfoService.IsLoggedIn());
             Ok(await LoginAsync(s, email, "first password 1", newDeviceKey));
-            Ok(await SyncAsync(s));
+            Ok(await second.SyncAsync());
 
             var item = Assert.IsType<LoginItem>(Assert.Single(s.SearchService.Search("Shop").Value).Item);
             Assert.Equal("secret-1", s.VaultItemService.DecryptLoginItem(item).Password);
@@ -143,7 +108,7 @@ namespace ObroRia.Tests
             await using var first = await NewAccountAsync(email, "old password 1");
             var newDeviceKey = first.S.AccountInfoService.GetNewDeviceKey();
             await first.LockAsync();
-            await using (var changer = new OpenDevice())
+            await using (var changer = new ServerDevice())
             {
                 Ok(await LoginAsync(changer.S, email, "old password 1", newDeviceKey));
                 Ok(await changer.S.AuthenticationService.ChangePasswordAsync(Pass("old password 1"), Pass("new password 2")));
@@ -157,7 +122,7 @@ namespace ObroRia.Tests
             Assert.True(await unlock.UnlockVaultAsync(Pass("new password 2")));
             await first.LockAsync();
 
-            await using var second = new OpenDevice();
+            await using var second = new ServerDevice();
             Assert.Equal(ErrorSubType.Unauthorized, (await LoginAsync(second.S, email, "old password 1", newDeviceKey)).Error?.SubType);
             Ok(await LoginAsync(second.S, email, "new password 2", newDeviceKey));
         }
@@ -175,7 +140,7 @@ namespace ObroRia.Tests
                 newDeviceKey = first.S.AccountInfoService.GetNewDeviceKey();
             }
 
-            await using var second = new OpenDevice();
+            await using var second = new ServerDevice();
             Ok(await LoginAsync(second.S, newEmail, "email password 1", newDeviceKey));
         }
 

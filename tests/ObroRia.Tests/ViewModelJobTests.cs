@@ -51,45 +51,6 @@ namespace ObroRia.Tests
             return secret;
         }
 
-        /// <summary>
-        /// A device on the server stand-in (never the code's own hosts). An unlock starts a sync a
-        /// second later and each change one more; they end before the vault locks, since closing
-        /// the database under a running sync fails it.
-        /// </summary>
-        private sealed class ServerDevice : IAsyncDisposable
-        {
-            private readonly Device _device;
-
-            public ServerDevice()
-            {
-                Assert.NotNull(Environment.GetEnvironmentVariable("OBRORIA_API_ROOT"));
-                _device = new Device();
-            }
-
-            public ServiceCatalogueBase S => _device.Services;
-
-            public async Task SyncAsync()
-            {
-                await Task.Delay(1100);
-                while ((await S.SyncService.SyncWithServerAsync()).Error?.Type == ErrorType.AlreadySyncing)
-                {
-                    await Task.Delay(50);
-                }
-            }
-
-            public async Task LockAsync()
-            {
-                await SyncAsync();
-                S.VaultService.LockVault();
-            }
-
-            public async ValueTask DisposeAsync()
-            {
-                await LockAsync();
-                _device.Dispose();
-            }
-        }
-
         private CreateAccountViewModel CreateAccountPage(ServiceCatalogueBase s) =>
             new CreateAccountViewModel(_nav, s.AuthenticationService, s.VaultService, s.PasswordService, s.DiagnosticService,
                 s.AchievementService, s.HivemindService, s.AccountInfoService);

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading.Tasks;
+using ObroRia.Common;
 using ObroRia.Models.Achievements;
 using ObroRia.Services.Interfaces;
 using Xunit;
@@ -58,6 +60,48 @@ namespace ObroRia.Tests.App
         public void Dispose()
         {
             Services.Dispose();
+        }
+    }
+
+    /// <summary>
+    /// A device on the server stand-in (never the code's own hosts). An unlock starts a sync a
+    /// second later and each change one more; they end before the vault locks, since closing the
+    /// database under a running sync fails it.
+    /// </summary>
+    public sealed class ServerDevice : IAsyncDisposable
+    {
+        private readonly Device _device;
+
+        public ServerDevice()
+        {
+            Assert.NotNull(Environment.GetEnvironmentVariable("OBRORIA_API_ROOT"));
+            _device = new Device();
+        }
+
+        public ObroRia.Services.ServiceCatalogueBase S => _device.Services;
+
+        /// <summary>Waits for the sync that the last unlock or change started, then syncs.</summary>
+        public async Task<Result> SyncAsync()
+        {
+            await Task.Delay(1100);
+            Result result;
+            while ((result = await S.SyncService.SyncWithServerAsync()).Error?.Type == ErrorType.AlreadySyncing)
+            {
+                await Task.Delay(50);
+            }
+            return result;
+        }
+
+        public async Task LockAsync()
+        {
+            await SyncAsync();
+            S.VaultService.LockVault();
+        }
+
+        public async ValueTask DisposeAsync()
+        {
+            await LockAsync();
+            _device.Dispose();
         }
     }
 }
