@@ -78,13 +78,16 @@ namespace ObroRia.Tests
             {
                 using (var index = new StreamWriter(zip.CreateEntry("favicons/index.json").Open()))
                 {
-                    index.Write("[{\"url\": \"https://www.example.com\", \"name\": \"example.com.png\", \"size\": 32}]");
+                    index.Write("[{\"url\": \"https://www.example.com\", \"name\": \"example.com.png\", \"size\": 32},"
+                        + " {\"url\": \"https://mail.example.com\", \"name\": \"mail.example.com.png\", \"size\": 32}]");
                 }
                 zip.CreateEntry("favicons/example.com.png").Open().Dispose();
+                zip.CreateEntry("favicons/mail.example.com.png").Open().Dispose();
             }
             await ServeAsync(Path.Combine(device.DataHome, "site"), "OBRORIA_FAVICON_ROOT", async root => Assert.True((await favicons.DownloadFaviconsAsync()).IsSuccess));
             Assert.True(favicons.HasFaviconForUrl("https://www.example.com/login"));
             var icon = Path.Combine(device.Services.AppConfiguration.AppDataPath, "favicons", "example.com.png");
+            Assert.Equal(icon, favicons.GetFaviconFilePath("https://www.example.com/login"));
             Assert.Equal(("Example.com", icon, "https://www.example.com"), Assert.Single(favicons.GetMatchingItems("exam")));
         }
     }

@@ -160,7 +160,7 @@ namespace ObroRia.Services.Implementations
             // is unknown.
             var favicon = Favicons.TryGetValue(host, out var tempFavicon)
                 && HostResolver.MatchesHost(tempFavicon.Url, url) == Models.VaultItems.HostMatch.ExactMatch
-                ? FaviconAliases?.FirstOrDefault(kvp => kvp.Key == host && HostResolver.MatchesHost(kvp.Value.Url, url) <= Models.VaultItems.HostMatch.Match).Value ?? tempFavicon
+                ? FaviconAliases?.FirstOrDefault(kvp => kvp.Key == host && HostResolver.MatchesHost(kvp.Value.Url, url) == Models.VaultItems.HostMatch.ExactMatch).Value ?? tempFavicon
                 : tempFavicon;
 
             if (favicon is null)

@@ -72,6 +72,7 @@ namespace ObroRia.App.Pages.Shared
 
             Messenger.Default.Register<FocusPrimaryElementMessage>(this, FocusPrimaryElement);
         }
+
         protected override void OnInitialized(EventArgs e)
         {
             base.OnInitialized(e);
