@@ -303,7 +303,7 @@ namespace ObroRia.Setup.UI
 
         private void Bootstrapper_ApplyComplete(object sender, ApplyCompleteEventArgs e)
         {
-            Exit(ActionResult.Success);
+            Exit(e.Status >= 0 ? ActionResult.Success : ActionResult.Failure);
         }
 
         private void Bootstrapper_PlanComplete(object sender, PlanCompleteEventArgs e)
@@ -312,6 +312,10 @@ namespace ObroRia.Setup.UI
             if (e.Status >= 0)
             {
                 Engine.Apply(IntPtr.Zero);
+            }
+            else
+            {
+                Exit(ActionResult.Failure);
             }
         }
     }
