@@ -31,7 +31,9 @@ namespace ObroRia.Setup.UI
 
         private void Dispatcher_UnhandledException(object sender, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs e)
         {
+#if DEBUG
             System.Diagnostics.Debugger.Launch();
+#endif
             Logger.Log(e.Exception.Message);
         }
 
