@@ -232,7 +232,7 @@ namespace ObroRia.Setup.UI.ViewModels
                     {
                         // The engine reports that a restart is required. Restart is requested only
                         // if the user picks it, through the Shutdown handler below.
-                        if (e.Restart == ApplyRestart.RestartInitiated)
+                        if (e.Restart == ApplyRestart.RestartRequired)
                         {
                             Prompt prompt = Bootstrapper.Current.CreatePrompt<MessagePromptView>();
                             prompt.ViewModel.Message = Assets.Strings.RestartRequired;
@@ -666,11 +666,14 @@ namespace ObroRia.Setup.UI.ViewModels
                     {
                         // During an update the window may have been hidden by Bootstrapper.Hide. A
                         // relaunched app brings it back at the last percentage.
-                        if (_isUpdating && !Bootstrapper.Shell.ShowInTaskbar)
+                        Bootstrapper.UIDispatcher.Invoke(new Action(() =>
                         {
-                            Bootstrapper.Show();
-                            RaiseInstallationProgress(_currentPercentage, TimeSpan.FromMilliseconds(3000));
-                        }
+                            if (_isUpdating && !Bootstrapper.Shell.ShowInTaskbar)
+                            {
+                                Bootstrapper.Show();
+                                RaiseInstallationProgress(_currentPercentage, TimeSpan.FromMilliseconds(3000));
+                            }
+                        }));
                     }
                     await Task.Delay(10);
                 }
