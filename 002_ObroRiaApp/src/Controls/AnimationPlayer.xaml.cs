@@ -31,7 +31,8 @@ namespace ObroRia.App.Controls
 
         /// <summary>
         /// Raises EndIndex to match when StartIndex passes it, and EndIndexChange lowers StartIndex
-        /// in the same way, so the range never inverts.
+        /// in the same way, so the range never inverts. An EndIndex of -1, the open bound, leaves
+        /// StartIndex as it is.
         /// </summary>
         private static void StartIndexChange(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -56,7 +57,7 @@ namespace ObroRia.App.Controls
             AnimationPlayer o = d as AnimationPlayer;
             if (o == null)
                 return;
-            if (o.StartIndex > (int) e.NewValue)
+            if ((int) e.NewValue != -1 && o.StartIndex > (int) e.NewValue)
                 o.StartIndex = (int) e.NewValue;
         }
 
@@ -352,6 +353,7 @@ namespace ObroRia.App.Controls
             if (!IsLoaded)
                 return;
 
+            bool wasPlaying = IsAnimationPlaying();
             if (pause)
                 Pause();
 
@@ -359,8 +361,8 @@ namespace ObroRia.App.Controls
             FrameLength = TimeSpan.FromMilliseconds(1000d / Fps);
             AnimationTimer.Interval = FrameLength;
 
-            if (LoadedBehaviour.Equals(MediaState.Play))
-                Start();
+            if (pause && wasPlaying)
+                Start(ChainedAnimation);
         }
         private void UnloadedHandler(object sender, RoutedEventArgs e)
         {
