@@ -72,6 +72,7 @@ namespace ObroRia.App.Controls
 
         public void Clear()
         {
+            TextBox.Clear();
             PasswordBox.Clear();
         }
 
