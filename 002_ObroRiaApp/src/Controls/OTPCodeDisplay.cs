@@ -102,6 +102,20 @@ namespace ObroRia.App.Controls
                     CurrentDigits[i].Text = currentCharacter;
                 }
             }
+
+            // Digits beyond the new code's length are cleared, and any roll still running on them
+            // is stopped so it cannot bring an old character back.
+            for (int i = newOTPCode.Length; i < CurrentDigits.Count; i++)
+            {
+                (CurrentDigits[i].RenderTransform as TranslateTransform)?.BeginAnimation(TranslateTransform.YProperty, null);
+                (NextDigits[i].RenderTransform as TranslateTransform)?.BeginAnimation(TranslateTransform.YProperty, null);
+
+                CurrentDigits[i].RenderTransform = new TranslateTransform(0, 0);
+                NextDigits[i].RenderTransform = new TranslateTransform(0, -18);
+
+                CurrentDigits[i].Text = "";
+                NextDigits[i].Text = "";
+            }
         }
 
         private void AddDigit()
