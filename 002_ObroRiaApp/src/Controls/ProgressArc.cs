@@ -84,6 +84,12 @@ namespace ObroRia.App.Controls
 
                     // The figure is neither filled nor closed, so only the stroke shows.
                     context.BeginFigure(startPoint, false, false);
+                    // A full turn ends where it starts, so it is drawn as two half turns.
+                    if (Value/Maximum >= 1)
+                    {
+                        var midPoint = new Point(radius * Math.Cos(StartAngle + Math.PI) + Width/2, radius * Math.Sin(StartAngle + Math.PI) + Height / 2);
+                        context.ArcTo(midPoint, arcSize, 0, false, SweepDirection.Clockwise, true, false);
+                    }
                     // The large-arc flag must be set once the sweep passes half a turn, or the
                     // shorter arc would be drawn. For example, Value 75 of 100 sweeps 1.5π, so the
                     // flag is true.
