@@ -66,7 +66,7 @@ namespace ObroRia.App.Pages.Client.Login
 
             // Each resulting piece goes, in order, to the box at its index. Setting Text raises
             // TextChanged, which moves focus and revalidates.
-            properFormatKey.Replace("-", "").Chunk(5).Pad(5, "").Each((s, i) => TextBoxes[i].Text = s);
+            properFormatKey.Replace("-", "").Chunk(5).Pad(5, "").Each((s, i) => { if (i < TextBoxes.Count) TextBoxes[i].Text = s; });
 
             // Stops the default paste from also inserting the raw clipboard text into the focused
             // box.
