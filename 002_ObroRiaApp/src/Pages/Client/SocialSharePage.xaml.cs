@@ -107,7 +107,7 @@ namespace ObroRia.App.Pages.Client
 
                 // Every word, including the empty ones that repeated spaces produce, is re-added
                 // with one trailing space.
-                foreach (var word in item.TweetText?.Split(' '))
+                foreach (var word in item.TweetText?.Split(' ') ?? new string[0])
                 {
                     if (word.StartsWith("#") || word.StartsWith("@") || word.StartsWith("obroria.example") || word.StartsWith("pic.twitter.com"))
                     {
@@ -275,6 +275,9 @@ namespace ObroRia.App.Pages.Client
         {
             VLCInit();
 
+            // Runs on every load, whether or not an item is selected or its container exists.
+            ViewModel.LoadCommand.Execute(null);
+
             SocialShareItem newItem = ItemListView.SelectedItem as SocialShareItem;
             if (newItem == null)
                 return;
@@ -288,20 +291,19 @@ namespace ObroRia.App.Pages.Client
 
             CentreSelectedItem(selectedContainer);
             StartAnimationVideo(selectedContainer, null, newItem);
-
-            // Runs only when an item is selected and its container exists; either early return
-            // skips it.
-            ViewModel.LoadCommand.Execute(null);
         }
 
         private void Page_Unloaded(object sender, RoutedEventArgs e)
         {
             // Disposal runs on a worker thread so Unloaded does not block the UI.
+            var player = VlcPlayer;
+            VlcPlayer = null;
+            if (player == null)
+                return;
+            player.VideoSourceChanged -= VlcPlayer_VideoSourceChanged;
             Task.Run(() =>
             {
-                VlcPlayer.VideoSourceChanged -= VlcPlayer_VideoSourceChanged;
-                VlcPlayer?.Dispose();
-                VlcPlayer = null;
+                player.Dispose();
             });
         }
 
