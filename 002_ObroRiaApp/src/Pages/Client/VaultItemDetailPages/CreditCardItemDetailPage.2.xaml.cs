@@ -63,10 +63,11 @@ namespace ObroRia.App.Pages.Client.VaultItemDetailPages
         private void CreditCardItemDetailPage_OnUnloaded(object sender, RoutedEventArgs e)
         {
             ViewModel.PropertyChanged -= ViewModel_PropertyChanged;
-            // Unloading clears the typed card fields and hides a revealed verification code, so
-            // they do not show when the page comes back.
+            // Unloading clears the typed card fields and hides a revealed verification code and
+            // PIN, so they do not show when the page comes back.
             ClearInputFields();
             HoverVerificationLabel.HidePassword();
+            HoverPinLabel.HidePassword();
         }
 
         #region INPUTCLEAR
