@@ -22,8 +22,8 @@ namespace ObroRia.App.Pages.Client.VaultItemDetailPages
         public CreditCardItemDetailPage()
         {
             InitializeComponent();
-            // The handler is attached only here; the Unloaded handler detaches it and the Loaded
-            // handler does not attach it again.
+            // The handler is attached here; the Unloaded handler detaches it and the Loaded
+            // handler attaches it again.
             ViewModel.PropertyChanged += ViewModel_PropertyChanged;
         }
 
@@ -63,6 +63,8 @@ namespace ObroRia.App.Pages.Client.VaultItemDetailPages
         {
             // CardNumberLabel has no LabelText binding in the markup, so its text comes only from
             // this refresh and the property-change handler.
+            ViewModel.PropertyChanged -= ViewModel_PropertyChanged;
+            ViewModel.PropertyChanged += ViewModel_PropertyChanged;
             UpdateCardNumber();
         }
 
@@ -70,10 +72,11 @@ namespace ObroRia.App.Pages.Client.VaultItemDetailPages
         {
             ViewModel.PropertyChanged -= ViewModel_PropertyChanged;
 
-            // Emptying the edit controls and hiding the revealed security code keeps card values
-            // from staying in the page's controls after it unloads.
+            // Emptying the edit controls and hiding the revealed security code and PIN keeps card
+            // values from staying in the page's controls after it unloads.
             ClearInputFields();
             HoverVerificationLabel.HidePassword();
+            HoverPinLabel.HidePassword();
         }
 
         private void EnterEditMode()
