@@ -29,6 +29,8 @@ namespace ObroRia.App.Pages.Client.VaultItemDetailPages
 			// Subscribed on load and removed on unload, so reloading the page does not subscribe
 			// twice.
 			ViewModel.SuggestionPopulated += SuggestionPopulatedHandler;
+			ViewModel.PropertyChanged -= ViewModelOnPropertyChanged;
+			ViewModel.PropertyChanged += ViewModelOnPropertyChanged;
 		}
 
 		private void LoginItemDetailPage_Unloaded(object sender, RoutedEventArgs e)
@@ -433,6 +435,9 @@ namespace ObroRia.App.Pages.Client.VaultItemDetailPages
 			// A 50 ms tick keeps the ring moving smoothly and catches a rollover within 50 ms.
 			OTPTimer.Interval = new TimeSpan(0, 0, 0, 0, 50);
 			OTPTimer.Start();
+
+			Unloaded += (s, ea) => OTPTimer.Stop();
+			Loaded += (s, ea) => OTPTimer.Start();
 		}
 	}
 }
