@@ -160,6 +160,7 @@ namespace ObroRia.App.Pages.Extension
         private void HideOverlayPage_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             OverlayFrame.Source = null;
+            OverlayFrame.Content = null;
             (SearchBar.Visibility, HomeFrame.Visibility, SearchFrame.Visibility) = VisibilityBackup;
         }
         private void SettingsButton_Click(object sender, RoutedEventArgs e)
