@@ -56,6 +56,8 @@ namespace ObroRia.App.Pages.Extension
 		protected override void PageUnloaded(object sender, RoutedEventArgs e)
 		{
 			base.PageUnloaded(sender, e);
+			Application.Current.MainWindow.Activated -= MainWindow_Activated;
+			Application.Current.MainWindow.Deactivated -= MainWindow_Deactivated;
 		}
 	}
 }
