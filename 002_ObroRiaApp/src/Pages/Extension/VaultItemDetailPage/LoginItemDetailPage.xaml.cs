@@ -150,6 +150,9 @@ namespace ObroRia.App.Pages.Extension.VaultItemDetailPage
             // 50 ms ticks keep the ring smooth and catch a rollover within one tick.
             dt.Interval = new TimeSpan(0, 0, 0, 0, 50);
             dt.Start();
+
+            Unloaded += (s, ea) => dt.Stop();
+            Loaded += (s, ea) => dt.Start();
         }
     }
 }
