@@ -50,6 +50,12 @@ namespace ObroRia.App.Pages.Shared
         {
             // Loads and plays on a worker thread after 20 ms. If the player was already cleared by
             // unload, the end action runs straight away instead.
+            if (_player == null)
+            {
+                endAction.Invoke();
+                return;
+            }
+
             Task.Run(async () =>
             {
                 await Task.Delay(20);
@@ -93,7 +99,7 @@ namespace ObroRia.App.Pages.Shared
         {
             // Setting the field to null is what the worker-thread callbacks catch as a
             // NullReferenceException.
-            _player.Dispose();
+            _player?.Dispose();
             _player = null;
         }
 
@@ -137,7 +143,7 @@ namespace ObroRia.App.Pages.Shared
             }
             catch
             {
-
+                _player = null;
             }
         }
 
