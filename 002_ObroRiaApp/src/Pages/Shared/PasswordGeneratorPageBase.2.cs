@@ -115,9 +115,12 @@ namespace ObroRia.App.Pages.Shared
             // The handler is attached after generating, so this change does not reach UpdateVideo
             // before _player exists. The call at the end of this method covers it instead.
             ViewModel.GeneratePasswordCommand.Execute(null);
+            ViewModel.PropertyChanged -= ViewModelOnPropertyChanged;
             ViewModel.PropertyChanged += ViewModelOnPropertyChanged;
 
+            SmokePlayerElement.AnimationFrameUpdated -= SmokePlayerOnAnimationFrameUpdated;
             SmokePlayerElement.AnimationFrameUpdated += SmokePlayerOnAnimationFrameUpdated;
+            _player?.Dispose();
             _player = new VlcPlayer(ImageControlElement.Dispatcher);
             _player.Initialize("vlclib", "-I", "--dummy-quiet", "--ignore-config", "--no-video-title", "--no-sub-autodetect-file");
             _player.EndBehavior = EndBehavior.Nothing;
