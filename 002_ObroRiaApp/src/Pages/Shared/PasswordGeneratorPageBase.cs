@@ -137,8 +137,6 @@ namespace ObroRia.App.Pages.Shared
             ViewModel.GeneratePasswordCommand.Execute(null);
             ViewModel.PropertyChanged += ViewModelOnPropertyChanged;
 
-            SmokePlayerElement.AnimationFrameUpdated += SmokePlayerOnAnimationFrameUpdated;
-
             try
             {
                 _player = new VlcPlayer(ImageControlElement.Dispatcher);
@@ -146,14 +144,15 @@ namespace ObroRia.App.Pages.Shared
                 _player.EndBehavior = EndBehavior.Stop;
                 ImageControlElement.Source = _player.VideoSource;
                 _player.VideoSourceChanged += _player_VideoSourceChanged;
+                SmokePlayerElement.AnimationFrameUpdated += SmokePlayerOnAnimationFrameUpdated;
                 // The first video choice runs only after the player exists.
                 UpdateVideo();
 
                 
             }
-            catch
+            catch (Exception ex)
             {
-
+                System.Diagnostics.Debug.WriteLine(ex);
             }
         }
 
