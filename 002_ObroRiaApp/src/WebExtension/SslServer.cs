@@ -90,7 +90,9 @@ namespace ObroRia.App.WebExtension {
         }
 
         private void VaultService_VaultLocked(object sender, EventArgs e) {
-            SendQueue.Clear();
+            lock (SendQueue) {
+                SendQueue.Clear();
+            }
         }
 
         private void Log(string message) {
@@ -157,8 +159,10 @@ namespace ObroRia.App.WebExtension {
             ProxySocket = null;
 
 
-            foreach (string connectionId in SslConnections.Keys.ToList()) {
-                CloseConnection(connectionId);
+            lock (SslConnections) {
+                foreach (string connectionId in SslConnections.Keys.ToList()) {
+                    CloseConnection(connectionId);
+                }
             }
 
             StopWebsocketService();
@@ -220,9 +224,13 @@ namespace ObroRia.App.WebExtension {
         }
 
         private void Send(string message, string connectionId) {
-            if (connectionId != null && SslConnections.TryGetValue(connectionId, out SslStream stream)) {
-                Send(message, stream);
+            SslStream stream = null;
+            lock (SslConnections) {
+                if (connectionId == null || !SslConnections.TryGetValue(connectionId, out stream)) {
+                    return;
+                }
             }
+            Send(message, stream);
         }
 
         private void Send(string message, Stream stream) {
@@ -240,19 +248,23 @@ namespace ObroRia.App.WebExtension {
 
         public void Send(string message) {
             if (!Connected) {
-                SendQueue.Enqueue((message, DateTime.Now));
+                lock (SendQueue) {
+                    SendQueue.Enqueue((message, DateTime.Now));
+                }
                 LaunchExtensionBrowser();
                 return;
             }
 
             SslStream stream;
-            if (LastUsedConnectionId != null && SslConnections.ContainsKey(LastUsedConnectionId)) {
-                stream = SslConnections[LastUsedConnectionId];
-            } else {
-                // Sending messages via one random stream is solely done for compatibility reasons
-                // with the websockets implementation while it is still supported: a message is sent
-                // from the app to an unknown browser extension, and the one that is active then handles it...
-                stream = SslConnections.Values.First();
+            lock (SslConnections) {
+                if (LastUsedConnectionId != null && SslConnections.ContainsKey(LastUsedConnectionId)) {
+                    stream = SslConnections[LastUsedConnectionId];
+                } else {
+                    // Sending messages via one random stream is solely done for compatibility reasons
+                    // with the websockets implementation while it is still supported: a message is sent
+                    // from the app to an unknown browser extension, and the one that is active then handles it...
+                    stream = SslConnections.Values.First();
+                }
             }
             Send(message, stream);
         }
@@ -321,8 +333,10 @@ namespace ObroRia.App.WebExtension {
 
                     var cts = new CancellationTokenSource();
                     string id = (proxyConnection.RemoteEndPoint as IPEndPoint)?.Port.ToString() ?? proxyConnection.RemoteEndPoint.ToString();
-                    SslConnections[id] = sslStream;
-                    CancellationTokenSources[sslStream] = cts;
+                    lock (SslConnections) {
+                        SslConnections[id] = sslStream;
+                        CancellationTokenSources[sslStream] = cts;
+                    }
                     Task.Factory.StartNew(async () => {
                         await HandleConnectionAsync(id, sslStream, cts.Token);
                     }, cts.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
@@ -331,18 +345,20 @@ namespace ObroRia.App.WebExtension {
         }
 
         private void CloseConnection(string connectionId) {
-            if (!SslConnections.TryGetValue(connectionId, out SslStream stream)) {
-                return;
-            }
+            lock (SslConnections) {
+                if (!SslConnections.TryGetValue(connectionId, out SslStream stream)) {
+                    return;
+                }
 
-            SslConnections.Remove(connectionId);
+                SslConnections.Remove(connectionId);
 
-            if (CancellationTokenSources.TryGetValue(stream, out CancellationTokenSource cancelPendingRead)) {
-                CancellationTokenSources.Remove(stream);
-                cancelPendingRead.Cancel();
-                cancelPendingRead.Dispose();
+                if (CancellationTokenSources.TryGetValue(stream, out CancellationTokenSource cancelPendingRead)) {
+                    CancellationTokenSources.Remove(stream);
+                    cancelPendingRead.Cancel();
+                    cancelPendingRead.Dispose();
+                }
+                stream.Dispose();
             }
-            stream.Dispose();
         }
 
         private async Task HandleConnectionAsync(string connectionId, SslStream stream, CancellationToken cancellationToken) {
@@ -366,11 +382,11 @@ namespace ObroRia.App.WebExtension {
 
                     string message = Encoding.UTF8.GetString(buffer, 0, n);
 
-                    int messageStart = message.IndexOf('\n');
                     int contentLengthIndex = message.IndexOf(CONTENT_LENGTH_HEADER);
+                    int messageStart = contentLengthIndex == -1 ? -1 : message.IndexOf('\n', contentLengthIndex);
 
                     if (messageStart != -1 && contentLengthIndex != -1) {
-                        if (int.TryParse(message.Substring(CONTENT_LENGTH_HEADER.Length, messageStart - CONTENT_LENGTH_HEADER.Length), out int contentLength)) {
+                        if (int.TryParse(message.Substring(contentLengthIndex + CONTENT_LENGTH_HEADER.Length, messageStart - contentLengthIndex - CONTENT_LENGTH_HEADER.Length), out int contentLength)) {
                             // The entire message doesn't fit into the buffer, we need to read more
                             byte[] availableBuffer = buffer;
                             int totalBytesRead = 0;
@@ -410,8 +426,14 @@ namespace ObroRia.App.WebExtension {
         }
 
         private void FlushSendQueue() {
-            while (SendQueue.Count > 0) {
-                var queuedMessage = SendQueue.Dequeue();
+            while (true) {
+                (string message, DateTime date) queuedMessage;
+                lock (SendQueue) {
+                    if (SendQueue.Count == 0) {
+                        break;
+                    }
+                    queuedMessage = SendQueue.Dequeue();
+                }
                 if (DateTime.Now - queuedMessage.date <= TimeSpan.FromSeconds(30)) {
                     Send(queuedMessage.message);
                 }
@@ -419,10 +441,12 @@ namespace ObroRia.App.WebExtension {
         }
 
         private string GetBrowserNameForConnection(SslStream s) {
-            foreach (string connectionId in SslConnections.Keys.ToList()) {
-                if (SslConnections.TryGetValue(connectionId, out SslStream stream) && stream == s && int.TryParse(connectionId, out int proxyPort) &&
-                        ProxyMapping.TryGetValue(proxyPort, out int websocketPort) && Browsers.TryGetValue(websocketPort, out string browserName)) {
-                    return browserName;
+            lock (SslConnections) {
+                foreach (string connectionId in SslConnections.Keys.ToList()) {
+                    if (SslConnections.TryGetValue(connectionId, out SslStream stream) && stream == s && int.TryParse(connectionId, out int proxyPort) &&
+                            ProxyMapping.TryGetValue(proxyPort, out int websocketPort) && Browsers.TryGetValue(websocketPort, out string browserName)) {
+                        return browserName;
+                    }
                 }
             }
 
