@@ -43,9 +43,9 @@ namespace ObroRia.App.Windows
         /// </summary>
         protected void TitleBar_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            // When the user has swapped mouse buttons, the primary button is the right one.
-            var primaryButton = SystemParameters.SwapButtons ? MouseButton.Right : MouseButton.Left;
-            if (e.ChangedButton == primaryButton)
+            // Button events report the logical button, so the primary button is Left even when
+            // the user has swapped mouse buttons.
+            if (e.ChangedButton == MouseButton.Left)
             {
                 DragMove();
             }
