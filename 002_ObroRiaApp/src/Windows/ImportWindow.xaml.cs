@@ -34,11 +34,9 @@ namespace ObroRia.App.Windows
 
         protected void TitleBar_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            // Only the primary button starts a drag; when the user has swapped buttons, the
-            // primary is the right one.
-            if ((e.ChangedButton == (SystemParameters.SwapButtons
-                 ? MouseButton.Right
-                 : MouseButton.Left)))
+            // Only the primary button starts a drag; the system already maps a swapped primary
+            // button to Left.
+            if (e.ChangedButton == MouseButton.Left)
                 DragMove();
         }
 
