@@ -19,12 +19,12 @@ namespace ObroRia.Models.VaultItems.Comparers
         {
             // A null x makes this comparison false, so a null x falls through and throws when its
             // Rank is read below.
-            if (x?.Rank <= 0)
+            if (x?.Rank <= 0 && !(y?.Rank <= 0))
             {
                 return -1;
             }
 
-            if (y?.Rank <= 0)
+            if (y?.Rank <= 0 && !(x?.Rank <= 0))
             {
                 return 1;
             }
