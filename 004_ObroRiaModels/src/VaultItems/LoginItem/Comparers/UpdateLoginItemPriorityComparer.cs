@@ -18,11 +18,11 @@ namespace ObroRia.Models.VaultItems.LoginItem.Comparers
 
         public int Compare(LoginItem x, LoginItem y)
         {
-            // A null x, or an empty username on x, sorts after y even when y is empty too, so two
-            // such items are not treated as equal.
+            // A null x, or an empty username on x, sorts after y unless y is empty too, in which
+            // case the two are treated as equal.
             if (string.IsNullOrEmpty(x?.LoginMetadata.Username))
             {
-                return 1;
+                return string.IsNullOrEmpty(y?.LoginMetadata.Username) ? 0 : 1;
             }
 
             if (string.IsNullOrEmpty(y?.LoginMetadata.Username))
