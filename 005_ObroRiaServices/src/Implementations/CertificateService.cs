@@ -24,7 +24,7 @@ namespace ObroRia.Services.Implementations
 
         /// <summary>
         /// A single SHA256 instance is shared across calls. HashAlgorithm instances are not
-        /// thread-safe, so concurrent callers can corrupt results.
+        /// thread-safe, so every use of it is serialized with a lock.
         /// </summary>
         private readonly SHA256 _sha256;
 
@@ -150,7 +150,11 @@ namespace ObroRia.Services.Implementations
 
         private byte[] Sha256(string value)
         {
-            return _sha256.ComputeHash(Encoding.UTF8.GetBytes(value));
+            var bytes = Encoding.UTF8.GetBytes(value);
+            lock (_sha256)
+            {
+                return _sha256.ComputeHash(bytes);
+            }
         }
 
         private string Sha256String(string value)
