@@ -135,13 +135,14 @@ namespace ObroRia.Services.NetFramework
                     {
                         Directory.CreateDirectory(LocalFolder);
                     }
-                    // File.Create truncates, so the file always holds exactly one encrypted blob
-                    // of the whole dictionary.
+                    // The dictionary is protected before File.Create truncates the file, so a
+                    // failed protection leaves the old file as it was.
+                    var serialized = JsonConvert.SerializeObject(Store);
+                    var encryptedData = ProtectData(serialized);
                     using (var fs = File.Create(FilePath))
                     using (var bw = new BinaryWriter(fs))
                     {
-                        var serialized = JsonConvert.SerializeObject(Store);
-                        bw.Write(ProtectData(serialized));
+                        bw.Write(encryptedData);
                     }
                 }
                 catch (Exception exc)

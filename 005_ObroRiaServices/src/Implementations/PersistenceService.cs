@@ -154,15 +154,16 @@ namespace ObroRia.Services.Implementations
                     {
                         Directory.CreateDirectory(LocalFolder);
                     }
-                    // File.Create truncates an existing file, so the file always holds exactly the
-                    // current store.
+                    // The store is protected before File.Create truncates the existing file, so a
+                    // failed protection leaves the old file as it was.
+                    var json = JsonConvert.SerializeObject(Store);
+                    var encryptedData = ProtectData(json);
                     using (var st = File.Create(FilePath))
                     using (var bw = new BinaryWriter(st))
                     {
-                        var json = JsonConvert.SerializeObject(Store);
                         // Writing a byte array through BinaryWriter adds no length prefix. That is
                         // why Load can read the whole file length as the encrypted blob.
-                        bw.Write(ProtectData(json));
+                        bw.Write(encryptedData);
                     }
                 }
                 catch (Exception ex)
@@ -258,8 +259,8 @@ namespace ObroRia.Services.Implementations
             catch (Exception ex)
             {
                 LoggerService.Log(ex);
-                // If user-scoped protection throws, the data is protected for the machine instead.
-                encryptedData = ProtectedData.Protect(cleartext, null, DataProtectionScope.LocalMachine);
+                // If user-scoped protection throws, the failure is passed on to the caller.
+                throw;
             }
 
             return encryptedData;
@@ -275,7 +276,7 @@ namespace ObroRia.Services.Implementations
             catch (Exception ex)
             {
                 LoggerService.Log(ex);
-                // Mirrors the fallback in ProtectData, so a file written in either scope can still
+                // Falls back to machine scope, so a file written in that scope can still
                 // be read.
                 decryptedData = ProtectedData.Unprotect(data, null, DataProtectionScope.LocalMachine);
             }
