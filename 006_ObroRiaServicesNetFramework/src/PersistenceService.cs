@@ -246,9 +246,9 @@ namespace ObroRia.Services.NetFramework
             catch (Exception exc)
             {
                 LoggerService.Log(exc);
-                // Falls back to machine scope when user-scoped protection fails; any user on the
-                // machine can then decrypt the file.
-                encryptedData = ProtectedData.Protect(rawData, null, DataProtectionScope.LocalMachine);
+                // User-scoped protection failures are passed on to the caller; data is never
+                // written under machine scope.
+                throw;
             }
             return encryptedData;
         }
@@ -263,8 +263,7 @@ namespace ObroRia.Services.NetFramework
             catch (Exception exc)
             {
                 LoggerService.Log(exc);
-                // Mirrors ProtectData so a file written under the fallback machine scope can still
-                // be read.
+                // Lets a file written earlier under machine scope still be read.
                 unprotectedData = ProtectedData.Unprotect(data, null, DataProtectionScope.LocalMachine);
             }
             return Encoding.Unicode.GetString(unprotectedData);
