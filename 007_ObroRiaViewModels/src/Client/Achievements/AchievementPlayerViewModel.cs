@@ -101,6 +101,7 @@ namespace ObroRia.ViewModels.Client.Achievements
                 return;
             }
 
+            FinishedPlaying = false;
             TotalAchievements = Achievements.Count;
             CurrentAchievementIndex = 0;
             // Shows the first pending achievement; setting it also refreshes Name and VideoPath
