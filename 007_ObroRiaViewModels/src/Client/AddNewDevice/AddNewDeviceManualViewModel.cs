@@ -93,21 +93,21 @@ namespace ObroRia.ViewModels.Client.AddNewDevice
         }
 
         /// <summary>
-        /// Runs on every load and only ever appends, so loading the view a second time adds the
-        /// same groups to KeyParts again.
+        /// Runs on every load and refills KeyParts from the current key.
         /// </summary>
         private void ExecuteOnLoadCommand()
         {
             Email = AccountInfoService.GetCurrentAccount();
             NewDeviceKey = AccountInfoService.GetNewDeviceKey();
-            // With a null or empty key, KeyParts stays as it was and the view shows no groups.
+            KeyParts.Clear();
+            // With a null or empty key, KeyParts stays empty and the view shows no groups.
             if (!String.IsNullOrEmpty(NewDeviceKey))
             {
-                // Integer division drops a trailing remainder, so a 23-character key yields four
-                // groups of five and its last three characters are never added to KeyParts.
-                for (var i = 0; i < NewDeviceKey.Length / KEY_CHUNK_SIZE; i++)
+                // The last group holds any remainder, so a 23-character key yields four
+                // groups of five and one group of three.
+                for (var i = 0; i < NewDeviceKey.Length; i += KEY_CHUNK_SIZE)
                 {
-                    KeyParts.Add(NewDeviceKey.Substring(i * KEY_CHUNK_SIZE, KEY_CHUNK_SIZE));
+                    KeyParts.Add(NewDeviceKey.Substring(i, Math.Min(KEY_CHUNK_SIZE, NewDeviceKey.Length - i)));
                 }
             }
         }
