@@ -392,6 +392,7 @@ namespace ObroRia.ViewModels.Client.VaultItemDetail
         protected void WipeData()
         {
             VaultItem = null;
+            UpdateVaultItem(null);
         }
 
         protected virtual void SetPropertiesFromVaultItem(VaultItem vaultItem)
@@ -439,10 +440,11 @@ namespace ObroRia.ViewModels.Client.VaultItemDetail
             if (VaultItem == null)
                 return;
             // Deleting waits for a confirmation from whoever handles the message. The callback
-            // reads VaultItem when it runs, so it acts on whatever item is shown at that moment.
-            MessengerInstance.Send(new PermanentDeleteMessage(VaultItem, () =>
+            // acts on the item that was shown when the delete was requested.
+            var itemToDelete = VaultItem;
+            MessengerInstance.Send(new PermanentDeleteMessage(itemToDelete, () =>
             {
-                if (VaultService.DeleteVaultItem(VaultItem).IsSuccess)
+                if (VaultService.DeleteVaultItem(itemToDelete).IsSuccess)
                     VaultItem = null;
             }));
         }
