@@ -103,7 +103,7 @@ namespace ObroRia.ViewModels.Shared
                     _digits = value;
                     // The value just set by the user is kept; only Capitals and Symbols give way,
                     // the larger first, ties going to Capitals.
-                    while (Length < Digits + Capitals + Symbols)
+                    while (Length < Digits + Capitals + Symbols && Capitals + Symbols > 0)
                     {
                         if (Capitals > 0 && Capitals >= Symbols)
                         {
@@ -132,7 +132,7 @@ namespace ObroRia.ViewModels.Shared
                     _capitals = value;
                     // Capitals is kept as set; Digits gives way while it is at least Symbols,
                     // otherwise Symbols.
-                    while (Length < Digits + Capitals + Symbols)
+                    while (Length < Digits + Capitals + Symbols && Digits + Symbols > 0)
                     {
                         if (Digits > 0 && Digits >= Symbols)
                         {
@@ -161,7 +161,7 @@ namespace ObroRia.ViewModels.Shared
                     _symbols = value;
                     // Symbols is kept as set; Digits gives way while it is at least Capitals,
                     // otherwise Capitals.
-                    while (Length < Digits + Capitals + Symbols)
+                    while (Length < Digits + Capitals + Symbols && Digits + Capitals > 0)
                     {
                         if (Digits > 0 && Digits >= Capitals)
                         {
