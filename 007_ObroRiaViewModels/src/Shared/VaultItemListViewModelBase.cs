@@ -104,8 +104,8 @@ namespace ObroRia.ViewModels.Shared
                 {
                     _sortOrder = value;
                     // Changing the order resorts what is shown now instead of querying again,
-                    // keeping the selected entry by Uuid.
-                    Sort(Items.ToList(), SelectedVaultItem?.Uuid);
+                    // keeping the selected entry by Uuid. Search results stay in relevance order.
+                    if (String.IsNullOrEmpty(Query)) Sort(Items.ToList(), SelectedVaultItem?.Uuid);
                 }
             }
         }
@@ -622,7 +622,9 @@ namespace ObroRia.ViewModels.Shared
             if (updatingSelectedItem) SelectedIndex = newIndex;
             // The old row comes out only after the new one is in and selected, so the list never
             // shows the entry as missing.
+            var oldIndex = oldDisplayItem == null ? -1 : Items.IndexOf(oldDisplayItem);
             if (oldDisplayItem != null && Items.Contains(oldDisplayItem)) Items.Remove(oldDisplayItem);
+            if (updatingSelectedItem && oldIndex >= 0 && oldIndex < newIndex) SelectedIndex = newIndex - 1;
             DateFilledUpdateInProgress = false;
         }
 
