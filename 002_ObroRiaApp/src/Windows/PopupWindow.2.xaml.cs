@@ -80,10 +80,9 @@ namespace ObroRia.App.Windows
 
 		private void TitleBar_MouseDown(object sender, MouseButtonEventArgs e)
 		{
-			// Dragging starts only on the primary button, which depends on the user's mouse-button
-			// swap setting.
-			var button = SystemParameters.SwapButtons ? MouseButton.Right : MouseButton.Left;
-			if(e.ChangedButton == button)
+			// Dragging starts only on the primary button, which button events report as Left even
+			// when the user has swapped mouse buttons.
+			if(e.ChangedButton == MouseButton.Left)
 			{
 				DragMove();
 			}

@@ -90,9 +90,7 @@ namespace ObroRia.App.Windows
         }
         private void TitleBar_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            if ((e.ChangedButton == (SystemParameters.SwapButtons
-                ? MouseButton.Right
-                : MouseButton.Left)))
+            if (e.ChangedButton == MouseButton.Left)
                 DragMove();
         }
 

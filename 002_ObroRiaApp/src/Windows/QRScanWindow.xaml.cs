@@ -127,9 +127,9 @@ namespace ObroRia.App.Windows
 
         protected void TitleBar_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            // Follows the user's primary mouse button, even when the left and right buttons are
-            // swapped.
-            if (e.ChangedButton == (SystemParameters.SwapButtons ? MouseButton.Right : MouseButton.Left))
+            // Follows the user's primary mouse button, which button events report as Left even when
+            // the left and right buttons are swapped.
+            if (e.ChangedButton == MouseButton.Left)
             {
                 DragMove();
             }

@@ -22,8 +22,7 @@ namespace ObroRia.App.Windows
 
 		private void TitleBar_MouseDown(object sender, MouseButtonEventArgs e)
 		{
-			var button = SystemParameters.SwapButtons ? MouseButton.Right : MouseButton.Left;
-			if(e.ChangedButton == button)
+			if(e.ChangedButton == MouseButton.Left)
 			{
 				DragMove();
 			}

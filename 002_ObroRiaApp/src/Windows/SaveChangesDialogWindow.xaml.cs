@@ -43,12 +43,9 @@ namespace ObroRia.App.Windows
 
         private void TitleBar_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            // Dragging follows the user's primary button, which is the right one when the system
-            // swaps mouse buttons.
-            var clickButton = SystemParameters.SwapButtons
-                ? MouseButton.Right : MouseButton.Left;
-
-            if (e.ChangedButton == clickButton)
+            // Dragging follows the user's primary button, which button events report as Left even
+            // when the system swaps mouse buttons.
+            if (e.ChangedButton == MouseButton.Left)
             {
                 DragMove();
             }

@@ -23,8 +23,7 @@ namespace ObroRia.App.Windows
 
         private void TitleBar_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            var leftButtonId = SystemParameters.SwapButtons ? MouseButton.Right : MouseButton.Left;
-            if (e.ChangedButton == leftButtonId)
+            if (e.ChangedButton == MouseButton.Left)
             {
                 DragMove();
             }

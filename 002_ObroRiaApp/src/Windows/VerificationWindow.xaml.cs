@@ -38,10 +38,7 @@ namespace ObroRia.App.Windows
 
         private void Grid_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            var clickButton = SystemParameters.SwapButtons
-                ? MouseButton.Right : MouseButton.Left;
-
-            if (e.ChangedButton == clickButton)
+            if (e.ChangedButton == MouseButton.Left)
             {
                 DragMove();
             }
