@@ -12,7 +12,7 @@ namespace ObroRia.Models.VaultItems.Comparers
         {
             if (string.IsNullOrEmpty(x?.Metadata.Name))
             {
-                return 1;
+                return string.IsNullOrEmpty(y?.Metadata.Name) ? 0 : 1;
             }
 
             if (string.IsNullOrEmpty(y?.Metadata.Name))
