@@ -27,7 +27,8 @@ namespace ObroRia.App.Controls
         /// <summary>
         /// -1 means no upper bound: NextFrame then never ends on EndIndex, and a forward run ends
         /// only when a frame fails to load. The index callbacks keep StartIndex at or below
-        /// EndIndex, so raising StartIndex above -1 lifts EndIndex to the same value.
+        /// EndIndex, so raising StartIndex above -1 lifts EndIndex to the same value, while setting
+        /// EndIndex to -1 leaves StartIndex as it is.
         /// </summary>
         public static readonly DependencyProperty EndIndexProperty = DependencyProperty.Register(nameof(EndIndex),
             typeof(int), typeof(AnimationPlayer), new PropertyMetadata(-1, EndIndexChange));
@@ -97,7 +98,7 @@ namespace ObroRia.App.Controls
                 return;
             }
 
-            if (player.StartIndex > (int)e.NewValue)
+            if ((int)e.NewValue != -1 && player.StartIndex > (int)e.NewValue)
             {
                 player.StartIndex = (int)e.NewValue;
             }
@@ -228,8 +229,7 @@ namespace ObroRia.App.Controls
             Stop();
 
             StartIndex = (int)StartIndexProperty.DefaultMetadata.DefaultValue;
-            // Assigning -1 here also pulls StartIndex down to -1 through EndIndexChange. Fps goes
-            // through its setter, so a value within 0.5 of 25 stays as it is.
+            // Fps goes through its setter, so a value within 0.5 of 25 stays as it is.
             EndIndex = (int)EndIndexProperty.DefaultMetadata.DefaultValue;
             CurrentIndex = (int)CurrentIndexProperty.DefaultMetadata.DefaultValue;
             LeadingZero = (int)LeadingZeroProperty.DefaultMetadata.DefaultValue;
