@@ -27,6 +27,19 @@ namespace ObroRia.Tests
             Assert.Equal(new[] { "beta", "Alpha", "#tag", "9lives", "" }, items.Select(i => i.Metadata.Name));
         }
 
+        // A sort needs one answer in either order: entries at rank zero, or without a name, tie.
+        [Fact]
+        public void EntriesAtRankZeroOrWithoutANameCompareTheSameInEitherOrder()
+        {
+            var (a, b) = (new RankedVaultItem(Note("a", 1), 0), new RankedVaultItem(Note("b", 2), 0));
+            var mostRelevant = new MostRelevantComparer();
+            Assert.Equal(-mostRelevant.Compare(a, b), mostRelevant.Compare(b, a));
+
+            var unnamed = Note("", 3);
+            Assert.Equal(0, new AlphabeticalAscendingComparer().Compare(unnamed, Note("", 4)));
+            Assert.Equal(0, new AlphabeticalDescendingComparer().Compare(unnamed, unnamed));
+        }
+
         [Fact]
         public void RecentlyAddedPutsNewestFirstAndTiesByName()
         {

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
+using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Views;
 using Microsoft.Data.Sqlite;
 using ObroRia.Common;
@@ -14,9 +15,11 @@ using ObroRia.Services;
 using ObroRia.Services.Interfaces.Internal;
 using ObroRia.Tests.App;
 using ObroRia.ViewModels.Client;
+using ObroRia.ViewModels.Client.AddNewDevice;
 using ObroRia.ViewModels.Client.Onboarding;
 using ObroRia.ViewModels.Client.Settings.Export;
 using ObroRia.ViewModels.Client.VaultItemDetail;
+using ObroRia.ViewModels.Messages;
 using ObroRia.ViewModels.Resources;
 using ObroRia.ViewModels.Shared;
 using Xunit;
@@ -97,6 +100,12 @@ namespace ObroRia.Tests
             {
                 email = await CreateAccountAsync(first.S);
                 newDeviceKey = first.S.AccountInfoService.GetNewDeviceKey();
+
+                // The manual "add a device" screen shows the whole key in groups, once however often it loads.
+                var manual = new AddNewDeviceManualViewModel(_nav, first.S.AccountInfoService);
+                manual.OnLoadCommand.Execute(null);
+                manual.OnLoadCommand.Execute(null);
+                Assert.Equal(newDeviceKey, string.Concat(manual.KeyParts));
             }
             _nav.Pages.Clear();
 
@@ -178,6 +187,17 @@ namespace ObroRia.Tests
             page.UpdateDateFilled();
             var used = Assert.Single(((IVaultInternal)s.VaultService).GetVaultItems().Value);
             Assert.True(used.Metadata.DateFilled > item.Metadata.DateUpdated);
+
+            // A permanent delete, once confirmed, removes the entry it was asked for, though the page shows another by then.
+            await device.SyncAsync();
+            page.VaultItem = Assert.Single(((IVaultInternal)s.VaultService).GetVaultItems().Value);
+            PermanentDeleteMessage asked = null;
+            Messenger.Default.Register<PermanentDeleteMessage>(this, m => asked = m);
+            page.DeleteCommand.Execute(null);
+            Messenger.Default.Unregister<PermanentDeleteMessage>(this);
+            page.AddNewVaultItem();
+            asked.OnAccept();
+            Assert.Empty(((IVaultInternal)s.VaultService).GetVaultItems().Value);
         }
 
         [Fact]
@@ -196,6 +216,10 @@ namespace ObroRia.Tests
             Assert.Equal(1, page.Password.Count(char.IsUpper));
             Assert.Equal(3, page.Password.Count(c => !char.IsLetterOrDigit(c)));
             Assert.True(page.PasswordStrength > 0);
+
+            // More symbols than the length holds take the other counts down to zero, never below.
+            page.Symbols = 6;
+            Assert.Equal((0, 0), (page.Digits, page.Capitals));
         }
 
         // A login, a secure note and a credit card saved from their pages are exported after the
