@@ -33,11 +33,14 @@ namespace ObroRia.App.Pages.Shared
 		private void VLCPlayerPageBase_Unloaded(Object sender, RoutedEventArgs e)
 		{
 			// The player is disposed off the UI thread.
+			var player = VlcPlayer;
+			VlcPlayer = null;
+			if (player == null)
+				return;
+			player.VideoSourceChanged -= VlcPlayer_VideoSourceChanged;
 			Task.Run(() =>
 			{
-				VlcPlayer.VideoSourceChanged -= VlcPlayer_VideoSourceChanged;
-				VlcPlayer?.Dispose();
-				VlcPlayer = null;
+				player.Dispose();
 			});
 		}
 		
