@@ -577,8 +577,8 @@ namespace ObroRia.ViewModels.Shared
                 if (!quietly) UpdateSearchQuery();
                 // If the item is not among the ranked results, null is searched for and the result
                 // is a complement index.
-                var zero = RankedItems.FirstOrDefault(ddi => ddi.DataItem.Item.ItemUuid == item.DataItem.ItemUuid);
-                return RankedItems.BinarySearch(zero, RankedComparers[VaultItemSortType.MostRelevant]);
+                var rankedItem = RankedItems.FirstOrDefault(ddi => ddi.DataItem.Item.ItemUuid == item.DataItem.ItemUuid);
+                return RankedItems.BinarySearch(rankedItem, RankedComparers[VaultItemSortType.MostRelevant]);
             }
 
             return Items.BinarySearch(item, Comparers[SortOrder]);
