@@ -623,7 +623,7 @@ namespace ObroRia.ViewModels.Shared
             // The old row comes out only after the new one is in and selected, so the list never
             // shows the entry as missing.
             var oldIndex = oldDisplayItem == null ? -1 : Items.IndexOf(oldDisplayItem);
-            if (oldDisplayItem != null && Items.Contains(oldDisplayItem)) Items.Remove(oldDisplayItem);
+            if (oldIndex >= 0) Items.RemoveAt(oldIndex);
             if (updatingSelectedItem && oldIndex >= 0 && oldIndex < newIndex) SelectedIndex = newIndex - 1;
             DateFilledUpdateInProgress = false;
         }
