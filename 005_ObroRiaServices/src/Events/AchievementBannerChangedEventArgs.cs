@@ -5,7 +5,7 @@ namespace ObroRia.Services.Events
 {
     public class AchievementBannerChangedEventArgs : EventArgs
     {
-        private AchievementBannerState State { get; }
+        public AchievementBannerState State { get; }
 
         public AchievementBannerChangedEventArgs(AchievementBannerState state)
         {
