@@ -11,7 +11,7 @@ namespace ObroRia.Models.VaultItems
         }
 
         /// <summary>
-        /// Ranking weights: an exact match gives 4, a whitelist or domain match gives 2, anything
+        /// Ranking weights: an exact or plain match gives 4, a whitelist or domain match gives 2, anything
         /// else 0.
         /// </summary>
         public static int GetRank(this HostMatch h)
