@@ -332,7 +332,12 @@ namespace ObroRia.Tests
             Assert.True(vault.LockVault().IsSuccess);
             // The legacy vault file has the same tables, keyed with the same stored database key.
             var folder = device.Services.AppConfiguration.AppDataPath;
-            File.Move(Path.Combine(folder, "bear_brain"), Path.Combine(folder, "vault.db"));
+            File.Move(Path.Combine(folder, "bear_brain"), Path.Combine(folder, "vault.db.good"));
+            // A legacy file that cannot be read fails the unlock, and the next unlock tries again.
+            File.WriteAllText(Path.Combine(folder, "vault.db"), "not a vault");
+            Assert.False(vault.UnlockVault(Password()).IsSuccess);
+            Assert.False(File.Exists(Path.Combine(folder, "bear_brain")));
+            File.Move(Path.Combine(folder, "vault.db.good"), Path.Combine(folder, "vault.db"), true);
 
             Assert.True(vault.UnlockVault(Password()).IsSuccess);
 

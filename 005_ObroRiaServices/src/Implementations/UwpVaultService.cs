@@ -601,7 +601,13 @@ namespace ObroRia.Services.Implementations
                 // Migration uses the database key that InitEncryption has just decrypted. The
                 // persisted key therefore has to exist before any legacy vault is migrated.
                 CreateTables();
-                MigrateDatabase(vaultPass);
+                var migrateResult = MigrateDatabase(vaultPass);
+                if (!migrateResult.IsSuccess)
+                {
+                    // Without the new file, the next unlock finds the legacy vault and migrates again.
+                    DeleteDB();
+                    return migrateResult;
+                }
             }
             else if (!VerifyVaultStructure())
             {
