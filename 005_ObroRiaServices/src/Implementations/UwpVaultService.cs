@@ -219,9 +219,12 @@ namespace ObroRia.Services.Implementations
         internal void CloseDatabaseConnection()
         {
             // Safe to call repeatedly. DatabaseConnection is null afterwards, which is what makes
-            // VaultStatus read as Locked.
-            DatabaseConnection?.Dispose();
-            DatabaseConnection = null;
+            // VaultStatus read as Locked. The lock waits for a query running on another thread.
+            lock (_connectionLock)
+            {
+                DatabaseConnection?.Dispose();
+                DatabaseConnection = null;
+            }
         }
 
         #endregion
