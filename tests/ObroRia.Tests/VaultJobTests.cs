@@ -123,6 +123,14 @@ namespace ObroRia.Tests
             }
 
             Assert.Empty(vault.GetVaultItems().Value);
+
+            // The list's trash command trashes the others when one item could not be decrypted.
+            var kept = NewLogin(device, "Kept", "https://kept.com", "pw");
+            var unreadable = NewLogin(device, "Unreadable", "https://unreadable.com", "pw");
+            Assert.True(vault.InsertVaultItem(kept).IsSuccess && vault.InsertVaultItem(unreadable).IsSuccess);
+            var withoutContent = new LoginItem(unreadable.Uuid, unreadable.VaultUuid, unreadable.ItemUuid, null, unreadable.KeyGenerator, unreadable.LoginMetadata, null);
+            Assert.False(vault.BulkTrashVaultItem(new List<VaultItem> { kept, withoutContent }).IsSuccess);
+            Assert.Equal(new[] { ("Kept", true), ("Unreadable", false) }, vault.GetVaultItems().Value.OrderBy(i => i.Name).Select(i => (i.Name, i.Metadata.IsTrashed)));
         }
 
         // The list is searched, ranked and sorted, and follows the vault's changes.

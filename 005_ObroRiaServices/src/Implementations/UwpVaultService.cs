@@ -1341,6 +1341,12 @@ namespace ObroRia.Services.Implementations
                         {
                             var oldItem = update.OldItem;
                             var newItem = update.NewItem;
+                            if (newItem.Content == null || oldItem.Content == null)
+                            {
+                                results.Add(Result.Failure(ErrorType.Database, ErrorSubType.WRONG_PASSWORD));
+                                continue;
+                            }
+
                             var newMetadataResult = VaultItemService.EncryptVaultItemMetadata(newItem);
 
                             if (!newMetadataResult.IsSuccess)
