@@ -3,7 +3,9 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using ObroRia.Models.Network;
@@ -83,6 +85,22 @@ namespace ObroRia.Tests
                 }
                 zip.CreateEntry("favicons/example.com.png").Open().Dispose();
                 zip.CreateEntry("favicons/mail.example.com.png").Open().Dispose();
+            }
+            // A server that never answers: the request times out and the download fails.
+            var silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            var httpClient = favicons.GetType().GetProperty("HttpClient", BindingFlags.NonPublic | BindingFlags.Instance);
+            httpClient.SetValue(favicons, new HttpClient { Timeout = TimeSpan.FromMilliseconds(300) });
+            Environment.SetEnvironmentVariable("OBRORIA_FAVICON_ROOT", $"http://127.0.0.1:{((IPEndPoint)silent.LocalEndpoint).Port}");
+            try
+            {
+                Assert.False((await favicons.DownloadFaviconsAsync()).IsSuccess);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("OBRORIA_FAVICON_ROOT", null);
+                silent.Stop();
+                httpClient.SetValue(favicons, null);
             }
             await ServeAsync(Path.Combine(device.DataHome, "site"), "OBRORIA_FAVICON_ROOT", async root => Assert.True((await favicons.DownloadFaviconsAsync()).IsSuccess));
             Assert.True(favicons.HasFaviconForUrl("https://www.example.com/login"));

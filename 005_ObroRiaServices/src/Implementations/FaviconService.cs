@@ -253,8 +253,9 @@ namespace ObroRia.Services.Implementations
                     await LogErrorResponseAsync(response);
                 }
             }
-            catch (HttpRequestException e)
+            catch (Exception e) when (e is HttpRequestException || e is TaskCanceledException)
             {
+                // TaskCanceledException is how HttpClient reports a request that timed out.
                 Log(e.ToString());
             }
 
