@@ -219,9 +219,10 @@ namespace ObroRia.Services.NetFramework
                     }
                     catch (Exception exc)
                     {
-                        // A decrypt or parse failure is only logged; the store starts empty and
-                        // the next save overwrites the unreadable file.
+                        // A decrypt or parse failure is logged and the store starts empty. The
+                        // unreadable file is kept beside it, so the next save does not overwrite it.
                         LoggerService.Log(exc);
+                        File.Copy(FilePath, FilePath + ".unreadable", true);
                     }
                     // Also covers a file whose JSON is "null", which deserializes to a null
                     // dictionary.

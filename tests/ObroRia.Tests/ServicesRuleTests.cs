@@ -110,6 +110,22 @@ namespace ObroRia.Tests
             Assert.Equal(formatted, new CreditCardService().FormatCardNumber(number));
         }
 
+        // A store file that cannot be read is kept beside the store that replaces it.
+        [Fact]
+        public void UnreadableStoreFileIsKeptWhenTheNewStoreIsSaved()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "store"), "not a protected store");
+            var persistence = new PersistenceService(Fake<ILoggerService>.Create(name => null),
+                Fake<IAppConfiguration>.Create(name => name == "get_AppDataPath" ? folder : null));
+
+            Assert.False(persistence.GetString("key").IsSuccess);
+            Assert.True(persistence.Persist("key", "value").IsSuccess);
+            Assert.Equal("not a protected store", File.ReadAllText(Path.Combine(folder, "store.unreadable")));
+            Directory.Delete(folder, true);
+        }
+
         // Migration of a legacy vault: copies sharing a uuid keep it only on the newest synced one.
         [Fact]
         public void MigrationRenamesAllButTheNewestSyncedCopyOfAUuid()

@@ -211,7 +211,8 @@ namespace ObroRia.Services.Implementations
 
         /// <summary>
         /// A missing file gives an empty store. An unreadable, undecryptable or unparsable file is
-        /// logged and also gives an empty store, which the next Save overwrites.
+        /// logged, copied to "store.unreadable" so that the next Save does not lose it, and also gives
+        /// an empty store.
         /// </summary>
         internal void Load()
         {
@@ -235,6 +236,7 @@ namespace ObroRia.Services.Implementations
                     catch (Exception ex)
                     {
                         LoggerService.Log(ex);
+                        File.Copy(FilePath, FilePath + ".unreadable", true);
                     }
                     // Covers both a failed read and JSON that produced nothing, so Store never
                     // ends up null here.
